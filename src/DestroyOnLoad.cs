@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DestroyOnLoad : MonoBehaviour {
+
+	/// <summary>
+	/// Removes this object as soon as it wakes.
+	/// </summary>
+	void Awake () {
+		Destroy(gameObject);
+	}
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+namespace SELVARIA.Networking
+{
+
+	public class AssetRequest : AbstractRequest
+	{
+		public delegate void OnCatalyst(GameObject catalyst);
+
+		public UnityEngine.Object[] assets;
+		public OnCatalyst onCatalyst;
+
+		public AssetRequest(Func<IEnumerator, Coroutine> aCoroutineRunner, Uri aUri) : base(aCoroutineRunner, aUri)
+		{
+			// Bundles are cached under persistentDataPath/Bundles, named by the last URL segment.
+			AddCacheData("Bundles");
+		}
+
+		override protected IEnumerator ProcessRequest()
+		{
+			AssetBundle bundle;
+			try
+			{
+				bundle = www.assetBundle;
+			}
+			catch (Exception e)
+			{
+				if (onError != null) onError(e.ToString());
+				yield break;
+			}
+
+			AssetBundleRequest request = bundle.LoadAllAssetsAsync();
+			while (!request.isDone)
+				yield return request;
+
+			if (request.allAssets != null)
+			{
+				assets = request.allAssets;
+			}
+			else
+			{
+				if (onError != null) onError("No assets in bundle request");
+				yield break;
+			}
+
+			// onCatalyst fires only when the bundle holds exactly one GameObject, and it fires
+			// before onSuccess.
+			if (assets.Length == 1 && assets[0] is GameObject && onCatalyst != null)
+			{
+				onCatalyst((GameObject)assets[0]);
+			}
+
+			if (onSuccess != null) onSuccess(this);
+			// Unload(false) releases the bundle but keeps the loaded objects referenced in assets.
+			if (bundle != null) bundle.Unload(false);
+			www.Dispose();
+		}
+	}
+
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace SELVARIA.Networking
+{
+
+	/// <summary>
+	/// A wrapper class for Unity's native networking capabilities.
+	/// 
+	/// NetworkingClient somewhat mimics Unity's WWW class. Start() should be called once all setup
+	/// operations have taken place; once the request completes, either the OnSuccess or OnError
+	/// callback will fire.
+	/// </summary>
+	public class NetworkingClient
+	{
+		readonly Func<IEnumerator, Coroutine> coroutineRunner;
+
+		public NetworkingClient(Func<IEnumerator, Coroutine> aCoroutineRunner)
+		{
+			coroutineRunner = aCoroutineRunner;
+		}
+
+		public T GetRequest<T>(string url, AbstractRequest.OnSuccess successCallback, AbstractRequest.OnError errorCallback, Credentials credentials = null) where T : AbstractRequest
+		{
+			// The request is returned unstarted, and callers must call Start. It is null when
+			// construction failed, after errorCallback has already run.
+			T request = AbstractRequest.CreateRequest<T>(coroutineRunner, new Uri(url), successCallback, errorCallback, credentials);
+			return request;
+		}
+
+		public T PostRequest<T>(string url, string data, AbstractRequest.OnSuccess successCallback, AbstractRequest.OnError errorCallback, Credentials credentials = null) where T : AbstractRequest
+		{
+			T request = AbstractRequest.CreateRequest<T>(coroutineRunner, new Uri(url), successCallback, errorCallback, credentials);
+			// The body is UTF-8 encoded. A non-null body makes WWW send a POST instead of a GET.
+			request.AddPostData(data);
+			return request;
+		}
+	}
+
+}

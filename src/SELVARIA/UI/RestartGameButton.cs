@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace SELVARIA.UI
+{
+	public class RestartGameButton : MonoBehaviour 
+	{
+		void Awake()
+		{
+			//only ever one of these per scene.
+			Object.Destroy(gameObject);
+		}
+
+		public void RestartGame()
+		{
+			GameManager.ResetGame();
+		}
+	}
+}

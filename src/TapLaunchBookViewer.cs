@@ -1,0 +1,48 @@
+using System.Collections;
+using UnityEngine;
+using SELVARIA.Toolkit;
+using SELVARIA.UI;
+
+public class TapLaunchBookViewer : MonoBehaviour, IEventHandler
+{
+    public string roomName;
+    public string baseDir;
+    public string[] pages;
+
+    public int texWidth;
+    public int texHeight;
+
+    public EventResponse HandleEvent(GameEventEntry e)
+    {
+        if (e.type == "Tapped")
+        {
+            StartCoroutine(FadeToBook());
+            // Returning true marks the tap as handled so it is not passed on.
+            return true;
+        }
+
+        return false;
+    }
+
+    IEnumerator FadeToBook()
+    {
+        // Holds the screen black until the viewer has launched, so the room switch is never seen.
+        Fader.Instance.BlackScreenLock.Acquire(this);
+
+        // Waits frame by frame for the fade to reach full black before swapping content.
+        while (Fader.Instance.state != Fader.FadeState.Black)
+        {
+            yield return null;
+        }
+
+        // BackAction is handed to the viewer as its exit, returning to roomName.
+        BookViewerLauncher.Instance.Launch(baseDir, pages, BackAction, texWidth, texHeight);
+
+        Fader.Instance.BlackScreenLock.Release(this);
+    }
+
+    public void BackAction()
+    {
+        RoomManager.Instance.showRoom(roomName);
+    }
+}
