@@ -85,7 +85,7 @@ public class Archer_Nexus : GameEventDispatcher, IRoomEnter, IPreResetable, IRes
   /// <param name="state"></param>
   public static void AddTutorialItem(string itemName, int state = 0)
   {
-    var item = new PlayerDatum(itemName, state);
+    var item = new PlayerDatum(itemName, state, 0);
     PlayerManager.AddItem(item, true);
   }
 

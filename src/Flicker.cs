@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SELVARIA.Logic;
 using SELVARIA.Toolkit;
 using Spine;
 using Spine.Unity;

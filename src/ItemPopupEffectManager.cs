@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using SELVARIA;
-using Logger = AG.Logger;
+using Logger = SELVARIA.Logger;
 
 /// <summary>
 /// Pool of at least maxEffects pop-up animations for new items and achievements; only one plays at

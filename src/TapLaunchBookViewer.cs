@@ -43,6 +43,6 @@ public class TapLaunchBookViewer : MonoBehaviour, IEventHandler
 
     public void BackAction()
     {
-        RoomManager.Instance.showRoom(roomName);
+        SELVARIA.RoomManager.Instance.showRoom(roomName);
     }
 }

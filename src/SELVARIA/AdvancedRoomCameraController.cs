@@ -586,7 +586,7 @@ namespace SELVARIA
             Vector3 touchPosition = (Vector3)tapGesture.ScreenPosition;
 
             // Get any touchable alibi item at this touch location.
-            ITappable tappable = Util.TappableUnderScreenPoint(touchPosition);
+            ITappable tappable = Toolkit.Util.TappableUnderScreenPoint(touchPosition);
 
             // Taps on empty space are only logged and do nothing else.
             if (tappable == null)

@@ -192,7 +192,7 @@ namespace SELVARIA
 
 			// Only library entries of type Item get collect messages; other types return silently
 			// with no warning.
-			if (libItem.type != ModelType.Item)
+			if (libItem.type != LibraryItemType.Item)
 				return;
 
 			MessageDef itemsMsg = RandomMessage(

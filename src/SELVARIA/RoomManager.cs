@@ -222,7 +222,7 @@ namespace SELVARIA {
 			GameManager.TransitionLock.Acquire (this);
 
 			// Room-exit callbacks run before the fade and get one frame to finish.
-			Util.RoomExitRecurse (StageManager.Instance.stage);
+			Toolkit.Util.RoomExitRecurse (StageManager.Instance.stage);
 
 			yield return null; //wait for room exit to complete.
 
@@ -327,7 +327,7 @@ namespace SELVARIA {
 			Logger.LogRoomWarning ("After onRoomActive delegate to {0}", currentRoom);
 
 			// Room-enter callbacks run only after the fade-in and the onRoomActive listeners.
-			Util.RoomEnterRecurse (StageManager.Instance.stage);
+			Toolkit.Util.RoomEnterRecurse (StageManager.Instance.stage);
 			Logger.LogRoom ("After onRoomEnter on {0}", currentRoom);
 
 			state = RoomManagerState.Idle;

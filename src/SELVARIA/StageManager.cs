@@ -99,15 +99,15 @@ namespace SELVARIA {
 			currentContent = name;
 			// Pre-reset then reset on the content's hierarchy, before layers are set and listeners
 			// are told of new content.
-			Util.PreResetRecurse (content);
+			Toolkit.Util.PreResetRecurse (content);
 
-			Util.ResetRecurse (content);
+			Toolkit.Util.ResetRecurse (content);
 
 
 
 			// A layerMask of 0, the default, leaves the prefab's layers unchanged.
 			if (layerMask > 0) {
-				Util.SetLayerRecursively (content, layerMask);
+				Toolkit.Util.SetLayerRecursively (content, layerMask);
 			}
 
 			if (GameManager.onNewContent != null) {

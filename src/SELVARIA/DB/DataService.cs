@@ -1,4 +1,4 @@
-using SQLite4Unity3d;
+using SQLite;
 using System.Linq;
 using System.Collections.Generic;
 using System;

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using Logger = SELVARIA.Toolkit.Logger;
+using Logger = SELVARIA.Logger;
 
 namespace SELVARIA.Networking
 {

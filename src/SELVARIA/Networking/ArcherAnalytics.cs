@@ -5,7 +5,7 @@ using UnityEngine.Analytics;
 using System.Collections.Generic;
 using SELVARIA.UI;
 using Util = SELVARIA.Toolkit.Util;
-using Logger = SELVARIA.Toolkit.Logger;
+using Logger = SELVARIA.Logger;
 
 namespace SELVARIA.Networking
 {
@@ -203,7 +203,7 @@ namespace SELVARIA.Networking
 			AddBuildVersion(contextData);
 			contextData["page.achievement"] = achievementName;
 
-			Logger.Log("[Analytics] TrackAction call to '{0}': {1}", action, Util.SerializeDictionary(contextData));
+			Logger.Log("[Analytics] TrackAction call to '{0}': {1}", action, Toolkit.Util.SerializeDictionary(contextData));
 			TrackAction(action, contextData);
 		}
 
@@ -217,7 +217,7 @@ namespace SELVARIA.Networking
 			contextData["page.targetname"] = targetName;
 			contextData["page.episodenumber"] = episode;
 
-			Logger.Log("[Analytics] TrackAction call to '{0}': {1}", action, Util.SerializeDictionary(contextData));
+			Logger.Log("[Analytics] TrackAction call to '{0}': {1}", action, Toolkit.Util.SerializeDictionary(contextData));
 			TrackAction(action, contextData);
 		}
 
@@ -230,7 +230,7 @@ namespace SELVARIA.Networking
 			AddBuildVersion(contextData);
 			contextData["page.button"] = buttonName;
 
-			Logger.Log("[Analytics] TrackAction call to '{0}': {1}", buttonName, Util.SerializeDictionary(contextData));
+			Logger.Log("[Analytics] TrackAction call to '{0}': {1}", buttonName, Toolkit.Util.SerializeDictionary(contextData));
 			TrackAction(buttonName, contextData);
 		}
 
@@ -296,7 +296,7 @@ namespace SELVARIA.Networking
 			contextData.Add("page.type", pageType.Replace(' ', '-'));
 			AddTimeContext(contextData);
 
-			Logger.Log("[Analytics] TrackState call to '{0}': {1}", contentLevel, Util.SerializeDictionary(contextData));
+			Logger.Log("[Analytics] TrackState call to '{0}': {1}", contentLevel, Toolkit.Util.SerializeDictionary(contextData));
 			TrackState(contentLevel, contextData);
 		}
 		#endregion

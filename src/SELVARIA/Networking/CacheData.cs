@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
-using Logger = SELVARIA.Toolkit.Logger;
+using Logger = SELVARIA.Logger;
 
 namespace SELVARIA.Networking
 {

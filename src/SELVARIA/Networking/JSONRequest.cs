@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using UnityEngine;
 using SimpleJSON;
-using Logger = SELVARIA.Toolkit.Logger;
+using Logger = SELVARIA.Logger;
 
 namespace SELVARIA.Networking
 {

@@ -4,7 +4,7 @@ using System.IO;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
-using Logger = SELVARIA.Toolkit.Logger;
+using Logger = SELVARIA.Logger;
 
 namespace SELVARIA.Networking
 {

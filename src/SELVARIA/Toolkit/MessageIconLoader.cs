@@ -7,7 +7,7 @@ namespace SELVARIA.Toolkit
 	/// <summary>
 	/// Registers one icon with the message display once it exists, then removes itself.
 	/// </summary>
-	public class MessageIconLoader : MonoBehaviour
+	public class MessageIconLoader : MonoBehaviour, ICaseRelated
 	{
 		public string iconName;
 		public Sprite icon;
@@ -34,6 +34,11 @@ namespace SELVARIA.Toolkit
             Logger.LogLoader("Loading message icon {0}", iconName);
             MessageDisplayManager.Instance.AddIcon(iconName, icon, caseId);
 			Destroy(this);
+		}
+
+		public void SetCaseId(int caseId)
+		{
+			this.caseId = caseId;
 		}
 	}
 }

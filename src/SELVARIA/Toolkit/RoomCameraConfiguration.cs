@@ -1,5 +1,4 @@
 using SELVARIA;
-using SELVARIA.Logic;
 using UnityEngine;
 using SELVARIA.UI;
 

@@ -101,7 +101,7 @@ namespace SELVARIA.Toolkit {
 
             // Waits for input to be free before taking the lock, so two transitions never hold it
             // together.
-            while (GameManager.inputState != GameManager.InputState.Enabled) {
+            while (GameManager.inputState != InputState.Enabled) {
                 yield return null;
             }
             GameManager.InputLock.Acquire(this);

@@ -55,7 +55,7 @@ namespace SELVARIA.UI {
         #region Coroutines
 
         private IEnumerator OpenAnim() {
-            yield return Util.BounceAnim(gameObject);
+            yield return Toolkit.Util.BounceAnim(gameObject);
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace SELVARIA.UI {
         /// end.
         /// </summary>
         private IEnumerator CloseAnim() {
-            yield return Util.BounceOutAnim(gameObject);
+            yield return Toolkit.Util.BounceOutAnim(gameObject);
             Destroy(gameObject);
         }
         #endregion

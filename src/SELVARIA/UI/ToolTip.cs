@@ -396,7 +396,7 @@ namespace SELVARIA.UI
 					yield break;
 				}
 
-				popupCanvas.alpha = Util.SinusoidalEaseOut(0.0f, 1.0f, t, fadeInDuration);
+				popupCanvas.alpha = Toolkit.Util.SinusoidalEaseOut(0.0f, 1.0f, t, fadeInDuration);
 
 				t += delta;
 				yield return new WaitForSeconds(delta);

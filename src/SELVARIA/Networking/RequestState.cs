@@ -1,0 +1,10 @@
+namespace SELVARIA.Networking
+{
+	public enum RequestState
+	{
+		Pending,
+		Processing,
+		Success,
+		Error
+	}
+}

@@ -1,0 +1,9 @@
+namespace SELVARIA.Networking
+{
+	public enum Submenu
+	{
+		Legal,
+		Settings,
+		Sweepstakes
+	}
+}

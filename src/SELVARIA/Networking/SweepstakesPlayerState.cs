@@ -1,0 +1,9 @@
+namespace SELVARIA.Networking
+{
+	public enum SweepstakesPlayerState
+	{
+		NotActive,
+		NotRegistered,
+		Registered
+	}
+}

@@ -1,0 +1,9 @@
+namespace SELVARIA.Proto
+{
+	public enum SpinnerDirection
+	{
+		None,
+		Clockwise,
+		CounterClockwise
+	}
+}

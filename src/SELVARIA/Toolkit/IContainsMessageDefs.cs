@@ -1,0 +1,7 @@
+namespace SELVARIA.Toolkit
+{
+    public interface IContainsMessageDefs
+    {
+        MessageDef[] GetMessageDefs();
+    }
+}

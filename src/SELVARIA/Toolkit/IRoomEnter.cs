@@ -1,0 +1,10 @@
+namespace SELVARIA.Toolkit
+{
+    /// <summary>
+    /// Told when its room becomes active (Util.RoomEnterRecurse).
+    /// </summary>
+    public interface IRoomEnter
+    {
+        void OnRoomEnter();
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for the Unity engine (Android Java bridge): plain replacement so the game's code can run; not Unity's code.
+// There is no device: every call returns its type's default (null, false, 0, IntPtr.Zero).
+using System;
+
+namespace UnityEngine
+{
+	public class AndroidJavaObject : IDisposable
+	{
+		public AndroidJavaObject(string className, params object[] args) { }
+		public ReturnType Call<ReturnType>(string methodName, params object[] args) => default;
+		public void CallStatic(string methodName, params object[] args) { }
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => default;
+		public FieldType GetStatic<FieldType>(string fieldName) => default;
+		public IntPtr GetRawObject() => IntPtr.Zero;
+		public void Dispose() { }
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject
+	{
+		public AndroidJavaClass(string className) : base(className) { }
+	}
+
+	public static class AndroidJNIHelper
+	{
+		public static ArrayType ConvertFromJNIArray<ArrayType>(IntPtr array) => default;
+	}
+}

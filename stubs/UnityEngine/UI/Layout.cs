@@ -1,0 +1,109 @@
+// Stand-in for the Unity engine (UnityEngine.UI): plain replacement so the game's code can run; not Unity's code.
+// ScrollRect moves its content; CanvasScaler scales its root canvas; LayoutUtility measures.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	public class ScrollRect : UIBehaviour
+	{
+		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+		[SerializeField] RectTransform m_Content, m_Viewport;
+		[SerializeField] bool m_Horizontal = true, m_Vertical = true;
+		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+		Vector2 m_Position; // only used while there is no content to move
+
+		public RectTransform content { get => m_Content; set => m_Content = value; }
+		public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
+		public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
+		public bool vertical { get => m_Vertical; set => m_Vertical = value; }
+		public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+		public float horizontalNormalizedPosition { get => Get(0); set => Set(0, value); }
+		public float verticalNormalizedPosition { get => Get(1); set => Set(1, value); }
+		public Vector2 normalizedPosition { get => new Vector2(Get(0), Get(1)); set { Set(0, value.x); Set(1, value.y); } }
+
+		RectTransform View => m_Viewport != null ? m_Viewport : transform as RectTransform;
+
+		// 0 when the content's left (bottom) edge is at the view's, 1 when its right (top) edge is.
+		float Get(int axis)
+		{
+			if (m_Content == null || View == null) return m_Position[axis];
+			Rect c = m_Content.GetScreenRect(), v = View.GetScreenRect();
+			float hidden = c.size[axis] - v.size[axis], offset = v.min[axis] - c.min[axis];
+			if (hidden <= 0) return offset > 0.001f ? 1 : 0;
+			return offset / hidden;
+		}
+
+		void Set(int axis, float value)
+		{
+			if (m_Content == null || View == null)
+			{
+				if (m_Position[axis] == value) return;
+				m_Position[axis] = value;
+			}
+			else
+			{
+				Rect c = m_Content.GetScreenRect(), v = View.GetScreenRect();
+				float hidden = c.size[axis] - v.size[axis];
+				float delta = v.min[axis] - value * hidden - c.min[axis];
+				float scale = c.size[axis] / m_Content.rect.size[axis]; // screen pixels per content unit
+				if (Math.Abs(delta) < 0.001f || !(Math.Abs(scale) > 0)) return;
+				Vector2 p = m_Content.anchoredPosition;
+				p[axis] += delta / scale;
+				m_Content.anchoredPosition = p;
+			}
+			m_OnValueChanged.Invoke(normalizedPosition);
+		}
+	}
+
+	public class CanvasScaler : UIBehaviour
+	{
+		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
+
+		[SerializeField] ScaleMode m_UiScaleMode;
+		[SerializeField] float m_ScaleFactor = 1, m_MatchWidthOrHeight;
+		[SerializeField] Vector2 m_ReferenceResolution = new Vector2(800, 600);
+
+		public ScaleMode uiScaleMode { get => m_UiScaleMode; set => m_UiScaleMode = value; }
+		public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = Math.Max(0.01f, value); }
+		public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
+		public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set => m_MatchWidthOrHeight = value; }
+
+		// The scale the canvas gets for the current screen.
+		public float CurrentScale()
+		{
+			if (m_UiScaleMode != ScaleMode.ScaleWithScreenSize) return m_ScaleFactor;
+			double lw = Math.Log(Screen.width / m_ReferenceResolution.x, 2), lh = Math.Log(Screen.height / m_ReferenceResolution.y, 2);
+			return (float)Math.Pow(2, lw + (lh - lw) * m_MatchWidthOrHeight);
+		}
+
+		// A screen-space root canvas is scaled so its rect is the reference size in canvas units.
+		void Handle()
+		{
+			var canvas = GetComponent<Canvas>();
+			if (canvas == null || canvas.renderMode == RenderMode.WorldSpace || transform.parent is RectTransform) return;
+			float s = CurrentScale();
+			if (transform.localScale != new Vector3(s, s, s)) transform.localScale = new Vector3(s, s, s);
+		}
+		void OnEnable() => Handle();
+		void Update() => Handle();
+	}
+
+	public static class LayoutUtility
+	{
+		// From a Text on the element, else the element's own size.
+		public static float GetPreferredWidth(RectTransform rect)
+		{
+			var t = rect.GetComponent<Text>();
+			return t != null && t.isActiveAndEnabled ? t.preferredWidth : rect.rect.width;
+		}
+		public static float GetPreferredHeight(RectTransform rect)
+		{
+			var t = rect.GetComponent<Text>();
+			return t != null && t.isActiveAndEnabled ? t.preferredHeight : rect.rect.height;
+		}
+	}
+}

@@ -1,0 +1,115 @@
+// Stand-in for the Unity engine (UnityEngine.UI): plain replacement so the game's code can run; not Unity's code.
+// Selectable, Button and Slider: pointer events arrive from the EventSystem.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	[Serializable]
+	public struct ColorBlock
+	{
+		public Color normalColor { get; set; }
+		public Color highlightedColor { get; set; }
+		public Color pressedColor { get; set; }
+		public Color disabledColor { get; set; }
+		public float colorMultiplier { get; set; }
+		public float fadeDuration { get; set; }
+
+		public static ColorBlock defaultColorBlock => new ColorBlock
+		{
+			normalColor = Color.white,
+			highlightedColor = new Color(245 / 255f, 245 / 255f, 245 / 255f, 1),
+			pressedColor = new Color(200 / 255f, 200 / 255f, 200 / 255f, 1),
+			disabledColor = new Color(200 / 255f, 200 / 255f, 200 / 255f, 128 / 255f),
+			colorMultiplier = 1,
+			fadeDuration = 0.1f
+		};
+	}
+
+	[Serializable]
+	public struct SpriteState
+	{
+		public Sprite highlightedSprite { get; set; }
+		public Sprite pressedSprite { get; set; }
+		public Sprite disabledSprite { get; set; }
+	}
+
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
+	{
+		public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
+
+		[SerializeField] bool m_Interactable = true;
+		[SerializeField] Graphic m_TargetGraphic;
+		[SerializeField] Transition m_Transition = Transition.ColorTint;
+		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+		[SerializeField] SpriteState m_SpriteState;
+
+		public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+		public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
+		public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+		public Transition transition { get => m_Transition; set => m_Transition = value; }
+		public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
+		public SpriteState spriteState { get => m_SpriteState; set => m_SpriteState = value; }
+
+		// Interactable itself and every CanvasGroup above allowing interaction.
+		public virtual bool IsInteractable() => m_Interactable && CanvasGroup.Allow(transform, g => g.interactable);
+
+		public virtual void OnPointerDown(PointerEventData eventData) { }
+		public virtual void OnPointerUp(PointerEventData eventData) { }
+	}
+
+	public class Button : Selectable, IPointerClickHandler
+	{
+		[Serializable] public class ButtonClickedEvent : UnityEvent { }
+
+		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+		public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+			m_OnClick.Invoke();
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		[Serializable] public class SliderEvent : UnityEvent<float> { }
+
+		[SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
+		[SerializeField] bool m_WholeNumbers;
+		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+
+		public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
+		public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
+		public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
+		public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+
+		public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
+		public float normalizedValue
+		{
+			get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
+			set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
+		}
+
+		public void SetValueWithoutNotify(float input) => Set(input, false);
+
+		protected virtual void Set(float input, bool sendCallback)
+		{
+			float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+			if (m_WholeNumbers) v = Mathf.Round(v);
+			if (m_Value == v) return;
+			m_Value = v;
+			if (sendCallback) m_OnValueChanged.Invoke(v);
+		}
+
+		// A press sets the value from where it lands along the slider (left to right).
+		public override void OnPointerDown(PointerEventData eventData)
+		{
+			if (!IsActive() || !IsInteractable() || !(transform is RectTransform rt)) return;
+			Rect r = rt.GetScreenRect();
+			if (r.width > 0) normalizedValue = (eventData.position.x - r.x) / r.width;
+		}
+	}
+}
