@@ -1,0 +1,351 @@
+// The scenes Unity would load from data, built in code: the boot scene, the game scene and the main
+// menu, each the plainest set of objects with the fields the game's code reads. Art is blank.
+using System;
+using System.Collections.Generic;
+using SELVARIA;
+using SELVARIA.AR;
+using SELVARIA.Core;
+using SELVARIA.Networking;
+using SELVARIA.UI;
+using TouchScript;
+using TouchScript.Gestures;
+using TouchScript.Layers;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+static class Scenes
+{
+	public const string Boot = "boot", Game = "game", Menu = "main menu";
+	static readonly Font font = new Font("blank") { lineHeight = 40 };
+
+	public static void Register()
+	{
+		Engine.RegisterScene(Boot, BuildBoot);
+		Engine.RegisterScene(Game, BuildGame);
+		Engine.RegisterScene(Menu, BuildMenu);
+		Content.RegisterBundles();
+	}
+
+	// ---- building blocks ----------------------------------------------------------------------------
+	public static GameObject Obj(string name, Transform parent = null, Vector3 position = default)
+	{
+		var go = new GameObject(name);
+		if (parent != null) go.transform.SetParent(parent, false);
+		go.transform.localPosition = position;
+		return go;
+	}
+
+	// A UI rectangle: anchors (x0,y0)-(x1,y1) of the parent, grown by size, moved by pos.
+	public static RectTransform Rect(string name, Transform parent, float x0, float y0, float x1, float y1, Vector2 size = default, Vector2 pos = default)
+	{
+		var rt = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
+		if (parent != null) rt.SetParent(parent, false);
+		rt.anchorMin = new Vector2(x0, y0);
+		rt.anchorMax = new Vector2(x1, y1);
+		rt.sizeDelta = size;
+		rt.anchoredPosition = pos;
+		return rt;
+	}
+
+	static RectTransform UICanvas(string name, int order)
+	{
+		var rt = Rect(name, null, 0, 0, 1, 1);
+		rt.gameObject.AddComponent<Canvas>().sortingOrder = order;
+		rt.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1080, 1920);
+		return rt;
+	}
+
+	public static Image Panel(RectTransform rt, Color color, bool catchTaps = true)
+	{
+		var img = rt.gameObject.AddComponent<Image>();
+		img.color = color;
+		img.raycastTarget = catchTaps;
+		return img;
+	}
+
+	public static Text Label(Transform parent, string name, string text, float x0 = 0, float y0 = 0, float x1 = 1, float y1 = 1, Vector2 size = default, Vector2 pos = default)
+	{
+		var t = Rect(name, parent, x0, y0, x1, y1, size, pos).gameObject.AddComponent<Text>();
+		t.font = font;
+		t.fontSize = 40;
+		t.text = text;
+		t.raycastTarget = false;
+		return t;
+	}
+
+	// A button of the given size at pos from the anchor point (x, y) of its parent, labelled.
+	public static Button UIButton(Transform parent, string name, string label, float x, float y, Vector2 size, Vector2 pos = default)
+	{
+		var rt = Rect(name, parent, x, y, x, y, size, pos);
+		var b = rt.gameObject.AddComponent<Button>();
+		b.targetGraphic = Panel(rt, Color.gray);
+		if (label != null) Label(rt, "Label", label);
+		return b;
+	}
+
+	static T StateButton<T>(T b, GameState state) where T : Component
+	{
+		b.gameObject.AddComponent<StateButton>().state = state;
+		return b;
+	}
+
+	static void StateView(GameObject view, params GameState[] states)
+	{
+		var v = view.transform.parent.gameObject.AddComponent<StateView>();
+		v.view = view;
+		v.states = states;
+	}
+
+	// ---- boot scene: the application object and the loading screen ---------------------------------
+	static void BuildBoot()
+	{
+		var app = Obj("ApplicationManager");
+		app.AddComponent<EpisodeInfo>().episodes = Content.Episodes();
+		app.AddComponent<ArcherAnalytics>();
+		var am = app.AddComponent<ApplicationManager>();
+		Set(am, "settingsName", Menu);
+		Set(am, "gameScenes", new List<string> { Game });
+		Obj("PushNotifications").AddComponent<PushNotifications>();
+
+		var canvas = UICanvas("LoadingCanvas", 100);
+		var loading = Rect("Loading", canvas, 0, 0, 1, 1);
+		Panel(loading, Color.black, false);
+		Label(loading, "LoadingTitle", "LOADING", 0, 0.5f, 1, 0.6f);
+		loading.gameObject.AddComponent<LoadingIndicator>();
+		var output = Rect("LoadingOutput", canvas, 0, 0, 1, 0.1f).gameObject.AddComponent<MainMenuLoadingOutput>();
+		output.consoleText = Label(output.transform, "LoadingConsole", "");
+		output.progressBar = Panel(Rect("LoadingProgress", output.transform, 0, 0, 1, 0.1f), Color.white, false);
+		output.progressBar.type = Image.Type.Filled;
+	}
+
+	// ---- game scene: cameras, stage, managers, in-game UI -------------------------------------------
+	static void BuildGame()
+	{
+		var touch = Obj("TouchManager").AddComponent<TouchManager>();
+		Obj("EventSystem").AddComponent<EventSystem>();
+		touch.layers.Add(Obj("UILayer").AddComponent<UILayer>());
+
+		// room camera rig: controller, pivot, "RoomCamera" with the fullscreen layer and gestures
+		var rig = Obj("RoomCameraRig");
+		var roomCam = Obj("RoomCamera", Obj("Pivot", rig.transform).transform, new Vector3(0, 0, -17));
+		roomCam.tag = "MainCamera";
+		var cam = roomCam.AddComponent<Camera>();
+		var roomLayer = roomCam.AddComponent<FullscreenLayer>();
+		roomLayer.Camera = cam;
+		touch.layers.Add(roomLayer);
+		var rc = rig.AddComponent<AdvancedRoomCameraController>();
+		rc.tapGesture = roomCam.AddComponent<TapGesture>();
+		rc.TwoFingerMoveGesture = roomCam.AddComponent<ScreenTransformGesture>();
+		rc.ManipulationGesture = roomCam.AddComponent<ScreenTransformGesture>();
+		rc.fullscreenLayer = roomLayer;
+
+		// AR camera: Vuforia's background plane, the video and AR cameras, its own fullscreen layer
+		var arCam = Obj("ARCamera");
+		var ar = arCam.AddComponent<ARCameraController>();
+		(ar.ARCamera = arCam.AddComponent<Camera>()).enabled = false;
+		(ar.VideoCamera = Obj("VideoCamera", arCam.transform).AddComponent<Camera>()).enabled = false;
+		ar.fullscreenLayer = arCam.AddComponent<FullscreenLayer>();
+		ar.fullscreenLayer.Camera = ar.ARCamera;
+		touch.layers.Add(ar.fullscreenLayer);
+		ar.backgroundObj = Obj("BackgroundPlane", arCam.transform, new Vector3(0, 0, 50));
+		ar.backgroundObj.AddComponent<Vuforia.BackgroundPlaneBehaviour>();
+		ar.backgroundObj.AddComponent<MeshRenderer>().enabled = false;
+		var arTap = arCam.AddComponent<TapGesture>();
+		Obj("TouchDisabler").AddComponent<TouchDisabler>();
+
+		// stage, rooms, content pool, background
+		Obj("Stage").AddComponent<StageManager>();
+		Obj("RoomManager").AddComponent<RoomManager>();
+		Obj("ContentPool").AddComponent<ContentPool>();
+		var bg = Obj("Background").AddComponent<BackgroundManager>();
+		bg.background = Obj("BG", bg.transform, new Vector3(0, 0, 10)).AddComponent<SpriteRenderer>();
+		bg.defaultBG = Sprite.Create("default_bg");
+		Obj("LibraryDefaults").AddComponent<LibraryDefaults>().defaultIcon = Sprite.Create("default_icon");
+		Obj("ARContentManager").AddComponent<ARContentManager>().tapGesture = arTap;
+		var tracker = Obj("GlobalTracker").AddComponent<GlobalTracker>();
+		tracker.permanentDatabases = new List<string>(Content.PermanentDatabases);
+		tracker.caseDatabases = Content.ARDatabases();
+
+		// audio
+		Obj("Music").AddComponent<MusicManager>();
+		Obj("SFX").AddComponent<AudioSource>().gameObject.AddComponent<SFXManager>();
+
+		BuildGameUI();
+	}
+
+	static void BuildGameUI()
+	{
+		var ui = UICanvas("UICanvas", 0);
+
+		// views shown by state: the room's buttons, the camera's, the achievements page
+		var hud = Rect("RoomHUD", ui, 0, 0, 1, 1).gameObject;
+		StateView(hud, GameState.Room);
+		StateButton(UIButton(hud.transform, "MenuButton", "MENU", 0, 1, new Vector2(200, 120), new Vector2(120, -80)), GameState.MainMenu);
+		StateButton(UIButton(hud.transform, "CameraButton", "CAMERA", 1, 1, new Vector2(200, 120), new Vector2(-120, -80)), GameState.AR);
+		var achButton = StateButton(UIButton(hud.transform, "AchievementsButton", "AWARDS", 1, 1, new Vector2(200, 120), new Vector2(-340, -80)), GameState.Achievements);
+		var arView = Rect("ARHUD", ui, 0, 0, 1, 1).gameObject;
+		StateView(arView, GameState.AR);
+		Label(arView.transform, "ARTitle", "POINT THE CAMERA AT A TARGET", 0, 0.9f, 1, 0.95f);
+		StateButton(UIButton(arView.transform, "RoomButton", "CASE FILE", 0, 1, new Vector2(200, 120), new Vector2(120, -80)), GameState.Room);
+		var achView = Rect("AchievementsView", ui, 0, 0, 1, 1).gameObject;
+		StateView(achView, GameState.Achievements);
+		Panel((RectTransform)achView.transform, Color.black);
+		Label(achView.transform, "AchievementsTitle", "ACHIEVEMENTS", 0, 0.9f, 1, 0.95f);
+		StateButton(UIButton(achView.transform, "RoomButton", "CASE FILE", 0, 1, new Vector2(200, 120), new Vector2(120, -80)), GameState.Room);
+
+		// the inventory drawer at the bottom, shown in Room
+		var dc = ui.gameObject.AddComponent<DrawerController>();
+		dc.canvas = ui;
+		dc.drawer = Rect("Drawer", ui, 0, 0, 1, 0, new Vector2(0, 288));
+		dc.drawer.pivot = new Vector2(0.5f, 0);
+		StateView(dc.drawer.gameObject, GameState.Room);
+		Panel(dc.drawer, Color.white);
+		var inv = Rect("Inventory", dc.drawer, 0, 0, 1, 1);
+		dc.inventoryMenu = inv.gameObject;
+		var menu = inv.gameObject.AddComponent<InventoryMenu>();
+		inv.gameObject.AddComponent<ScreenTransformGesture>();
+		menu.caseName = Label(inv, "CaseName", "", 0, 0.75f, 1, 1);
+		var view = Rect("Viewport", inv, 0, 0, 1, 0.75f);
+		menu.grid = Rect("Grid", view, 0, 0, 0, 1, new Vector2(1080, 0), new Vector2(540, 0)).gameObject;
+		menu.scrollView = inv.gameObject.AddComponent<ScrollRect>();
+		menu.scrollView.viewport = view;
+		menu.scrollView.content = (RectTransform)menu.grid.transform;
+		menu.inventorySlot = Prefab("InventorySlot", go => {
+			go.AddComponent<RectTransform>().sizeDelta = new Vector2(180, 180);
+			Panel((RectTransform)go.transform, Color.white);
+			go.AddComponent<TapGesture>();
+			go.AddComponent<InventorySlot>();
+			Panel(Rect("Item", go.transform, 0, 0, 1, 1), Color.white, false);
+			Panel(Rect("Highlight", go.transform, 0, 0, 1, 1), Color.yellow, false);
+		});
+		menu.dragThreshold = 0.2f;
+		menu.angleThreshold = 60;
+
+		// messages: the dialogue bubbles over the room
+		var msgs = Rect("Messages", ui, 0, 0, 1, 1);
+		Panel(msgs, Color.clear);
+		var mdm = msgs.gameObject.AddComponent<MessageDisplayManager>();
+		var popup = Prefab("MessagePopup", BuildPopup);
+		mdm.definitions = new[] {
+			new MessageDisplayManager.PopupDef { type = MessageType.Monologue, prefab = popup },
+			new MessageDisplayManager.PopupDef { type = MessageType.Dialogue, prefab = popup },
+			new MessageDisplayManager.PopupDef { type = MessageType.Debug, prefab = popup } };
+
+		var tips = Rect("Tooltips", ui, 0, 0, 1, 1).gameObject.AddComponent<ToolTip>();
+		tips.tooltipItems = new List<TooltipItem>();
+		tips.highlight = Rect("TooltipHighlight", ui, 0, 0, 0, 0).gameObject;
+
+		var pops = Rect("ItemPopups", ui, 0, 0, 1, 1).gameObject.AddComponent<ItemPopupEffectManager>();
+		pops.zeldaEffectPrefab = Prefab("GotItem", go => {
+			go.AddComponent<RectTransform>();
+			var anim = go.AddComponent<GetItemAnimation>();
+			anim.icon = Panel(Rect("Icon", go.transform, 0.5f, 0.5f, 0.5f, 0.5f, new Vector2(300, 300)), Color.white, false);
+		});
+		pops.invIcon = dc.drawer.gameObject.AddComponent<InventoryIcon>();
+		pops.achIcon = achButton.gameObject.AddComponent<InventoryIcon>();
+
+		// back and help buttons (Image + Button, wired as a scene would)
+		var back = UIButton(ui, "BackButton", null, 0, 0, new Vector2(160, 120), new Vector2(100, 360));
+		back.onClick.AddPersistentListener(back.gameObject.AddComponent<BackButton>(), "Hit");
+		back.gameObject.AddComponent<AndroidBackButton>();
+		var help = UIButton(arView.transform, "HelpButton", null, 1, 0, new Vector2(120, 120), new Vector2(-100, 100));
+		help.onClick.AddPersistentListener(help.gameObject.AddComponent<HelpButton>(), "Hit");
+
+		// alerts and the fader on top
+		var alerts = UICanvas("AlertCanvas", 10).gameObject.AddComponent<AlertManager>();
+		alerts.alerts = Content.Alerts();
+		var fader = UICanvas("FaderCanvas", 20).gameObject.AddComponent<Fader>();
+		fader.image = Panel(Rect("Black", fader.transform, 0, 0, 1, 1), Color.black);
+	}
+
+	// A message bubble: NotificationBox on the root, the animated text in "Bubble", the speaker's icon in "Image".
+	static void BuildPopup(GameObject go)
+	{
+		var rt = go.AddComponent<RectTransform>();
+		rt.sizeDelta = new Vector2(900, 200);
+		go.AddComponent<NotificationBox>();
+		var bubble = Rect("Bubble", go.transform, 0, 0, 1, 1);
+		Panel(bubble, Color.white, false);
+		bubble.gameObject.AddComponent<CanvasGroup>();
+		var b = bubble.gameObject.AddComponent<AnimatedDialogueBubble>();
+		b.txt = Label(bubble, "MessageText", "");
+		b.textRect = (RectTransform)b.txt.transform;
+		b.testText = Label(bubble, "MeasureText", "");
+		Panel(Rect("Image", go.transform, 0, 1, 0, 1, new Vector2(120, 120)), Color.white, false);
+	}
+
+	// ---- main menu: episode selection, case file / camera / awards, audio settings, legal -----------
+	static void BuildMenu()
+	{
+		var canvas = UICanvas("MenuCanvas", 5);
+		Panel(canvas, Color.black);
+		Label(canvas, "MenuTitle", "MAIN MENU", 0, 0.9f, 1, 0.95f);
+
+		var sel = Rect("EpisodeSelection", canvas, 0, 0.35f, 1, 0.85f);
+		var cards = Rect("Cards", sel, 0.5f, 0.5f, 0.5f, 0.5f, new Vector2(0, 0));
+		var nes = sel.gameObject.AddComponent<NewEpisodeSelection>();
+		nes.cardContainer = cards;
+		nes.animationDuration = 0.5f;
+		nes.scrollDist = 900;
+		nes.prevButton = UIButton(sel, "PrevButton", "<", 0, 0.5f, new Vector2(100, 200), new Vector2(60, 0));
+		nes.prevButton.onClick.AddPersistentListener(nes, "PrevCase");
+		nes.nextButton = UIButton(sel, "NextButton", ">", 1, 0.5f, new Vector2(100, 200), new Vector2(-60, 0));
+		nes.nextButton.onClick.AddPersistentListener(nes, "NextCase");
+		nes.archerCardPrefab = Prefab("ArchersOfficeCard", go => {
+			var card = CardBase(go).AddComponent<ArchersOfficeCard>();
+			Label(go.transform, "CardTitle", "ARCHER'S OFFICE", 0, 0.8f, 1, 0.95f);
+			card.openButton = UIButton(go.transform, "OpenButton", "OPEN", 0.5f, 0.3f, new Vector2(500, 140));
+			card.restartTutorialButton = UIButton(go.transform, "RestartTutorialButton", "RESTART TUTORIAL", 0.5f, 0.1f, new Vector2(500, 100));
+		});
+		nes.cardPrefab = Prefab("EpisodeCard", go => {
+			var card = CardBase(go).AddComponent<EpisodeSelectionCard>();
+			card.epNumber = Label(go.transform, "EpisodeNumber", "", 0, 0.85f, 1, 0.95f);
+			card.epName = Label(go.transform, "EpisodeName", "", 0, 0.7f, 1, 0.85f);
+			card.epDescription = Label(go.transform, "EpisodeDescription", "", 0, 0.45f, 1, 0.7f);
+			card.openButton = UIButton(go.transform, "OpenButton", "OPEN", 0.5f, 0.3f, new Vector2(500, 140));
+		});
+
+		StateButton(UIButton(canvas, "RoomButton", "CASE FILE", 0.2f, 0.25f, new Vector2(300, 140)), GameState.Room);
+		StateButton(UIButton(canvas, "CameraButton", "CAMERA", 0.5f, 0.25f, new Vector2(300, 140)), GameState.AR);
+		StateButton(UIButton(canvas, "AchievementsButton", "AWARDS", 0.8f, 0.25f, new Vector2(300, 140)), GameState.Achievements);
+
+		var audio = Rect("AudioSettings", canvas, 0, 0.1f, 1, 0.2f);
+		Label(audio, "MusicLabel", "MUSIC", 0, 0.5f, 0.3f, 1);
+		Label(audio, "SoundLabel", "SOUND", 0, 0, 0.3f, 0.5f);
+		var settings = audio.gameObject.AddComponent<AudioSettingsListener>();
+		Set(settings, "musicVolSlider", UISlider(audio, "MusicSlider", 0.5f));
+		Set(settings, "sfxVolSlider", UISlider(audio, "SoundSlider", 0));
+
+		var legal = Rect("Legal", canvas, 0, 0, 1, 0.1f);
+		legal.gameObject.AddComponent<LegalContainerController>();
+		var web = Rect("PrivacyPage", legal, 0, 0, 1, 1).gameObject.AddComponent<Webview>();
+		web.url = "https://www.example.com/privacy";
+		UIButton(legal, "PrivacyButton", "PRIVACY POLICY", 0.3f, 0.5f, new Vector2(400, 100)).onClick.AddPersistentListener(web, "Display");
+		Label(legal, "Version", "", 0.6f, 0, 1, 1).gameObject.AddComponent<DisplayVersion>().buildNumber = "1";
+	}
+
+	static GameObject CardBase(GameObject go)
+	{
+		var rt = go.AddComponent<RectTransform>();
+		rt.sizeDelta = new Vector2(800, 900);
+		Panel(rt, Color.white, false);
+		return go;
+	}
+
+	static Slider UISlider(Transform parent, string name, float y)
+	{
+		var rt = Rect(name, parent, 0.35f, y, 0.95f, y + 0.5f);
+		Panel(rt, Color.gray);
+		return rt.gameObject.AddComponent<Slider>();
+	}
+
+	public static GameObject Prefab(string name, Action<GameObject> build) => Engine.CreatePrefab(name, build);
+
+	// An inspector value of a private [SerializeField].
+	public static void Set(object target, string field, object value)
+	{
+		var f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
+		f.SetValue(target, value);
+	}
+}
