@@ -171,9 +171,18 @@ namespace UnityEngine
 		{
 			foreach (var f in Fields(src.GetType()))
 			{
-				var v = Copy(f.GetValue(src), map, depth);
+				var v = f.GetValue(src) ?? Empty(f.FieldType);   // Unity's serializer leaves no array, list or serializable class null
+				v = Copy(v, map, depth);
 				if (v != Skip) f.SetValue(dst, v);
 			}
+		}
+
+		static object Empty(Type t)
+		{
+			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (Object.IsList(t) || (t.IsClass && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+				&& t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null)) return Activator.CreateInstance(t);
+			return null;
 		}
 
 		internal static object Copy(object v, Dictionary<Object, Object> map, int depth)
