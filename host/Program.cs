@@ -22,6 +22,8 @@ static class Program
 		{
 			if (args[i] == "--data") data = args[i + 1];
 			if (args[i] == "--assets") assets = args[i + 1];
+			if (args[i] == "--focus")   // the camera's focus modes, e.g. TRIGGERAUTO,NORMAL (default: all)
+				Vuforia.VuforiaDevice.SupportedFocusModes = new HashSet<Vuforia.CameraDevice.FocusMode>(args[i + 1].Split(',').Select(m => Enum.Parse<Vuforia.CameraDevice.FocusMode>("FOCUS_MODE_" + m)));
 		}
 		Engine.PersistentDataPath = Path.GetFullPath(data);
 		Directory.CreateDirectory(Engine.PersistentDataPath);
@@ -43,6 +45,8 @@ static class Program
 					case "screen": Screen(); break;
 					case "tap": Drag(Point(w[1]), Point(w[1]), 0); break;
 					case "drag": Drag(Point(w[1]), Point(w[2]), 10); break;
+					case "pinch": Pinch(Point(w[1]), float.Parse(w[2], CultureInfo.InvariantCulture)); break;
+					case "look": Look(w[1]); break;
 					case "back": Engine.PressKey(KeyCode.Escape); Frame(); break;
 					case "see": Console.WriteLine(Vuforia.VuforiaDevice.See(w[1]) ? "seen " + w[1] : "not tracked: " + w[1]); Frame(); break;
 					case "lose": Vuforia.VuforiaDevice.Lose(w[1]); Frame(); break;
@@ -64,8 +68,11 @@ static class Program
 		foreach (var src in UnityEngine.Object.FindObjectsOfType<AudioSource>())
 			if (src.GetComponent<MusicManager>() == null)
 				foreach (var clip in src.PlayingClips())
-					if (!heard.Contains(clip.name)) heard.Add(clip.name);
+					if (!heard.Contains(clip.name + Vol(src))) heard.Add(clip.name + Vol(src));
 	}
+
+	// How loud a source plays (music lines and sound lines end with it).
+	static string Vol(AudioSource s) => " volume " + s.volume.ToString("0.##", CultureInfo.InvariantCulture);
 
 	static void Run(float seconds)
 	{
@@ -91,6 +98,41 @@ static class Program
 		}
 		Engine.SetPointer(to, false);
 		Frame();
+	}
+
+	// Two fingers on `at`, 300 px apart: one stays, the other moves until they are `factor` times as far apart.
+	static void Pinch(Vector2 at, float factor)
+	{
+		var held = at - new Vector2(150, 0);
+		TouchScript.TouchManager.HeldPointer = held;
+		Drag(at + new Vector2(150, 0), held + new Vector2(300 * factor, 0), 10);
+		TouchScript.TouchManager.HeldPointer = null;
+	}
+
+	// What a player notices of one object the screen does not list: where it is, its size, fade and outline.
+	static void Look(string path)
+	{
+		string[] parts = path.Split('/');
+		foreach (var t in All(true))
+		{
+			var p = t;
+			int i = parts.Length - 1;
+			for (; i >= 0 && p != null && Name(p) == parts[i]; i--) p = p.parent;
+			if (i >= 0) continue;
+			string s = "look " + PathOf(t) + ": at " + t.position + " scale " + t.localScale;
+			var r = t.GetComponent<SpriteRenderer>();
+			var b = new MaterialPropertyBlock();
+			if (r != null) r.GetPropertyBlock(b);
+			if (r != null) s += " alpha " + r.color.a.ToString("0.##", CultureInfo.InvariantCulture) + (b.GetFloat("_Outline") > 0 ? " outline " + b.GetColor("_OutlineColor") : "");
+			if (t.GetComponent<Graphic>() is Graphic g)   // UI: its alpha, a pie's fill, a bar's anchors
+				s += " alpha " + g.color.a.ToString("0.##", CultureInfo.InvariantCulture) + (g is Image im && im.type == Image.Type.Filled ? " fill " + im.fillAmount.ToString("0.##", CultureInfo.InvariantCulture) : "")
+					+ " anchors " + ((RectTransform)t).anchorMin + "-" + ((RectTransform)t).anchorMax;
+			var cam = t.GetComponent<Camera>();
+			if (cam != null) s += cam.orthographic ? " orthographic" : " perspective";
+			Console.WriteLine(s);
+			return;
+		}
+		Console.WriteLine("look " + path + ": not shown");
 	}
 
 	// Live objects, depth first in load order.
@@ -151,9 +193,14 @@ static class Program
 		var rooms = RoomManager.Instance;
 		Console.WriteLine("room " + (rooms != null && !string.IsNullOrEmpty(rooms.currentRoom) ? rooms.currentRoom : "-"));
 		if (Fader.Instance != null && Fader.Instance.state != Fader.FadeState.Clear) Console.WriteLine("fade " + Fader.Instance.state);
+		var device = Vuforia.CameraDevice.Instance;
+		if (device.IsActive()) Console.WriteLine("camera on, focus " + device.CurrentFocusMode + ", autofocus runs " + device.Autofocuses);
 		if (StageManager.Instance != null)
 			foreach (var r in StageManager.Instance.stage.GetComponentsInChildren<SpriteRenderer>())
 				if (r.enabled) Console.WriteLine("thing " + r.name);
+		if (StageManager.Instance != null)   // Spine characters: the animation on each track (body, mouth)
+			foreach (var sk in StageManager.Instance.stage.GetComponentsInChildren<Spine.Unity.SkeletonAnimation>())
+				Console.WriteLine("anim " + sk.name + ": " + string.Join(" + ", Enumerable.Range(0, 3).Select(i => sk.state?.GetCurrent(i)?.animation?.name).Where(n => n != null && n != "<empty>")));
 		foreach (var t in All(true))
 		{
 			if (t.GetComponent<AlertItem>() != null) Console.WriteLine("alert " + Name(t));
@@ -164,16 +211,18 @@ static class Program
 			string s = string.Join(" / ", text.plainText.Split('\n').Select(x => x.Trim()).Where(x => x.Length > 0));
 			if (s.Length > 0) Console.WriteLine("text " + PathOf(t) + ": " + s);
 		}
+		foreach (var label in GUI.Labels) Console.WriteLine("gui " + label.text);
 		foreach (var web in UnityEngine.Object.FindObjectsOfType<WebViewObject>())
 			if (web.Visible) Console.WriteLine("web " + web.Url);
 		if (MusicManager.Instance != null)
 			foreach (var src in MusicManager.Instance.GetComponents<AudioSource>())
-				foreach (var clip in src.PlayingClips()) Console.WriteLine("music " + clip.name);
+				foreach (var clip in src.PlayingClips()) Console.WriteLine("music " + clip.name + Vol(src));
 		foreach (var s in heard) Console.WriteLine("sound " + s);
 		heard.Clear();
 		foreach (var n in UTNotifications.Manager.Notifications) Console.WriteLine("notification " + n);
 		foreach (var e in Engine.AnalyticsEvents) Console.WriteLine("analytics " + e);
 		foreach (var u in Engine.OpenedUrls) Console.WriteLine("url " + u);
+		foreach (var c in Engine.AndroidCalls.Distinct()) Console.WriteLine("android " + c);
 		Console.WriteLine("=== end");
 	}
 

@@ -147,6 +147,7 @@ static class Scenes
 		(ar.VideoCamera = Obj("VideoCamera", arCam.transform).AddComponent<Camera>()).enabled = false;
 		ar.fullscreenLayer = arCam.AddComponent<FullscreenLayer>();
 		ar.fullscreenLayer.Camera = ar.ARCamera;
+		ar.fullscreenLayer.enabled = false;   // off with the AR camera until AR turns both on (else it takes touches meant for layers behind the room's)
 		touch.layers.Add(ar.fullscreenLayer);
 		ar.backgroundObj = Obj("BackgroundPlane", arCam.transform, new Vector3(0, 0, 50));
 		ar.backgroundObj.AddComponent<Vuforia.BackgroundPlaneBehaviour>();
@@ -166,6 +167,7 @@ static class Scenes
 		var tracker = Obj("GlobalTracker").AddComponent<GlobalTracker>();
 		tracker.permanentDatabases = new List<string>(Content.PermanentDatabases);
 		tracker.caseDatabases = Content.ARDatabases();
+		Obj("TouchFocus").AddComponent<TouchFocus>();   // stays only on a device with trigger (tap) focus
 
 		// audio
 		Obj("Music").AddComponent<MusicManager>();
@@ -193,6 +195,7 @@ static class Scenes
 		Panel((RectTransform)achView.transform, Color.black);
 		Label(achView.transform, "AchievementsTitle", "ACHIEVEMENTS", 0, 0.9f, 1, 0.95f);
 		StateButton(UIButton(achView.transform, "RoomButton", "CASE FILE", 0, 1, new Vector2(200, 120), new Vector2(120, -80)), GameState.Room);
+		AchievementsPage(ui, achButton.gameObject);
 
 		// the inventory drawer at the bottom, shown in Room
 		var dc = ui.gameObject.AddComponent<DrawerController>();
@@ -208,6 +211,7 @@ static class Scenes
 		menu.caseName = Label(inv, "CaseName", "", 0, 0.75f, 1, 1);
 		var view = Rect("Viewport", inv, 0, 0, 1, 0.75f);
 		menu.grid = Rect("Grid", view, 0, 0, 0, 1, new Vector2(1080, 0), new Vector2(540, 0)).gameObject;
+		menu.grid.AddComponent<HorizontalLayoutGroup>().spacing = 20;   // slots in a row, as the grid's layout group does
 		menu.scrollView = inv.gameObject.AddComponent<ScrollRect>();
 		menu.scrollView.viewport = view;
 		menu.scrollView.content = (RectTransform)menu.grid.transform;
@@ -217,7 +221,7 @@ static class Scenes
 			go.AddComponent<TapGesture>();
 			go.AddComponent<InventorySlot>();
 			Panel(Rect("Item", go.transform, 0, 0, 1, 1), Color.white, false);
-			Panel(Rect("Highlight", go.transform, 0, 0, 1, 1), Color.yellow, false);
+			Panel(Rect("Highlight", go.transform, 0, 0, 1, 1), Color.yellow, false).sprite = Sprite.Create("slot_highlight");
 		});
 		menu.dragThreshold = 0.2f;
 		menu.angleThreshold = 60;
@@ -233,8 +237,22 @@ static class Scenes
 			new MessageDisplayManager.PopupDef { type = MessageType.Debug, prefab = popup } };
 
 		var tips = Rect("Tooltips", ui, 0, 0, 1, 1).gameObject.AddComponent<ToolTip>();
-		tips.tooltipItems = new List<TooltipItem>();
-		tips.highlight = Rect("TooltipHighlight", ui, 0, 0, 0, 0).gameObject;
+		tips.tooltipItems = new List<TooltipItem> {   // tutorial tips: over a slot (gone when it is dragged), over a room object
+			new TooltipItem { name = "tip_photo", inventoryItem = "photo", message = "Drag the photo onto the lamp.", highlight = true, clearOnInteraction = true },
+			new TooltipItem { name = "tip_client", sceneItem = "client", message = "Tap her again." },
+			new TooltipItem { name = "tip_gate", sceneItem = "gate", message = "The gate will open now." } };   // the gate puzzle's (issue 10)
+		tips.highlight = Prefab("TooltipHighlight", go => {
+			go.AddComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
+			Panel((RectTransform)go.transform, Color.yellow, false).sprite = Sprite.Create("tooltip_ring"); });
+		Set(tips, "fadeInDuration", 0.2f);
+		tips.popup = Prefab("TooltipPopup", go => {
+			go.AddComponent<RectTransform>().sizeDelta = new Vector2(500, 120);
+			go.AddComponent<CanvasGroup>();
+			go.AddComponent<TooltipBehavior>();
+			var wrap = Rect("Wrapper", go.transform, 0, 0, 1, 1);
+			Panel(wrap, Color.white, false).sprite = Sprite.Create("tooltip_bubble");
+			Label(wrap, "Text", "");
+		});
 
 		var pops = Rect("ItemPopups", ui, 0, 0, 1, 1).gameObject.AddComponent<ItemPopupEffectManager>();
 		pops.zeldaEffectPrefab = Prefab("GotItem", go => {
@@ -249,14 +267,61 @@ static class Scenes
 		var back = UIButton(ui, "BackButton", null, 0, 0, new Vector2(160, 120), new Vector2(100, 360));
 		back.onClick.AddPersistentListener(back.gameObject.AddComponent<BackButton>(), "Hit");
 		back.gameObject.AddComponent<AndroidBackButton>();
-		var help = UIButton(arView.transform, "HelpButton", null, 1, 0, new Vector2(120, 120), new Vector2(-100, 100));
+		var help = UIButton(ui, "HelpButton", null, 1, 0, new Vector2(120, 120), new Vector2(-100, 360));   // room (the guide) and AR help
 		help.onClick.AddPersistentListener(help.gameObject.AddComponent<HelpButton>(), "Hit");
+		// the sweepstakes button: its child(0) image shows only inside the promotion window (ended 2017-06-01)
+		var sweeps = Rect("SweepstakesButton", ui, 0, 1, 0, 1, new Vector2(160, 160), new Vector2(120, -240)).gameObject;
+		var sweepsIcon = Panel(Rect("Icon", sweeps.transform, 0, 0, 1, 1), Color.white);
+		sweepsIcon.sprite = Sprite.Create("sweepstakes");
+		sweeps.AddComponent<Button>().targetGraphic = sweepsIcon;
+		sweeps.AddComponent<Animator>();
+		var sweepsButton = sweeps.AddComponent<SweepstakesButton>();
+		Set(sweepsButton, "enabledButton", sweepsIcon.sprite);
+		Set(sweepsButton, "disabledButton", Sprite.Create("sweepstakes_off"));
+		sweeps.GetComponent<Button>().onClick.AddPersistentListener(sweepsButton, "ButtonPressed");
 
 		// alerts and the fader on top
 		var alerts = UICanvas("AlertCanvas", 10).gameObject.AddComponent<AlertManager>();
 		alerts.alerts = Content.Alerts();
 		var fader = UICanvas("FaderCanvas", 20).gameObject.AddComponent<Fader>();
 		fader.image = Panel(Rect("Black", fader.transform, 0, 0, 1, 1), Color.black);
+		Pages.Game(ui);
+		BuildBook();
+	}
+
+	// The achievements page (issue 9), over the achievements view: it stays active all game (the listener counts and the
+	// menu and badge follow unlocks and the reset in every state), only its overview and scroll view show in Achievements.
+	// AchievementListener first (it hears the menu's first onInitialized), AchievementsMenu, one listing per achievement;
+	// AchievementsBadge + BadgeBehavior here too, their badge on the AWARDS button (that button hides outside Room).
+	static void AchievementsPage(Transform parent, GameObject awards)
+	{
+		var page = Rect("AchievementsPage", parent, 0, 0, 1, 0.88f).gameObject;
+		page.AddComponent<AchievementListener>();
+		var menu = page.AddComponent<AchievementsMenu>();
+		var overview = Rect("Overview", page.transform, 0, 0.9f, 1, 1);
+		StateView(overview.gameObject, GameState.Achievements);
+		var bar = Rect("ProgressBar", overview, 0.1f, 0, 0.9f, 0.3f);
+		Panel(bar, Color.gray, false);
+		Panel(Rect("Foreground", bar, 0, 0, 0, 1), Color.green, false);
+		Label(overview, "AchievementsUnlockedText", "", 0, 0.4f, 1, 1);
+		var scroll = Rect("Achievement Scroll View", page.transform, 0, 0, 1, 0.9f);
+		StateView(scroll.gameObject, GameState.Achievements);
+		Rect("Content", Rect("Viewport", scroll, 0, 0, 1, 1), 0, 0, 1, 1);
+		menu.achievementListingPrefab = Prefab("AchievementListing", go => {
+			go.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 180);
+			var h = go.AddComponent<AchievementListingHelper>();
+			Set(h, "badgeImageComp", Panel(Rect("Badge", go.transform, 0, 0.5f, 0, 0.5f, new Vector2(160, 160), new Vector2(90, 0)), Color.white, false));
+			var pie = Panel(Rect("Pie", go.transform, 1, 0.5f, 1, 0.5f, new Vector2(120, 120), new Vector2(-70, 0)), Color.white, false);
+			pie.type = Image.Type.Filled;
+			Set(h, "pieChart", pie.gameObject);
+			Set(h, "titleTextComp", Label(go.transform, "Title", "", 0.2f, 0.5f, 0.85f, 1));
+			Set(h, "subtitleTextComp", Label(go.transform, "Subtitle", "", 0.2f, 0, 0.85f, 0.5f));
+		});
+		var badge = Panel(Rect("Badge", awards.transform, 1, 1, 1, 1, new Vector2(50, 50)), Color.red, false);
+		badge.sprite = Sprite.Create("badge_new");
+		badge.gameObject.SetActive(false);
+		page.AddComponent<BadgeBehavior>().badge = badge.gameObject;
+		page.AddComponent<AchievementsBadge>();
 	}
 
 	// A message bubble: NotificationBox on the root, the animated text in "Bubble", the speaker's icon in "Image".
@@ -264,6 +329,7 @@ static class Scenes
 	{
 		var rt = go.AddComponent<RectTransform>();
 		rt.sizeDelta = new Vector2(900, 200);
+		rt.pivot = new Vector2(0, 0.5f);   // placed by its left edge (MessageDisplayManager puts it at the left margin)
 		go.AddComponent<NotificationBox>();
 		var bubble = Rect("Bubble", go.transform, 0, 0, 1, 1);
 		Panel(bubble, Color.white, false);
@@ -309,6 +375,7 @@ static class Scenes
 		StateButton(UIButton(canvas, "RoomButton", "CASE FILE", 0.2f, 0.25f, new Vector2(300, 140)), GameState.Room);
 		StateButton(UIButton(canvas, "CameraButton", "CAMERA", 0.5f, 0.25f, new Vector2(300, 140)), GameState.AR);
 		StateButton(UIButton(canvas, "AchievementsButton", "AWARDS", 0.8f, 0.25f, new Vector2(300, 140)), GameState.Achievements);
+		UIButton(canvas, "ResetButton", "RESET GAME", 0.85f, 0.97f, new Vector2(250, 70)).onClick.AddPersistentListener(canvas.gameObject.AddComponent<SELVARIA.Debugging.DebugButtons>(), "ResetGame");
 
 		var audio = Rect("AudioSettings", canvas, 0, 0.1f, 1, 0.2f);
 		Label(audio, "MusicLabel", "MUSIC", 0, 0.5f, 0.3f, 1);
@@ -323,6 +390,7 @@ static class Scenes
 		web.url = "https://www.example.com/privacy";
 		UIButton(legal, "PrivacyButton", "PRIVACY POLICY", 0.3f, 0.5f, new Vector2(400, 100)).onClick.AddPersistentListener(web, "Display");
 		Label(legal, "Version", "", 0.6f, 0, 1, 1).gameObject.AddComponent<DisplayVersion>().buildNumber = "1";
+		Pages.Menu(canvas, legal);
 	}
 
 	static GameObject CardBase(GameObject go)
@@ -338,6 +406,30 @@ static class Scenes
 		var rt = Rect(name, parent, 0.35f, y, 0.95f, y + 0.5f);
 		Panel(rt, Color.gray);
 		return rt.gameObject.AddComponent<Slider>();
+	}
+
+	// The book viewer (issue 10): a launcher whose first child is the viewer, on a canvas over the fader (the
+	// viewer keeps the screen black behind it); the page in a scroll view that pinches to zoom, next and prev.
+	static void BuildBook()
+	{
+		var launcher = Rect("BookLauncher", UICanvas("BookCanvas", 30), 0, 0, 1, 1);
+		launcher.gameObject.AddComponent<BookViewerLauncher>();
+		var viewer = Rect("BookViewer", launcher, 0, 0, 1, 1);
+		viewer.gameObject.SetActive(false);
+		Panel(viewer, Color.black);
+		var book = viewer.gameObject.AddComponent<BookViewer>();
+		var page = Rect("Page", Rect("PageView", viewer, 0, 0.15f, 1, 0.9f), 0, 0, 1, 1);
+		page.gameObject.AddComponent<RawImage>();
+		book.scrollRect = viewer.gameObject.AddComponent<ScrollRect>();
+		book.scrollRect.viewport = (RectTransform)page.parent;
+		book.scrollRect.content = page;
+		(book.h_NextPageObj = UIButton(viewer, "NextPage", "NEXT", 0.8f, 0.07f, new Vector2(300, 120)).gameObject).GetComponent<Button>().onClick.AddPersistentListener(book, "NextPage");
+		(book.h_PrevPageObj = UIButton(viewer, "PrevPage", "PREV", 0.2f, 0.07f, new Vector2(300, 120)).gameObject).GetComponent<Button>().onClick.AddPersistentListener(book, "PrevPage");
+		var zoom = viewer.gameObject.AddComponent<PinchZoomUI>();
+		zoom.scrollRect = book.scrollRect;
+		zoom.target = page.gameObject;
+		zoom.gest = viewer.gameObject.AddComponent<ScreenTransformGesture>();
+		zoom.maxZoom = 2;
 	}
 
 	public static GameObject Prefab(string name, Action<GameObject> build) => Engine.CreatePrefab(name, build);

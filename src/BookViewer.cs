@@ -36,6 +36,7 @@ public class BookViewer : MonoBehaviour
 		SELVARIA.UI.Fader.Instance.BlackScreenLock.Acquire(this);
 
 		img = GetComponentInChildren<RawImage>();
+		currentPage = 0;
 	}
 
     private void DisableOnChangeRoom(string roomName)

@@ -27,7 +27,6 @@ public class ConditionalMessage : MonoBehaviour, SELVARIA.Toolkit.IResetable
 		MessageDef m;
 		if (item == null)
 		{
-			// The fallback message is selected but not invoked.
 			m = messages[0];
 		}
 		else
@@ -40,8 +39,8 @@ public class ConditionalMessage : MonoBehaviour, SELVARIA.Toolkit.IResetable
 			}
 			m = messages[item.state + 1];
 			Logger.Log(string.Format("Invoking message for {0} state {1}: {2}", itemName, item.state, m.id));
-			MessageManager.InvokeMessage(m.id);
 		}
+		MessageManager.InvokeMessage(m.id);
 	}
 	#endregion
 }

@@ -124,11 +124,16 @@ public class GatePuzzle : MonoBehaviour, IEventHandler, SELVARIA.Toolkit.IReseta
 
 	public void OnDeactivated()
 	{
-		// Leaving mid-advance still applies the gate's item grants so saved state stays
-		// consistent.
+		// Leaving mid-advance still advances a held room item and applies the gate's item grants
+		// so saved state stays consistent.
 		if (puzzleState == PuzzleState.Advancing)
 		{
 			// We're navigating away before the gate transaction was complete, so we need to execute the gate actions
+			PlayerManager.onItemChanged -= CheckOnItemChanged;
+			if (waitingForMessages)
+			{
+				roomItem.AdvanceState();
+			}
 			InvokeAdvanceActions(active:false);
 		}
 		PlayerManager.onItemChanged -= CheckOnItemChanged;

@@ -254,12 +254,13 @@ public class NewEpisodeSelection : MonoBehaviour {
 				PlayerManager.SetStartedCase(curCase, true);
 			}
 			
-			// Case 0 maps to the archer_nexus room. Outside the Room state it is stored as the
-			// last item for the state change to use.
+			// Case 0 maps to the archer_nexus room. Outside the Room state the case is set and the
+			// room stored as the last item for the state change to use.
 			if (curCase == 0) {
 				if (GameManager.state == GameState.Room) {
 					RoomManager.Instance.showRoom("archer_nexus");
 				} else {
+					PlayerManager.SetCase(curCase, false);
 					PlayerManager.SetLastItem("archer_nexus");
 					GameManager.changeState(GameState.Room, false);
 				}

@@ -39,7 +39,7 @@ public class PinchZoomUI : MonoBehaviour {
 	void twoFingerTransformHandler(object sender, EventArgs e)
 	{
 				// Calculate new scale and prevent it from getting bigger than max zoom amount
-		float newScale = Mathf.Clamp(target.transform.localScale.x + (gest.DeltaScale - 1), 1.0f, 3.0f);
+		float newScale = Mathf.Clamp(target.transform.localScale.x + (gest.DeltaScale - 1), 1.0f, maxZoom);
 
 		target.transform.localScale = Vector3.one * newScale;
 

@@ -17,8 +17,8 @@ public class TapLaunchBookViewer : MonoBehaviour, IEventHandler
         if (e.type == "Tapped")
         {
             StartCoroutine(FadeToBook());
-            // Returning true marks the tap as handled so it is not passed on.
-            return true;
+            // Handled and stopped, so the tap is not passed on to the default tap message.
+            return new EventResponse(true, true);
         }
 
         return false;

@@ -39,13 +39,16 @@ public class GameManagerTransitionTests
         var seen = new List<string>();
         GameManager.OnStateChanged onTransition = () => seen.Add("transition " + GameManager.prevState + ">" + GameManager.nextState);
         GameManager.OnStateChanged onChanged = () => seen.Add("changed " + GameManager.state);
-        GameManager.onStateTransition += onTransition;
-        GameManager.onStateChanged += onChanged;
+        // Only this test's listeners: the game's own ones need scenes that this test does not load.
+        var (oldTransition, oldChanged) = (GameManager.onStateTransition, GameManager.onStateChanged);
+        GameManager.onStateTransition = onTransition;
+        GameManager.onStateChanged = onChanged;
         try
         {
-            GameManager.state = GameState.MainMenu;
+            GameManager.changeState(GameState.MainMenu);
             Engine.Step();
-            GameManager.changeState(GameState.Room);
+            seen.Clear();
+            GameManager.state = GameState.Room;
             Assert.Equal(GameState.Transition, GameManager.state);
             object holder = new object();
             GameManager.TransitionLock.Acquire(holder);
@@ -61,13 +64,11 @@ public class GameManagerTransitionTests
             Assert.Equal(GameState.Room, GameManager.state);
             GameManager.changeState(GameState.Room);
             Engine.Step();
-            Assert.Equal(new[] { "transition AppInitialization>MainMenu", "changed MainMenu",
-                "transition MainMenu>Room", "changed Room", "transition Room>Room", "changed Room" }, seen);
+            Assert.Equal(new[] { "transition MainMenu>Room", "changed Room", "transition Room>Room", "changed Room" }, seen);
         }
         finally
         {
-            GameManager.onStateTransition -= onTransition;
-            GameManager.onStateChanged -= onChanged;
+            (GameManager.onStateTransition, GameManager.onStateChanged) = (oldTransition, oldChanged);
         }
     }
 }

@@ -7,9 +7,12 @@ public sealed class HostRun
 {
     public readonly string Data = Path.Combine(Path.GetTempPath(), "host-test-" + Guid.NewGuid().ToString("N"));
 
+    public string Assets;   // another StreamingAssets folder (--assets) when set
+    public string Focus;    // the camera's focus modes (--focus, e.g. "TRIGGERAUTO,NORMAL") when set
+
     public string Run(params string[] commands)
     {
-        var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" --data \"{Data}\"")
+        var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" --data \"{Data}\"" + (Assets != null ? $" --assets \"{Assets}\"" : "") + (Focus != null ? " --focus " + Focus : ""))
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
             WorkingDirectory = AppContext.BaseDirectory,

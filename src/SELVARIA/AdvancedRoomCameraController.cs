@@ -513,12 +513,12 @@ namespace SELVARIA
             // A pinch scale of 1 means no change; with ZoomSpeed 1 a scale of 1.2 adds 0.2, and
             // zoom stays within 0 to 1.
             zoom = Mathf.Clamp(zoom + (ManipulationGesture.DeltaScale - 1) * config.ZoomSpeed, 0, 1);
-            // Zoom is measured from config.origin even when defaultOrigin is set, so with a
-            // differing config origin the first pinch can jump the camera.
+            // Zoom is measured from the origin ApplyConfig placed the camera at.
+            Vector3 origin = config.defaultOrigin ? defaultConfig.origin : config.origin;
             cam.localPosition = new Vector3(cam.localPosition.x,
                                             cam.localPosition.y,
-                                            Mathf.Lerp(config.origin.z,
-                                                       config.origin.z + config.maxZoom,
+                                            Mathf.Lerp(origin.z,
+                                                       origin.z + config.maxZoom,
                                                        EaseIn(zoom)));
         }
 

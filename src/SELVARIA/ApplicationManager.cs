@@ -740,6 +740,7 @@ namespace SELVARIA
                 currentEp = _episodeInfo.GetEpisode(0);
                 yield return StartCoroutine(LoadBundle(currentEp.roomBundle));
             }
+            caseToLoad = currentEp.epNumber;
 
             // Set before the event fires, so handlers already see the game as activated.
             _gameIsActivated = true;

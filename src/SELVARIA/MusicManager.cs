@@ -466,6 +466,7 @@ namespace SELVARIA
 		// Interface Methods
 		public void SetVolume(float volume) {
 			this.volume = volume;
+			DB.DataService.SetKeyVal( "musicVolume", volume.ToString() );
 			RefreshSettings();
 		}
 		

@@ -769,9 +769,8 @@ namespace SELVARIA
 				
 				foreach (var room in rooms) {
 					if (room.defaultItem && room.caseId == activatedEpisode) {
-						// Picks the case's first default room not at its invisible state, judged
-						// by the changed item's state value.
-						if (room.invisibleState == 0 || itemState != room.invisibleState) {
+						// Picks the case's first default room not at its invisible state.
+						if (room.invisibleState == 0 || !HasItem(room.name, room.invisibleState)) {
 							lastItem = GetItem(room.name);
 							break;
 						}
@@ -842,7 +841,7 @@ namespace SELVARIA
 			if ( !String.IsNullOrEmpty( epString ) ) {
 				try {
 					episode = int.Parse( epString );
-				} catch ( ArgumentException ) {}
+				} catch ( FormatException ) {}
 			}
 			return episode;
 		}

@@ -40,6 +40,7 @@ namespace SELVARIA {
 		public void SetVolume(float newVol) {
 
 			globalVolume = newVol;
+			DataService.SetKeyVal ("sfxVolume", newVol.ToString ());
 
 		}
 

@@ -61,6 +61,8 @@ namespace TouchScript.Gestures
 			base.Moved(touch, last, dragging);
 			if (!active) return;
 			Measure(touch, last);
+			Vector2? held = TouchManager.HeldPointer;   // two fingers: scaled by their spread, moved by their centre
+			if (held != null && last != held.Value) { DeltaScale = (touch.Position - held.Value).magnitude / (last - held.Value).magnitude; DeltaPosition *= 0.5f; }
 			if (Transformed != null) Transformed(this, EventArgs.Empty);
 		}
 

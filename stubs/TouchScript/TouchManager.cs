@@ -27,6 +27,7 @@ namespace TouchScript
 	{
 		public List<TouchLayer> layers = new List<TouchLayer>();   // in hit order, as the inspector lists them
 		public float MovementThreshold = 10;   // pixels: below it a press is a tap, past it a drag
+		public static Vector2? HeldPointer;   // host-side: a second finger held still here (a pinch) while the first moves
 
 		static TouchManager instance;
 		TouchPoint touch;

@@ -1,15 +1,16 @@
 // Stand-in for the Unity engine (Android Java bridge): plain replacement so the game's code can run; not Unity's code.
-// There is no device: every call returns its type's default (null, false, 0, IntPtr.Zero).
+// There is no device: every call returns its type's default (null, false, 0, IntPtr.Zero); static calls are recorded.
 using System;
 
 namespace UnityEngine
 {
 	public class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { }
+		readonly string className;
+		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) => default;
-		public void CallStatic(string methodName, params object[] args) { }
-		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) => default;
+		public void CallStatic(string methodName, params object[] args) => Engine.AndroidCalls.Add(className + "." + methodName);
+		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { CallStatic(methodName, args); return default; }
 		public FieldType GetStatic<FieldType>(string fieldName) => default;
 		public IntPtr GetRawObject() => IntPtr.Zero;
 		public void Dispose() { }

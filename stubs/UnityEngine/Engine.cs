@@ -14,7 +14,7 @@
 //   [RequireComponent(typeof(RectTransform))]. The topmost RectTransform is a screen-space canvas filling Screen;
 //   world space under it is screen pixels. RectTransform.GetScreenRect() gives the rectangle in pixels.
 // - Input: SetPointer(pos, down), PressKey(key). OnApplicationPause: SendApplicationPause(paused).
-// - Records: OpenedUrls, AnalyticsEvents. RootObjects() lists live roots in scene load order.
+// - Records: OpenedUrls, AnalyticsEvents, AndroidCalls (static plugin calls, "class.method"). RootObjects() lists live roots in scene load order.
 // - Exceptions thrown by game callbacks and coroutines are caught and printed to stderr (Unity logs and goes on).
 using System;
 using System.Collections.Generic;
@@ -35,6 +35,7 @@ namespace UnityEngine
 		// records for the host's screen
 		public static readonly List<string> OpenedUrls = new List<string>();
 		public static readonly List<string> AnalyticsEvents = new List<string>();
+		public static readonly List<string> AndroidCalls = new List<string>();
 		public static int WwwInFlight => wwwInFlight;   // http requests still running in the background
 
 		internal static int wwwInFlight;
@@ -321,7 +322,7 @@ namespace UnityEngine
 		{
 			objects.Clear(); components.Clear(); coroutines.Clear(); destroyQueue.Clear(); later.Clear();
 			building.Clear(); defers.Clear(); sceneBuilders.Clear(); bundles.Clear(); loadedBundles.Clear();
-			OpenedUrls.Clear(); AnalyticsEvents.Clear();
+			OpenedUrls.Clear(); AnalyticsEvents.Clear(); AndroidCalls.Clear();
 			SceneManager.loaded.Clear(); SceneManager.active = null;
 			time = 0; deltaTime = 0; frame = 0;
 			Application.targetFrameRate = -1;

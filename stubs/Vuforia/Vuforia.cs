@@ -133,6 +133,7 @@ namespace Vuforia
 		public static CameraDevice Instance { get; } = new CameraDevice();
 		bool initialized, active;
 		public FocusMode? CurrentFocusMode { get; private set; }   // host-visible
+		public int Autofocuses { get; private set; }   // host-visible: single autofocus runs (each FOCUS_MODE_TRIGGERAUTO set)
 
 		public bool Init(CameraDirection cameraDirection)
 		{
@@ -171,6 +172,7 @@ namespace Vuforia
 		{
 			if (!VuforiaDevice.SupportedFocusModes.Contains(mode)) return false;
 			CurrentFocusMode = mode;
+			if (mode == FocusMode.FOCUS_MODE_TRIGGERAUTO) Autofocuses++;
 			return true;
 		}
 	}

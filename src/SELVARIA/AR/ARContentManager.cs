@@ -258,6 +258,9 @@ namespace SELVARIA.AR {
         }
 
 		public void TargetLost(string trackableName) {
+			if (trackableName != currentTarget) {
+				return;
+			}
 			// Losing the target counts as collecting its item.
 			if (!string.IsNullOrEmpty(currentItem)) {
 				Logger.LogAR("Player lost target - giving them item {0}", currentItem);

@@ -279,8 +279,7 @@ namespace SELVARIA.AR
             if (objectTracker == null)
             {
                 // Case changes that arrive before OnVuforiaInit has obtained a tracker are
-                // dropped, not queued; the dataset is then only loaded on the next game
-                // activation.
+                // dropped, not queued; OnVuforiaInit then loads the current case's dataset.
                 Logger.LogError("Cannot load target database - Vuforia is not initialized!");
                 return;
             }
@@ -431,6 +430,10 @@ namespace SELVARIA.AR
                 LoadDataset(db);
             }
 
+            // The current case's database, which activation or a case change could not load
+            // without a tracker.
+            Instance_OnGameActivated();
+
             // Focus is set after the datasets are loaded and the tracker restarted.
             SetFocusModeDefault();
 
@@ -520,8 +523,8 @@ namespace SELVARIA.AR
                     }
 
                     // All trackable behaviours in the state manager are walked, not only those of
-                    // this dataset, so earlier targets get renamed, reparented and another handler
-                    // component each time a set loads.
+                    // this dataset, so earlier targets get renamed and reparented again each time a
+                    // set loads; each keeps a single handler.
                     StateManager sm = TrackerManager.Instance.GetStateManager();
                     IEnumerable<TrackableBehaviour> tbs = sm.GetTrackableBehaviours();
                     foreach (TrackableBehaviour tb in tbs)
@@ -532,7 +535,8 @@ namespace SELVARIA.AR
                         // find targets among its direct children.
                         tb.gameObject.transform.SetParent(this.gameObject.transform);
 
-                        tb.gameObject.AddComponent<TrackableEventHandler>();
+                        if (tb.gameObject.GetComponent<TrackableEventHandler>() == null)
+                            tb.gameObject.AddComponent<TrackableEventHandler>();
 
                     }
 

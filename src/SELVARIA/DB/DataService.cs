@@ -74,6 +74,7 @@ namespace SELVARIA.DB {
             playerData.State = playerItem.state;
             playerData.CaseID = playerItem.caseId;
             playerData.Flags = playerItem.flags;
+            playerData.ItemType = (int)playerItem.itemType;
             Logger.Log(string.Format("Updating item in DB: {0}", playerData.Name));
             _connection.InsertOrReplace(playerData);
         }

@@ -25,16 +25,18 @@ namespace SELVARIA.Networking
 		public T GetRequest<T>(string url, AbstractRequest.OnSuccess successCallback, AbstractRequest.OnError errorCallback, Credentials credentials = null) where T : AbstractRequest
 		{
 			// The request is returned unstarted, and callers must call Start. It is null when
-			// construction failed, after errorCallback has already run.
-			T request = AbstractRequest.CreateRequest<T>(coroutineRunner, new Uri(url), successCallback, errorCallback, credentials);
+			// construction failed or the URL is bad, after errorCallback has already run.
+			Uri uri;
+			if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) { if (errorCallback != null) errorCallback("Invalid URL: " + url); return null; }
+			T request = AbstractRequest.CreateRequest<T>(coroutineRunner, uri, successCallback, errorCallback, credentials);
 			return request;
 		}
 
 		public T PostRequest<T>(string url, string data, AbstractRequest.OnSuccess successCallback, AbstractRequest.OnError errorCallback, Credentials credentials = null) where T : AbstractRequest
 		{
-			T request = AbstractRequest.CreateRequest<T>(coroutineRunner, new Uri(url), successCallback, errorCallback, credentials);
+			T request = GetRequest<T>(url, successCallback, errorCallback, credentials);
 			// The body is UTF-8 encoded. A non-null body makes WWW send a POST instead of a GET.
-			request.AddPostData(data);
+			if (request != null) request.AddPostData(data);
 			return request;
 		}
 	}

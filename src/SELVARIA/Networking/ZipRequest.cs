@@ -45,6 +45,7 @@ namespace SELVARIA.Networking
 							Logger.LogCoreError("Skipping zip entry outside of {0}: {1}", outFolder, entryFileName);
 							continue;
 						}
+						Directory.CreateDirectory(Path.GetDirectoryName(fullZipToPath));
 						using (FileStream streamWriter = File.Create(fullZipToPath))
 						{
 							StreamUtils.Copy(zipStream, streamWriter, buffer);
@@ -88,7 +89,7 @@ namespace SELVARIA.Networking
 			{
 				outFolder = cacheData.absoluteDir;
 			}
-			// Created before extraction because entries are written straight into it.
+			// Created before extraction; an entry in a sub-folder gets its folder as it is written.
 			Directory.CreateDirectory(outFolder);
 
 			ExtractZipFile(www.bytes, outFolder);

@@ -60,6 +60,11 @@ namespace SELVARIA.Proto
 			}
 		}
 
+		void OnDisable()
+		{
+			OnDeactivated();
+		}
+
 		public void OnDeactivated()
 		{
 			PlayerManager.onItemChanged -= PlayerManager_OnItemChanged;

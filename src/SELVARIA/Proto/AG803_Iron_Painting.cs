@@ -199,8 +199,8 @@ namespace SELVARIA.Proto
 			int pixelUVx = (int)(pixelUV.x + origRect.x);
 			int pixelUVy = (int)(pixelUV.y + origRect.y);
 
-			var maxWidth = (int)(origRect.x + origRect.width);
-			var maxHeight = (int)(origRect.y + origRect.height);
+			var maxWidth = (int)(origRect.x + origRect.width) - 1;
+			var maxHeight = (int)(origRect.y + origRect.height) - 1;
 
 			for (int i = -brushRadius; i < brushRadius; i++)
 			{
@@ -209,8 +209,8 @@ namespace SELVARIA.Proto
 					// Circle brush shape. Anything with i^2 + j^2 < r^2 is inside the circle.
 					if (i * i + j * j < brushRadius * brushRadius)
 					{
-						// Clamping to the rect stacks off-edge brush pixels onto its border, so
-						// painting at an edge never reaches neighbouring atlas content.
+						// Clamping to the rect's last row and column stacks off-edge brush pixels
+						// onto its border, so painting at an edge never reaches neighbouring atlas content.
 						copyTex.SetPixel(Mathf.Clamp(pixelUVx + j, (int)origRect.x, maxWidth), Mathf.Clamp(pixelUVy + i, (int)origRect.y, maxHeight), Color.clear);
 					}
 				}

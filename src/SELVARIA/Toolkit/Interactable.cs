@@ -162,7 +162,7 @@ namespace SELVARIA.Toolkit
 				return false;
 			}
 
-			MessageGenerator.OnItemUsedWith(itemName, usedWith);
+			MessageGenerator.OnItemUsedWith(usedWith, itemName);
 			if(itemUsedWith != null)
 			{
 				itemUsedWith.Invoke(usedWith);

@@ -78,7 +78,7 @@ namespace SELVARIA.UI
          // active.
          trail.Peek().GetComponent<Text>().color = inactiveColor;
          var separator = Instantiate(breadcrumbSeparatorPrefab, container.transform);
-         separator.transform.localScale = breadcrumbPrefab.transform.localScale;
+         separator.transform.localScale = breadcrumbSeparatorPrefab.transform.localScale;
          trail.Push(separator);
          var breadcrumb = Instantiate(breadcrumbPrefab, container.transform);
          breadcrumb.transform.localScale = breadcrumbPrefab.transform.localScale;

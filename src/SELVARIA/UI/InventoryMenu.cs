@@ -343,9 +343,9 @@ namespace SELVARIA.UI {
 					return;
 				}
 
-				// Only Actor items have slots, the same filter LoadItems uses, so other types
+				// Only Item items have slots, the same filter LoadItems uses, so other types
 				// never get created here.
-				if (libItem.type != LibraryItemType.Actor) {
+				if (libItem.type != LibraryItemType.Item) {
 					Logger.LogUI("Can't change item icon for {0}. LibraryItem type is {1}", itemName, libItem.type);
 					return;
 				}
@@ -426,7 +426,7 @@ namespace SELVARIA.UI {
 				LibraryItem libItem = itemIter.Current;
 				Logger.LogUI("Found library item: {0}", libItem.name);
 
-				if (libItem.type != LibraryItemType.Actor) {
+				if (libItem.type != LibraryItemType.Item) {
 					continue;
 				}
 

@@ -45,12 +45,11 @@ namespace SELVARIA.UI
 			GameManager.onNewContent += ClearAll;
 			DrawerController.onViewportHeightChanged += OnViewportRectChanged;
 
-			// Reuses an existing "dummy" child so repeated enables don't stack anchors; a newly
-			// created one is unnamed, so a later enable won't find it and adds another.
+			// Reuses an existing "dummy" child so repeated enables don't stack anchors.
 			var dummy = transform.FindChild("dummy");
 			if (dummy == null)
 			{
-				dummyObject = new GameObject();
+				dummyObject = new GameObject("dummy");
 				dummyObject.transform.SetParent(transform);
 				dummyObject.AddComponent<RectTransform>();
 			}
@@ -65,10 +64,15 @@ namespace SELVARIA.UI
 
 		private void Start()
 		{
-			// Subscribed in Start rather than OnEnable, yet removed in OnDisable, so after a
-			// disable and re-enable these two handlers stay unsubscribed.
+			// Subscribed once in Start, when the message display exists, and removed in OnDestroy.
 			MessageDisplayManager.Instance.onMessageDisplayed += OnMessageDisplayed;
 			MessageDisplayManager.Instance.onMessageDismissed += OnMessageDismissed;
+		}
+
+		private void OnDestroy()
+		{
+			MessageDisplayManager.Instance.onMessageDisplayed -= OnMessageDisplayed;
+			MessageDisplayManager.Instance.onMessageDismissed -= OnMessageDismissed;
 		}
 
 
@@ -78,8 +82,6 @@ namespace SELVARIA.UI
 			GameManager.onStateTransition -= ClearAll;
 			GameManager.onStateChanged -= GameManager_OnStateChanged;
 			GameManager.onNewContent -= ClearAll;
-			MessageDisplayManager.Instance.onMessageDisplayed -= OnMessageDisplayed;
-			MessageDisplayManager.Instance.onMessageDismissed -= OnMessageDismissed;
 			DrawerController.onViewportHeightChanged -= OnViewportRectChanged;
 		}
 

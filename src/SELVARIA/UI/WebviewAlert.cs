@@ -23,5 +23,10 @@ namespace SELVARIA.UI {
       webview.url = (string)args[0];
       webview.Display();
     }
+
+    public override void Close () {
+      webview.Close();
+      base.Close();
+    }
   }
 }

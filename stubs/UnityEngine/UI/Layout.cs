@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.UI): plain replacement so the game's code can run; not Unity's code.
-// ScrollRect moves its content; CanvasScaler scales its root canvas; LayoutUtility measures.
+// ScrollRect moves its content; HorizontalLayoutGroup places its children; CanvasScaler scales its root canvas; LayoutUtility measures.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -56,6 +56,23 @@ namespace UnityEngine.UI
 				m_Content.anchoredPosition = p;
 			}
 			m_OnValueChanged.Invoke(normalizedPosition);
+		}
+	}
+
+	// Lays its active children out left to right, each at its own size, spacing apart (rebuilt every frame).
+	public class HorizontalLayoutGroup : UIBehaviour
+	{
+		public float spacing;
+		void LateUpdate()
+		{
+			float x = spacing;
+			foreach (Transform t in transform)
+			{
+				if (!(t is RectTransform c) || !c.gameObject.activeSelf) continue;
+				c.anchorMin = c.anchorMax = new Vector2(0, 0.5f);
+				c.anchoredPosition = new Vector2(x + c.rect.width * c.pivot.x, 0);
+				x += c.rect.width + spacing;
+			}
 		}
 	}
 

@@ -1,0 +1,240 @@
+using SELVARIA;
+using SELVARIA.Toolkit;
+using UnityEngine;
+using Xunit;
+
+// Issue 7: rooms (moving, tapping, collecting, designer events, room states, the guide, the camera).
+public class RoomJobTests
+{
+    static readonly string[] Office = { "wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8" };
+    static readonly string[] OpenSafe = { "tap Closet", "wait 8", "tap Key", "wait 2", "tap Safe" };
+
+    static string Run(HostRun h, params string[] more) => h.Run(Concat(Office, more));
+    static string[] Concat(params string[][] parts) => System.Linq.Enumerable.ToArray(System.Linq.Enumerable.SelectMany(parts, p => p));
+
+    [Fact]
+    public void ActionDoorGoesToTheClosetAndBackGoesToTheParentRoom()
+    {
+        var h = new HostRun();
+        string o = Run(h, "tap Closet", "wait 0.2", "screen", "wait 8", "screen", "back", "wait 8", "screen");
+        Assert.Contains("fade ", HostRun.Screen(o, 0));
+        Assert.Contains("room archer_closet", HostRun.Screen(o, 1));
+        Assert.Contains("thing Safe", HostRun.Screen(o, 1));
+        Assert.DoesNotContain("fade", HostRun.Screen(o, 1));
+        Assert.Contains("room archer_nexus", HostRun.Screen(o, 2));
+        // the room left last is saved as the last item: a restart opens the office again
+        Assert.Contains("room archer_nexus", HostRun.Screen(h.Run("wait 5", "tap RoomButton", "wait 8", "screen"), 0));
+    }
+
+    [Fact]
+    public void TapGivesTheListenersAnswerOrTheItemsTapMessage()
+    {
+        string o = Run(new HostRun(), "tap Lamp", "wait 1", "screen", "wait 8", "tap Closet", "wait 8", "tap Safe", "wait 1", "screen");
+        Assert.Contains("The lamp has seen better days.", HostRun.Screen(o, 0));
+        Assert.Contains("Locked.", HostRun.Screen(o, 1));
+        Assert.DoesNotContain("Nothing interesting", HostRun.Screen(o, 1));
+    }
+
+    [Fact]
+    public void CollectedKeyIsSavedHeardAndStaysHidden()
+    {
+        var h = new HostRun();
+        string o = Run(h, "tap Closet", "wait 8", "tap Key", "wait 1", "screen", "back", "wait 8", "tap Closet", "wait 8", "screen");
+        Assert.Contains("sound got_item", HostRun.Screen(o, 0));
+        Assert.DoesNotContain("thing Key", HostRun.Screen(o, 0));
+        Assert.DoesNotContain("thing Key", HostRun.Screen(o, 1));
+        Assert.Contains("thing Safe", HostRun.Screen(o, 1));
+        using var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(h.Data, "archerpi"));
+        Assert.Equal(1, db.ExecuteScalar<int>("select count(*) from PlayerDataEntry where Name = ?", "closet_key"));
+    }
+
+    [Fact]
+    public void SafeOpensOnTheKeyAndTheBoxPlaysItsSequence()
+    {
+        string o = Run(new HostRun(), Concat(OpenSafe, new[] { "wait 1", "screen", "wait 12", "tap Box", "wait 3", "screen", "wait 10", "screen" }));
+        string opened = HostRun.Screen(o, 0), box = HostRun.Screen(o, 1);
+        Assert.Contains("sound page_turn", opened);                 // RoomStateExit 0
+        Assert.Contains("The safe swings", opened);                  // RoomStateEnter 1 + RoomIsState
+        Assert.Contains("sound target", box);                        // the spine event
+        Assert.Contains("A note inside the box.", box);
+        Assert.DoesNotContain("text Inventory/CaseName", box);   // Fullscreen hides the drawer
+        Assert.DoesNotContain("thing Box", HostRun.Screen(o, 2));    // Reset action: note held, box hidden
+    }
+
+    [Fact]
+    public void LeavingMidRunStillGivesTheNoteAndFreesTheDrawer()
+    {
+        string o = Run(new HostRun(), Concat(OpenSafe, new[] { "wait 12", "tap Box", "wait 0.5", "back", "wait 8", "screen", "tap Closet", "wait 8", "screen" }));
+        Assert.Contains("room archer_nexus", HostRun.Screen(o, 0));
+        Assert.Contains("text Inventory/CaseName", HostRun.Screen(o, 0));   // Fullscreen cleaned up: drawer back
+        Assert.Contains("thing Poster", HostRun.Screen(o, 1));
+        Assert.DoesNotContain("thing Box", HostRun.Screen(o, 1));
+    }
+
+    [Fact]
+    public void TransitionRoomSwapsBehindBlackAndKeepsItsStage()
+    {
+        string o = Run(new HostRun(), Concat(OpenSafe, new[] { "wait 1", "screen", "wait 12", "back", "wait 8", "tap Closet", "wait 8", "screen" }));
+        Assert.Contains("fade Black", HostRun.Screen(o, 0));
+        Assert.Contains("thing Box", HostRun.Screen(o, 0));
+        Assert.DoesNotContain("thing Safe", HostRun.Screen(o, 1));
+        Assert.Contains("thing Poster", HostRun.Screen(o, 1));
+    }
+
+    [Fact]
+    public void GuideRunsTheTutorialThenTalks()
+    {
+        string o = Run(new HostRun(), "tap Archer", "wait 1", "screen", "wait 8", "tap Glass", "wait 1", "tap Archer", "wait 1", "screen", "wait 8",
+            "tap Whiskey", "wait 8", "tap HelpButton", "wait 1", "screen", "wait 8", "tap Archer", "wait 8", "tap Archer", "wait 1", "screen");
+        Assert.Contains("Find my rocks glass", HostRun.Screen(o, 0));
+        Assert.Contains("Now pour me", HostRun.Screen(o, 1));
+        Assert.Contains("Bring me that glass", HostRun.Screen(o, 2));
+        Assert.Contains("Good work", HostRun.Screen(o, 3));
+    }
+
+    [Fact]
+    public void PromoRoomHidesTheDrawerUntilItsStateIsTwo()
+    {
+        string o = Run(new HostRun(), Concat(OpenSafe, new[] { "wait 12", "tap Poster", "wait 8", "screen", "tap PromoSign", "wait 1", "screen", "wait 6", "screen" }));
+        Assert.Contains("room promo_ar_room", HostRun.Screen(o, 0));
+        Assert.DoesNotContain("text Inventory/CaseName", HostRun.Screen(o, 0));
+        Assert.Contains("alert OpenBriefcaseAlert", HostRun.Screen(o, 1));
+        Assert.Contains("room archer_closet", HostRun.Screen(o, 2));
+        Assert.DoesNotContain("alert OpenBriefcaseAlert", HostRun.Screen(o, 2));   // Alert cleanup on leaving
+    }
+}
+
+// The rules the designer's listeners rest on: conditions, and what runs when a run is cut short.
+public class RoomRuleTests
+{
+    static void Fresh()
+    {
+        Engine.Reset();
+        Engine.PersistentDataPath = System.IO.Directory.CreateTempSubdirectory("rooms").FullName;
+        PlayerManager.items.Clear();
+        foreach (var n in new[] { "key", "note", "closet" }) Library.AddItem(new LibraryItem { name = n, displayName = n, type = LibraryItemType.Item });
+    }
+
+    static GameConditionEntry Cond(string type, params string[] kv)
+    {
+        var c = new GameConditionEntry(type);
+        for (int i = 0; i < kv.Length; i += 2) c.SetArg(kv[i], kv[i + 1]);
+        return c;
+    }
+
+    [Fact]
+    public void ItemAndStateConditionsReadThePlayersItems()
+    {
+        Fresh();
+        PlayerManager.items.Add(new PlayerDatum("key", 1, 0));
+        Assert.True(Cond("HasItem", "itemName", "key").Eval());
+        Assert.False(Cond("NotHasItem", "itemName", "key").Eval());
+        Assert.True(Cond("NotHasItem", "itemName", "note").Eval());
+        Assert.True(Cond("HasItemState", "itemName", "key", "itemState", "1").Eval());
+        Assert.False(Cond("HasItemState", "itemName", "key", "itemState", "0").Eval());
+        Assert.True(Cond("NotHasItemState", "itemName", "key", "itemState", "0").Eval());
+        Assert.True(Cond("NotHasItemState", "itemName", "note", "itemState", "1").Eval());
+        PlayerManager.items.Clear();
+    }
+
+    [Fact]
+    public void RoomIsStateReadsTheContextItemAndThrowsWithoutOne()
+    {
+        Fresh();
+        PlayerManager.items.Add(new PlayerDatum("closet", 2, 0));
+        var room = new GameObject("room");
+        room.AddComponent<InteractionEventMessenger>().itemName = "closet";
+        Assert.True(Cond("RoomIsState", "state", "2").Eval(room));
+        Assert.False(Cond("RoomIsState", "state", "1").Eval(room));
+        Assert.Throws<UnityException>(() => Cond("RoomIsState", "state", "2").Eval(new GameObject("bare")));
+        room.GetComponent<InteractionEventMessenger>().itemName = "gone";
+        Assert.Throws<UnityException>(() => Cond("RoomIsState", "state", "2").Eval(room));
+        Assert.True(Cond("GameIsState", "state", ((int)GameManager.state).ToString()).Eval());
+        PlayerManager.items.Clear();
+    }
+
+    static GameActionEntry Act(string type, params string[] kv)
+    {
+        var a = new GameActionEntry(type);
+        for (int i = 0; i < kv.Length; i += 2) a.SetArg(kv[i], kv[i + 1]);
+        return a;
+    }
+
+    // A run cut short (the room left): finished actions are cleaned up, the ones not yet started only
+    // get Exit (Trigger fires its event there), and the one running is dropped.
+    [Fact]
+    public void LeavingMidRunCleansFinishedActionsAndExitsTheRest()
+    {
+        Engine.Reset();
+        var other = new GameObject("other");
+        other.AddComponent<BoxCollider>().enabled = false;
+        other.AddComponent<InteractionEventMessenger>();
+        var answer = other.AddComponent<GameEventListener>();
+        answer.evt = new GameEventEntry("Custom");
+        answer.evt.SetArg("name", "bell");
+        answer.actions.Add(Act("EnableCollider", "enabled", "1"));
+
+        var go = new GameObject("listener");
+        go.AddComponent<BoxCollider>();
+        var l = go.AddComponent<GameEventListener>();
+        l.evt = new GameEventEntry("Tapped") { args = new GamePropertyArg[0] };
+        l.actions.Add(Act("EnableCollider", "enabled", "0"));
+        l.actions.Add(Act("WaitSecs", "secs", "5"));
+        l.actions.Add(Act("Trigger", "name", "bell"));
+        Assert.True(l.HandleEvent(new GameEventEntry("Tapped")).success);
+        Engine.RunSeconds(1);
+        Assert.False(go.GetComponent<BoxCollider>().enabled);
+        Assert.False(other.GetComponent<BoxCollider>().enabled);
+        Assert.False(l.HandleEvent(new GameEventEntry("Tapped")).success);   // locked while running
+
+        l.OnRoomExit();
+        Assert.True(other.GetComponent<BoxCollider>().enabled);             // Trigger's Exit
+        other.GetComponent<BoxCollider>().enabled = false;
+        l.OnRoomExit();
+        Assert.False(other.GetComponent<BoxCollider>().enabled);            // nothing left to exit
+    }
+}
+
+public class RoomCameraTests
+{
+    // A room's configuration places the camera: its own origin, or the default one when defaultOrigin is set.
+    [Fact]
+    public void ConfigurePlacesTheCameraAtTheRoomsOrigin()
+    {
+        Engine.Reset();
+        var rig = new GameObject("Rig");
+        rig.SetActive(false);
+        var cam = new GameObject("RoomCamera");
+        cam.transform.SetParent(new GameObject("Pivot").transform);
+        cam.transform.parent.SetParent(rig.transform);
+        cam.AddComponent<Camera>();
+        var rc = rig.AddComponent<AdvancedRoomCameraController>();
+        rc.tapGesture = cam.AddComponent<TouchScript.Gestures.TapGesture>();
+        rc.TwoFingerMoveGesture = cam.AddComponent<TouchScript.Gestures.ScreenTransformGesture>();
+        rc.ManipulationGesture = cam.AddComponent<TouchScript.Gestures.ScreenTransformGesture>();
+        rig.SetActive(true);
+        rc.Configure(new RoomCameraConfig { origin = new Vector3(0, 1, -12), isOrthographic = true });
+        Assert.Equal(-12, cam.transform.localPosition.z);
+        Assert.True(cam.GetComponent<Camera>().orthographic);
+        rc.Configure(new RoomCameraConfig { origin = new Vector3(0, 1, -12), defaultOrigin = true });
+        Assert.Equal(-17, cam.transform.localPosition.z);
+    }
+}
+
+public class RoomCameraJobTests
+{
+    // A one-finger drag pans and a pinch zooms the room camera in Room; the closet's default origin gives no jump; AR moves nothing.
+    [Fact]
+    public void DragPansAndPinchZoomsOnlyInRoomWithoutAJump()
+    {
+        string o = new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap Closet", "wait 8", "look RoomCamera", "pinch Safe 1.1", "look RoomCamera",
+            "back", "wait 8", "drag Lamp Desk", "look Pivot", "pinch Desk 1.5", "look RoomCamera", "tap CameraButton", "wait 5", "look RoomCamera", "drag ARTitle RoomButton", "pinch ARTitle 1.5", "look RoomCamera");
+        var at = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Text.RegularExpressions.Regex.Matches(o, @"^look \S+: at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)", System.Text.RegularExpressions.RegexOptions.Multiline),
+            m => new Vector3(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value), float.Parse(m.Groups[3].Value))));
+        Assert.Equal(-17, at[0].z);                                  // the closet: the default origin
+        Assert.InRange(at[1].z, -17f, -16.5f);                       // its first pinch zooms a little, no jump towards -12
+        Assert.NotEqual(Vector3.zero, at[2]);                       // back in the office a drag moved the pivot
+        Assert.InRange(at[3].z, -16.9f, -16f);                       // and a pinch brought the camera closer
+        Assert.Equal(at[4], at[5]);                                  // AR: neither drag nor pinch moves the room camera
+    }
+}
