@@ -132,8 +132,8 @@ static class Content
 				Room("archer_closet", "The Closet", false), Thing("closet_key", LibraryItemType.Item, false), Thing("closet_note", LibraryItemType.Item, false),
 				Room("promo_ar_room", "The Promo", false), Room("intro_ext_est", "Outside", false), Thing("intro_int_est", LibraryItemType.Item, false),
 				Thing("promo_rocksglass", LibraryItemType.Item, false), Thing("promo_whiskey", LibraryItemType.Item, false), Thing("briefcase", LibraryItemType.Item, false),
-				Thing("archer", LibraryItemType.Item, true), Tracked(Thing("episode0", LibraryItemType.Achievement, false)),
-				new LibraryItem { name = "ach_lamp", displayName = "Bright Idea", type = LibraryItemType.Achievement, maxState = 1, extraText = "Clue {0} of {1}" } },
+				Thing("archer", LibraryItemType.Item, true), Award("episode0", "Office Hours", "Finish the tutorial.", 0, null),
+				new LibraryItem { name = "ach_lamp", displayName = "Bright Idea", type = LibraryItemType.Achievement, maxState = 1, extraText = "Clue {0} of {1}", icon = Sprite.Create("icon_ach_lamp"), keepIconInMemory = true } },
 			Msg("enter", "archer_nexus", "Archer's office. The coffee is cold again."),
 			Msg("enter", "archer_desk", "The desk. Papers everywhere."),
 			Msg("tap", "lamp", "The lamp has seen better days."),
@@ -170,10 +170,10 @@ static class Content
 			Def("lamp", Stage("lamp", "archer_nexus", r => {   // the lamp close-up: showing it the photo advances an achievement
 				Thing3D(r, "LampCloseUp", "lamp", Vector3.zero, false, false);
 				On(Find(r, "LampCloseUp"), "UsedWith itemName=photo", "AdvanceItemState itemName=ach_lamp"); })),
-			Def("ach_lamp", null), Def("episode0", null)));
+			Def("ach_lamp", null)));
 		Engine.RegisterBundle("ep1_global", Global(1,
 			new[] { Thing("client", LibraryItemType.Item, true), Room("heiress_lobby", "The Lobby", true),   // the lobby last: the case opens on the last default item
-				Tracked(Thing("episode1", LibraryItemType.Achievement, false)) },
+				Award("episode1", "Found Her", "Solve the missing heiress.", 0, null) },
 			Msg("enter", "heiress_lobby", "The hotel lobby. The heiress was last seen here."),
 			Msg("ring", "bell", "Nobody comes to the desk."),
 			Talk("client_thanks", "Thank you for listening, detective.", "client_more"), Talk("client_more", "She left with a man in a grey coat.")));
@@ -181,7 +181,7 @@ static class Content
 			Def("heiress_lobby", Stage("heiress_lobby", null, r => { Thing3D(r, "Bell", null, new Vector3(0, -2, 0), false, false);
 				On(Find(r, "Bell"), "Tapped", "PlaySound name=ring", "WaitForSound", "Message messageId=ring_bell").gameObject.AddComponent<InteractionEventMessenger>();
 				Thing3D(r, "CaseFile", "episode1", new Vector3(3, 1, 0), true, false); })),   // collecting it completes case 1
-			Def("client", Stage("client", "heiress_lobby", Client)), Def("episode1", null)));
+			Def("client", Stage("client", "heiress_lobby", Client))));
 	}
 
 	// ---- achievements (issue 9) ----------------------------------------------------------------------
@@ -192,9 +192,9 @@ static class Content
 		Award("ach_swan", "Swan Song", "Find four swans.", 3, "Swan {0} of {1}"), Award("foil_swan", "Foil Swan", "The fourth swan.", -1, null),
 		Award("gameover", "Partner", "Solve every case.", 0, null) };
 
-	// maxState 0: a pie from its progress; -1: no pie (unlocked or not).
+	// maxState 0: a pie from its progress; -1: no pie. The badge is in the library (the page lists it before the rooms load).
 	static LibraryItem Award(string name, string title, string text, int maxState, string steps) => new LibraryItem { name = name, displayName = title, description = text,
-		type = LibraryItemType.Achievement, caseId = -1, maxState = System.Math.Max(0, maxState), isTrackable = maxState == 0, extraText = steps, icon = Sprite.Create("icon_" + name) };
+		type = LibraryItemType.Achievement, caseId = -1, maxState = System.Math.Max(0, maxState), isTrackable = maxState == 0, extraText = steps, icon = Sprite.Create("icon_" + name), keepIconInMemory = true };
 
 	// The partial-achievement alert: PartialAchievementPopup fills its pie from args[0]; CLOSE or a tap anywhere closes it.
 	static AlertDefinition PartialAlert() => new AlertDefinition { name = "PartialAchievementUnlockedAlert", prefab = Prefab("PartialAchievementUnlockedAlert", go => {

@@ -85,15 +85,17 @@ public class MenuAndAlertJobTests
     }
 
     [Fact]
-    public void CameraWithoutPermissionShowsTheAlertLateAndItsButtonOpensSettings()
+    public void CameraWithoutPermissionShowsTheAlertLateItsButtonOpensSettingsAndItComesBack()
     {
-        string o = Run(Office, "tap CameraButton", "wait 0.5", "screen", "wait 1", "screen", "tap SettingsButton", "wait 1", "screen");
+        string o = Run(Office, "tap CameraButton", "wait 0.5", "screen", "wait 1", "screen", "tap SettingsButton", "wait 1", "screen",
+            "tap RoomButton", "wait 8", "tap CameraButton", "wait 2", "screen");
         Assert.DoesNotContain("PermissionText", HostRun.Screen(o, 0));
         Assert.Contains("android tv.belrito.lanravel.unityplugins.Permission.wasPermissionGranted", HostRun.Screen(o, 0));
         Assert.Contains("text PermissionAlert/PermissionText: Camera access is off.", HostRun.Screen(o, 1));
         Assert.DoesNotContain("openAppSettings", HostRun.Screen(o, 1));
         Assert.DoesNotContain("PermissionText", HostRun.Screen(o, 2));
         Assert.Contains("android tv.belrito.lanravel.unityplugins.Permission.openAppSettings", HostRun.Screen(o, 2));
+        Assert.Contains("text PermissionAlert/PermissionText", HostRun.Screen(o, 3));   // still not granted: asked again
         o = Run(Legal, "tap PermissionsButton", "screen");
         Assert.Contains("android tv.belrito.lanravel.unityplugins.Permission.openAppSettings", HostRun.Screen(o, 0));
     }

@@ -80,7 +80,7 @@ namespace SELVARIA
 		{
 			// The alert is hidden before leaving for settings; the next CheckPermissions brings it
 			// back if access is still missing.
-			alertObj.SetActive(false);
+			HideAlert();
 			DeepSettings.OpenAppSettings();
 		}
 

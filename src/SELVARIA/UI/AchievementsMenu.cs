@@ -109,9 +109,8 @@ namespace SELVARIA.UI
       if (achievementListings.ContainsKey(achName))
       {
         Logger.LogUI("Updating achievement {0} in achievements page - Unlocked!", achName);
+        if (achievementListings[achName].GetComponent<AchievementListingHelper>().IsUnlocked) return;
         achievementListings[achName].GetComponent<AchievementListingHelper>().Unlock();
-        // There is no check for an earlier unlock, so a second event for the same id counts it
-        // twice.
         unlockedCount++;
         UpdateOverallProgressUI();
       }
