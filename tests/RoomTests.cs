@@ -223,18 +223,20 @@ public class RoomCameraTests
 
 public class RoomCameraJobTests
 {
-    // A one-finger drag pans and a pinch zooms the room camera in Room; the closet's default origin gives no jump; AR moves nothing.
+    // A one-finger drag pans and a pinch zooms the room camera in Room; neither the closet's default origin nor another room's pan and zoom gives a jump; AR moves nothing.
     [Fact]
     public void DragPansAndPinchZoomsOnlyInRoomWithoutAJump()
     {
         string o = new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap Closet", "wait 8", "look RoomCamera", "pinch Safe 1.1", "look RoomCamera",
-            "back", "wait 8", "drag Lamp Desk", "look Pivot", "pinch Desk 1.5", "look RoomCamera", "tap CameraButton", "wait 5", "look RoomCamera", "drag ARTitle RoomButton", "pinch ARTitle 1.5", "look RoomCamera");
+            "back", "wait 8", "drag Lamp Desk", "look Pivot", "pinch Desk 1.5", "look RoomCamera", "tap Closet", "wait 8", "pinch Safe 1.02", "look Pivot", "look RoomCamera", "back", "wait 8", "tap CameraButton", "wait 5", "look RoomCamera", "drag ARTitle RoomButton", "pinch ARTitle 1.5", "look RoomCamera");
         var at = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(System.Text.RegularExpressions.Regex.Matches(o, @"^look \S+: at \(([-\d.]+), ([-\d.]+), ([-\d.]+)\)", System.Text.RegularExpressions.RegexOptions.Multiline),
             m => new Vector3(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value), float.Parse(m.Groups[3].Value))));
         Assert.Equal(-17, at[0].z);                                  // the closet: the default origin
         Assert.InRange(at[1].z, -17f, -16.5f);                       // its first pinch zooms a little, no jump towards -12
         Assert.NotEqual(Vector3.zero, at[2]);                       // back in the office a drag moved the pivot
         Assert.InRange(at[3].z, -16.9f, -16f);                       // and a pinch brought the camera closer
-        Assert.Equal(at[4], at[5]);                                  // AR: neither drag nor pinch moves the room camera
+        Assert.Equal(Vector3.zero, at[4]);                           // the next room starts its gestures anew: no pan carried over
+        Assert.InRange(at[5].z, -17f, -16.8f);                       // nor the office's zoom
+        Assert.Equal(at[6], at[7]);                                  // AR: neither drag nor pinch moves the room camera
     }
 }

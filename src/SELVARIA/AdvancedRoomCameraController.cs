@@ -363,9 +363,11 @@ namespace SELVARIA
 
             cam.localRotation = originRot;
 
-            // Set the initial position of the pivot to origin.
+            // Set the initial position of the pivot to origin, and the gestures' pan and zoom with it.
             pivot.position = Vector3.zero;
             pivot.localRotation = Quaternion.identity;
+            pan = Vector3.zero;
+            zoom = 0;
 
             // Swap the projection of the camera.
             camera.orthographic = config.isOrthographic;
