@@ -45,7 +45,7 @@ public class ARHostTests
     public void SeeingATargetShowsItsContentATapCollectsItsItemAndASecondTapGoesToItsRoom()
     {
         string output = new HostRun().Run("wait 5", "tap CameraButton", "wait 3", "see target_case0", "wait 1", "screen",
-            "tap ARCamera", "wait 1", "screen", "wait 7", "tap ARCamera", "wait 3", "screen");
+            "tap CloseButton", "wait 1", "tap ARCamera", "wait 1", "screen", "wait 7", "tap ARCamera", "wait 3", "screen");
         string seen = HostRun.Screen(output, 0), collected = HostRun.Screen(output, 1), room = HostRun.Screen(output, 2);
         Assert.Contains("seen target_case0", output);
         Assert.Contains("thing Figure0", seen);
@@ -61,7 +61,7 @@ public class ARHostTests
     [Fact]
     public void LosingTheShownTargetGivesItsItemWhileLosingAnEarlierTargetKeepsTheContent()
     {
-        string output = new HostRun().Run("wait 5", "tap CameraButton", "wait 3", "see target_case0", "lose target_case0", "wait 1", "screen",
+        string output = new HostRun().Run("wait 5", "tap CameraButton", "wait 3", "see target_case0", "wait 1", "tap CloseButton", "lose target_case0", "wait 1", "screen",
             "wait 7", "see target_case0", "see target_case0b", "lose target_case0", "wait 1", "screen", "lose target_case0b", "wait 1", "screen");
         string lost = HostRun.Screen(output, 0), other = HostRun.Screen(output, 1), gone = HostRun.Screen(output, 2);
         Assert.DoesNotContain("Figure0", lost);
