@@ -136,6 +136,7 @@ static class Content
 				new LibraryItem { name = "ach_lamp", displayName = "Bright Idea", type = LibraryItemType.Achievement, maxState = 1, extraText = "Clue {0} of {1}", icon = Sprite.Create("icon_ach_lamp"), keepIconInMemory = true } },
 			Msg("enter", "archer_nexus", "Archer's office. The coffee is cold again."),
 			Msg("enter", "archer_desk", "The desk. Papers everywhere."),
+			Say("desk_cuckoo", "Cuckoo! The clock says Archer is late again."),
 			Msg("tap", "lamp", "The lamp has seen better days."),
 			Msg("used", "lamp", "Archer won't fix the lamp."),
 			Msg("tap", null, "Nothing interesting there."),
@@ -161,7 +162,7 @@ static class Content
 				Thing3D(r, "TipCard", null, new Vector3(0, -2, 0), false, false);   // tapped: the tip before the sweepstakes
 				On(Find(r, "TipCard"), "Tapped", "Message messageId=tut_d9").gameObject.AddComponent<InteractionEventMessenger>();
 				Thing3D(r, "Lamp", "lamp", new Vector3(3, 1, 0), false, false); })),
-			Def("archer_desk", Stage("archer_desk", "archer_nexus", r => { Thing3D(r, "Photo", "photo", Vector3.zero, true, false); DeskAlerts(r); })),
+			Def("archer_desk", Stage("archer_desk", "archer_nexus", r => { Thing3D(r, "Photo", "photo", Vector3.zero, true, false); DeskAlerts(r); DeskClock(r); })),
 			Def("photo", Stage("photo", "archer_desk", r => Thing3D(r, "PhotoCloseUp", null, Vector3.zero, false, false))),
 			Def("archer_closet", Closet()), Def("closet_key", null), Def("promo_ar_room", Promo()),
 			Def("puzzle_hall", Hall()), Def("gate_room", GateRoom()), Def("vault_room", VaultRoom()), Def("painting_room", PaintingRoom()),
@@ -292,6 +293,27 @@ static class Content
 		var show = go.AddComponent<GameEventListener>();
 		show.evt = new GameEventEntry(GameEventType.Tapped) { args = new GamePropertyArg[0] };
 		show.actions.Add(new GameActionEntry(GameActionType.Alert));
+	}
+
+	// A cuckoo clock: a tap swaps its door for the cuckoo (TappedToggleObjects; the Log stops the default tap message), whose
+	// Animator plays its default clip on enable; the clip's event calls Trigger("cuckoo") (UnityAnimEventHandler): a Custom event.
+	static void DeskClock(Transform r)
+	{
+		Thing3D(r, "Clock", null, new Vector3(-3, -3, 0), false, false);
+		var clock = Find(r, "Clock");
+		clock.AddComponent<InteractionEventMessenger>();
+		var toggle = clock.AddComponent<TappedToggleObjects>();
+		On(clock, "Tapped", "Log message=clock");
+		toggle.object1 = Obj("ClockDoor", clock.transform, new Vector3(0, 0, -0.1f));
+		toggle.object1.AddComponent<SpriteRenderer>().sprite = Sprite.Create("clock_door");
+		var bird = toggle.object2 = Obj("Cuckoo", clock.transform, new Vector3(0, 0, -0.1f));
+		bird.AddComponent<SpriteRenderer>().sprite = Sprite.Create("cuckoo");
+		var clip = new AnimationClip { name = "cuckoo", length = 1.5f };
+		clip.AddEvent(new AnimationEvent { time = 0.5f, functionName = "Trigger", stringParameter = "cuckoo" });
+		bird.AddComponent<Animator>().clips.Add(clip);
+		bird.AddComponent<UnityAnimEventHandler>();
+		On(bird, "Custom name=cuckoo", "Message messageId=desk_cuckoo");
+		bird.SetActive(false);
 	}
 
 	// The desk's briefcase (ShowDownloadAlert: the store alert) and notepad (ShowAlertAction: a note alert).

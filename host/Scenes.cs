@@ -220,8 +220,10 @@ static class Scenes
 			Panel((RectTransform)go.transform, Color.white);
 			go.AddComponent<TapGesture>();
 			go.AddComponent<InventorySlot>();
-			Panel(Rect("Item", go.transform, 0, 0, 1, 1), Color.white, false);
+			Panel(Rect("Item", go.transform, 0.5f, 0.5f, 0.5f, 0.5f, new Vector2(180, 180)), Color.white, false);   // icon-sized, also while dragged
 			Panel(Rect("Highlight", go.transform, 0, 0, 1, 1), Color.yellow, false).sprite = Sprite.Create("slot_highlight");
+			go.AddComponent<HorizontalLayoutGroup>();   // places the item image back in the slot after a drag (InventorySlot.Reset keeps its canvas offsets)
+			go.transform.Find("Highlight").gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
 		});
 		menu.dragThreshold = 0.2f;
 		menu.angleThreshold = 60;
@@ -363,6 +365,7 @@ static class Scenes
 			Label(go.transform, "CardTitle", "ARCHER'S OFFICE", 0, 0.8f, 1, 0.95f);
 			card.openButton = UIButton(go.transform, "OpenButton", "OPEN", 0.5f, 0.3f, new Vector2(500, 140));
 			card.restartTutorialButton = UIButton(go.transform, "RestartTutorialButton", "RESTART TUTORIAL", 0.5f, 0.1f, new Vector2(500, 100));
+			UIButton(go.transform, "SkipTutorialButton", "SKIP TUTORIAL", 0.5f, 0.19f, new Vector2(500, 50)).onClick.AddPersistentListener(go.AddComponent<SkipTutorialButton>(), "SkipTutorial");
 		});
 		nes.cardPrefab = Prefab("EpisodeCard", go => {
 			var card = CardBase(go).AddComponent<EpisodeSelectionCard>();
@@ -440,4 +443,10 @@ static class Scenes
 		var f = target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
 		f.SetValue(target, value);
 	}
+}
+
+// The case-0 card's SKIP TUTORIAL button: Archer_Nexus.SkipTutorial has no caller in the code (a scene wired it); this carries the static call.
+class SkipTutorialButton : MonoBehaviour
+{
+	void SkipTutorial() => Archer_Nexus.SkipTutorial();
 }

@@ -17,6 +17,7 @@ public class InventoryAndMessageJobTests
         "tap Desk", "wait 8", "tap Photo", "wait 0.5", "screen",                                  // 1: photo collected
         "wait 3", "tap Grid/lamp", "wait 2", "screen",                                            // 2: lamp close-up, tooltip
         "wait 8", "drag photo MenuButton", "wait 1", "screen",                                  // 3: dropped on nothing
+        "look Grid/photo", "look photo/Item",                                                     // the slot and its icon after the drop
         "drag photo LampCloseUp", "wait 0.5", "screen", "wait 1.5", "screen"));                   // 4, 5: used on the lamp
 
     // Case 1: the client's close-up from her slot: she greets by her state, a tap waves, nods, thanks.
@@ -54,6 +55,9 @@ public class InventoryAndMessageJobTests
     {
         Assert.DoesNotContain("Under the lamp", Office(3));                       // dropped on nothing: not used
         Assert.Contains("image photo/Highlight: slot_highlight", Office(3));
+        Assert.Contains("image photo/Item: icon_photo", Office(3));                // slid back: the icon is in its slot again
+        var slotAt = System.Text.RegularExpressions.Regex.Match(office.Value, @"look Grid/photo: at (\(.*?\))").Groups[1].Value;
+        Assert.Contains("look photo/Item: at " + slotAt, office.Value);
         Assert.DoesNotContain("image photo/Highlight", Office(4));              // used: seen
         Assert.Contains("text Bubble/MessageText: Under the lamp: a name on the back of the photo.", Office(5));
         Assert.DoesNotContain("Archer won't fix the lamp.", Office(4) + Office(5));

@@ -240,3 +240,33 @@ public class RoomCameraJobTests
         Assert.Equal(at[6], at[7]);                                  // AR: neither drag nor pinch moves the room camera
     }
 }
+
+// Job 4's Custom event from an animation event: the desk clock's tap enables the cuckoo, whose Animator plays its clip and
+// calls UnityAnimEventHandler.Trigger("cuckoo") half a second in; the Custom listener shows its message.
+public class RoomAnimEventJobTests
+{
+    [Fact]
+    public void TheCuckoosClipEventRaisesTheCustomEventsMessage()
+    {
+        string o = new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap Desk", "wait 8", "tap Clock", "wait 0.3", "screen", "wait 1", "screen");
+        Assert.Contains("thing Cuckoo", HostRun.Screen(o, 0));
+        Assert.DoesNotContain("Bubble", HostRun.Screen(o, 0));                   // not yet at the event's time, and no default tap message
+        Assert.Contains("text Bubble/MessageText: Cuckoo!", HostRun.Screen(o, 1));
+    }
+}
+
+// Job 6's SkipTutorial, on the office card next to RESTART TUTORIAL: the office opens past the tutorial.
+public class GuideSkipJobTests
+{
+    [Fact]
+    public void SkipTutorialGrantsTheGlassAndTheGuideTalks()
+    {
+        var h = new HostRun();
+        string o = h.Run("wait 5", "tap ArchersOfficeCard/SkipTutorialButton", "wait 1", "tap ArchersOfficeCard/OpenButton", "wait 8", "screen", "tap Archer", "wait 1", "screen");
+        Assert.Contains("room archer_nexus", HostRun.Screen(o, 0));
+        Assert.DoesNotContain("thing Glass", HostRun.Screen(o, 0));              // granted as found
+        Assert.Contains("Archer: Good work", HostRun.Screen(o, 1));               // random talk, not the tutorial step
+        using var db = new SQLite.SQLiteConnection(System.IO.Path.Combine(h.Data, "archerpi"));
+        Assert.Equal(1, db.ExecuteScalar<int>("select State from PlayerDataEntry where Name = ?", "archer_nexus"));
+    }
+}

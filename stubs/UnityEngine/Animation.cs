@@ -1,7 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): plain replacement so the game's code can run; not Unity's code.
-// No animation data exists here: the Animator records triggers and the host says when a state is left.
+// No animation data exists here: the Animator records triggers and the host says when a state is left; a host-side
+// clip (name, length, events) plays on enable (the first, the default state) or on the trigger of its name, and fires its
+// events on simulated time to the methods of that name on the object's MonoBehaviours.
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -10,6 +13,20 @@ namespace UnityEngine
 		public int fullPathHash { get; internal set; }
 		public float normalizedTime { get; internal set; }
 		public float length { get; internal set; }
+	}
+
+	public class AnimationEvent
+	{
+		public float time;
+		public string functionName, stringParameter;
+	}
+
+	public class AnimationClip : Object
+	{
+		readonly List<AnimationEvent> list = new List<AnimationEvent>();
+		public float length { get; set; }   // host-side settable (Unity computes it from the curves)
+		public AnimationEvent[] events => list.ToArray();
+		public void AddEvent(AnimationEvent e) => list.Insert(list.FindLastIndex(x => x.time <= e.time) + 1, e);
 	}
 
 	public class StateMachineBehaviour : ScriptableObject
@@ -26,7 +43,43 @@ namespace UnityEngine
 		// Host-side: the state machine behaviours of the controller's states.
 		public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
 
-		public void SetTrigger(string name) => triggers.Add(name);
+		// Host-side: the controller's clips; clips[0] is the default state.
+		public List<AnimationClip> clips = new List<AnimationClip>();
+		AnimationClip playing;
+		float at;
+		int next;
+
+		public void SetTrigger(string name) { triggers.Add(name); var c = clips.Find(x => x.name == name); if (c != null) Play(c); }
+		void OnEnable() { if (clips.Count > 0) Play(clips[0]); }
+		void Play(AnimationClip c) { playing = c; at = 0; next = 0; }
+
+		void Update()
+		{
+			var c = playing;
+			if (c == null) return;
+			at += Time.deltaTime;
+			var evs = c.events;
+			while (playing == c && next < evs.Length && evs[next].time <= at) Send(c, evs[next++]);
+			if (playing == c && at >= c.length && next >= evs.Length) playing = null;
+		}
+
+		// As SendMessage with the event's string: every MonoBehaviour's method of that name (public or private; one string or none).
+		void Send(AnimationClip c, AnimationEvent e)
+		{
+			bool heard = false;
+			foreach (var mb in GetComponents<MonoBehaviour>())
+				for (var t = mb.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+				{
+					const BindingFlags f = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+					var m = t.GetMethod(e.functionName, f, null, new[] { typeof(string) }, null) ?? t.GetMethod(e.functionName, f, null, System.Type.EmptyTypes, null);
+					if (m == null) continue;
+					heard = true;
+					try { m.Invoke(mb, m.GetParameters().Length == 0 ? null : new object[] { e.stringParameter }); }
+					catch (TargetInvocationException x) { Engine.LogException(x.InnerException); }
+					break;
+				}
+			if (!heard) Debug.LogError("'" + name + "' AnimationEvent '" + e.functionName + "' on animation '" + c.name + "' has no receiver! Are you missing a component?");
+		}
 		public void ResetTrigger(string name) => triggers.Remove(name);
 
 		// Host-side: the current state of layerIndex ends; its behaviours get OnStateExit.

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.UI): plain replacement so the game's code can run; not Unity's code.
-// ScrollRect moves its content; HorizontalLayoutGroup places its children; CanvasScaler scales its root canvas; LayoutUtility measures.
+// ScrollRect moves its content; HorizontalLayoutGroup places its children (not those a LayoutElement takes out); CanvasScaler scales its root canvas; LayoutUtility measures.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -68,12 +68,19 @@ namespace UnityEngine.UI
 			float x = spacing;
 			foreach (Transform t in transform)
 			{
-				if (!(t is RectTransform c) || !c.gameObject.activeSelf) continue;
+				if (!(t is RectTransform c) || !c.gameObject.activeSelf || c.GetComponent<LayoutElement>() is LayoutElement e && e.isActiveAndEnabled && e.ignoreLayout) continue;
 				c.anchorMin = c.anchorMax = new Vector2(0, 0.5f);
 				c.anchoredPosition = new Vector2(x + c.rect.width * c.pivot.x, 0);
 				x += c.rect.width + spacing;
 			}
 		}
+	}
+
+	// A child the layout groups pass over when ignoreLayout is set.
+	public class LayoutElement : UIBehaviour
+	{
+		[SerializeField] bool m_IgnoreLayout;
+		public bool ignoreLayout { get => m_IgnoreLayout; set => m_IgnoreLayout = value; }
 	}
 
 	public class CanvasScaler : UIBehaviour
