@@ -17,7 +17,7 @@ static class Pages
 	{
 		var trail = Rect("Trail", canvas, 0, 0.855f, 1, 0.89f).gameObject.AddComponent<BreadcrumbTrail>();
 		var crumbs = Rect("Crumbs", trail.transform, 0, 0, 1, 1);
-		crumbs.gameObject.AddComponent<RowLayout>();
+		crumbs.gameObject.AddComponent<HorizontalLayoutGroup>().spacing = 20;
 		Label(crumbs, "MenuCrumb", "MENU").rectTransform.sizeDelta = new Vector2(120, 50);
 		Set(trail, "container", crumbs.gameObject);
 		Set(trail, "activeColor", Color.white);
@@ -105,17 +105,3 @@ static class Pages
 	}
 }
 
-// Lays out its children left to right at their widths, as a horizontal layout group in the scene would.
-class RowLayout : MonoBehaviour
-{
-	void LateUpdate()
-	{
-		float x = 0;
-		foreach (RectTransform c in transform)
-		{
-			c.anchorMin = c.anchorMax = c.pivot = new Vector2(0, 0.5f);
-			c.anchoredPosition = new Vector2(x, 0);
-			x += c.sizeDelta.x * c.localScale.x + 20;
-		}
-	}
-}
