@@ -43,17 +43,26 @@ static class Content
 		Alert("OpenBriefcaseAlert", true, StoreButton, "Get the briefcase from the store."),
 		Alert("NoteAlert", false, NoteButton, "A note: the client lied."), WebAlert() };
 
+	// The dimmed full-screen rect an alert sits on.
+	static void Backdrop(GameObject go)
+	{
+		var rt = go.AddComponent<RectTransform>();
+		rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.sizeDelta = Vector2.zero;
+		Panel(rt, new Color(0, 0, 0, 0.8f));
+	}
+
 	// A full-screen alert; a generic one has Panel/CloseButton and closes on back.
 	static AlertDefinition Alert(string name, bool generic, params string[] texts) => Alert(name, generic, null, texts);
-	static AlertDefinition Alert(string name, bool generic, System.Action<GameObject> more, params string[] texts) => new AlertDefinition {
+	static AlertDefinition Alert(string name, bool generic, System.Action<GameObject> more, params string[] texts) =>
+		generic ? Alert<GenericAlert>(name, more, texts) : Alert<AlertItem>(name, more, texts);
+	static AlertDefinition Alert<T>(string name, System.Action<GameObject> more, params string[] texts) where T : AlertItem => new AlertDefinition {
 		name = name,
 		prefab = Prefab(name, go => {
-			var rt = go.AddComponent<RectTransform>();
-			rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.sizeDelta = Vector2.zero;
-			Panel(rt, new Color(0, 0, 0, 0.8f));
+			Backdrop(go);
 			var panel = Rect("Panel", go.transform, 0.1f, 0.35f, 0.9f, 0.65f);
 			Panel(panel, Color.white);
-			var item = generic ? go.AddComponent<GenericAlert>() : go.AddComponent<AlertItem>();
+			bool generic = typeof(GenericAlert).IsAssignableFrom(typeof(T));
+			var item = go.AddComponent<T>();
 			for (int i = 0; i < texts.Length; i++)
 				item.textComponents.Add(Label(panel, "AlertText" + i, texts[i], 0, 0.6f - 0.3f * i, 1, 0.9f - 0.3f * i));
 			if (generic)
@@ -83,9 +92,7 @@ static class Content
 
 	// An in-app page: WebviewAlert sizes its Webview ("Page") to the page's rect and loads args[0].
 	static AlertDefinition WebAlert() => new AlertDefinition { name = "WebviewAlert", prefab = Prefab("WebviewAlert", go => {
-		var rt = go.AddComponent<RectTransform>();
-		rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.sizeDelta = Vector2.zero;
-		Panel(rt, new Color(0, 0, 0, 0.8f));
+		Backdrop(go);
 		go.AddComponent<Button>();
 		var panel = Rect("Panel", go.transform, 0.05f, 0.1f, 0.95f, 0.9f);
 		UIButton(panel, "CloseButton", "CLOSE", 0.5f, 0.1f, new Vector2(300, 100));
@@ -102,23 +109,13 @@ static class Content
 		UIButton(box, "SwitchButton", "GO", 0.5f, 0.2f, new Vector2(300, 100)).gameObject.AddComponent<SwitchCaseOnClick>(); }) };
 
 	// AR help: a generic alert with ARHelpAlert; the top one has buttons to its pages, a page goes back to it.
-	static AlertDefinition ARHelp(string name, string text, params string[] pages) => new AlertDefinition {
-		name = name,
-		prefab = Prefab(name, go => {
-			var rt = go.AddComponent<RectTransform>();
-			rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.sizeDelta = Vector2.zero;
-			Panel(rt, new Color(0, 0, 0, 0.8f));
-			var panel = Rect("Panel", go.transform, 0.1f, 0.35f, 0.9f, 0.65f);
-			Panel(panel, Color.white);
-			var help = go.AddComponent<ARHelpAlert>();
-			help.isParent = pages.Length > 0;
-			help.textComponents.Add(Label(panel, "AlertText0", text, 0, 0.6f, 1, 0.9f));
-			go.AddComponent<Button>();
-			UIButton(panel, "CloseButton", "CLOSE", 0.5f, 0.1f, new Vector2(300, 100));
-			for (int i = 0; i < pages.Length; i++)
-				UIButton(panel, pages[i] + "Button", i == 0 ? "TARGETS" : "TECHNICAL", 0.25f + 0.5f * i, 0.4f, new Vector2(300, 100))
-					.onClick.AddPersistentListener(help, i == 0 ? "TargetAlert" : "TechnicalAlert");
-		}) };
+	static AlertDefinition ARHelp(string name, string text, params string[] pages) => Alert<ARHelpAlert>(name, go => {
+		var help = go.GetComponent<ARHelpAlert>();
+		help.isParent = pages.Length > 0;
+		for (int i = 0; i < pages.Length; i++)
+			UIButton(go.transform.Find("Panel"), pages[i] + "Button", i == 0 ? "TARGETS" : "TECHNICAL", 0.25f + 0.5f * i, 0.4f, new Vector2(300, 100))
+				.onClick.AddPersistentListener(help, i == 0 ? "TargetAlert" : "TechnicalAlert");
+	}, text);
 
 	// ---- bundles -----------------------------------------------------------------------------------
 	public static void RegisterBundles()
@@ -199,9 +196,7 @@ static class Content
 
 	// The partial-achievement alert: PartialAchievementPopup fills its pie from args[0]; CLOSE or a tap anywhere closes it.
 	static AlertDefinition PartialAlert() => new AlertDefinition { name = "PartialAchievementUnlockedAlert", prefab = Prefab("PartialAchievementUnlockedAlert", go => {
-		var rt = go.AddComponent<RectTransform>();
-		rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.sizeDelta = Vector2.zero;
-		Panel(rt, new Color(0, 0, 0, 0.8f));
+		Backdrop(go);
 		go.AddComponent<Button>();
 		go.AddComponent<DismissOnTap>().alertNameOverride = "PartialAchievementUnlockedAlert";
 		var panel = Rect("Panel", go.transform, 0.1f, 0.35f, 0.9f, 0.65f);

@@ -27,7 +27,11 @@ namespace SELVARIA.Networking
 			// The request is returned unstarted, and callers must call Start. It is null when
 			// construction failed or the URL is bad, after errorCallback has already run.
 			Uri uri;
-			if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) { if (errorCallback != null) errorCallback("Invalid URL: " + url); return null; }
+			if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
+			{
+				if (errorCallback != null) errorCallback("Invalid URL: " + url);
+				return null;
+			}
 			T request = AbstractRequest.CreateRequest<T>(coroutineRunner, uri, successCallback, errorCallback, credentials);
 			return request;
 		}
