@@ -120,7 +120,7 @@ static class Content
 	// ---- bundles -----------------------------------------------------------------------------------
 	public static void RegisterBundles()
 	{
-		Engine.RegisterBundle("ep0_global", Global(0,
+		Engine.RegisterBundle("ep0_global", () => Global(0,
 			new[] { Room("archer_nexus", "Archer's Office", true), Room("archer_desk", "The Desk", false),
 				Tracked(Thing("lamp", LibraryItemType.Item, true)), Tracked(Thing("photo", LibraryItemType.Item, false)),
 				Room("puzzle_hall", "The Back Room", false), Room("gate_room", "The Gate", false), Room("vault_room", "The Vault", false), Room("painting_room", "The Painting", false),
@@ -150,7 +150,7 @@ static class Content
 			new MessageDef { id = "enter_lamp", action = "enter", context = "lamp", target = "tip_photo", text = "The lamp, up close.", type = MessageType.Monologue },
 			new MessageDef { id = "used_photo_lamp", action = "used", context = "photo", target = "lamp", text = "Under the lamp: a name on the back of the photo.", type = MessageType.Monologue },
 			Msg("used", null, "That doesn't go there.")));
-		Engine.RegisterBundle("ep0_rooms", Rooms(0,
+		Engine.RegisterBundle("ep0_rooms", () => Rooms(0,
 			Def("archer_nexus", Stage("archer_nexus", null, r => {
 				Thing3D(r, "Desk", "archer_desk", new Vector3(-3, -1, 0), true, true);
 				CaseBoard(r, new Vector3(0, 3, 0));
@@ -169,13 +169,13 @@ static class Content
 				Thing3D(r, "LampCloseUp", "lamp", Vector3.zero, false, false);
 				On(Find(r, "LampCloseUp"), "UsedWith itemName=photo", "AdvanceItemState itemName=ach_lamp"); })),
 			Def("ach_lamp", null)));
-		Engine.RegisterBundle("ep1_global", Global(1,
+		Engine.RegisterBundle("ep1_global", () => Global(1,
 			new[] { Thing("client", LibraryItemType.Item, true), Room("heiress_lobby", "The Lobby", true),   // the lobby last: the case opens on the last default item
 				Award("episode1", "Found Her", "Solve the missing heiress.", 0, null) },
 			Msg("enter", "heiress_lobby", "The hotel lobby. The heiress was last seen here."),
 			Msg("ring", "bell", "Nobody comes to the desk."),
 			Talk("client_thanks", "Thank you for listening, detective.", "client_more"), Talk("client_more", "She left with a man in a grey coat.")));
-		Engine.RegisterBundle("ep1_rooms", Rooms(1,
+		Engine.RegisterBundle("ep1_rooms", () => Rooms(1,
 			Def("heiress_lobby", Stage("heiress_lobby", null, r => { Thing3D(r, "Bell", null, new Vector3(0, -2, 0), false, false);
 				On(Find(r, "Bell"), "Tapped", "PlaySound name=ring", "WaitForSound", "Message messageId=ring_bell").gameObject.AddComponent<InteractionEventMessenger>();
 				Thing3D(r, "CaseFile", "episode1", new Vector3(3, 1, 0), true, false); })),   // collecting it completes case 1

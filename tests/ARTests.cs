@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using SELVARIA;
 using SELVARIA.AR;
 using TouchScript.Gestures;
@@ -146,9 +145,6 @@ public class ARRuleTests
     {
         Engine.Reset();
         Engine.PersistentDataPath = Directory.CreateTempSubdirectory("ar").FullName;   // SFXManager reads its volume
-        // GameManager's transition driver outlives Engine.Reset (it stops updating but stays non-null): start with a fresh one.
-        FieldInfo driver = typeof(GameManager).GetField("driver", BindingFlags.NonPublic | BindingFlags.Static);
-        driver.SetValue(null, null);
         GameState before = GameManager.state;
         GameManager.state = GameState.AR;
         Engine.Step();
@@ -169,8 +165,7 @@ public class ARRuleTests
             m.TargetLost("b");
             Assert.Null(StageManager.Instance.currentContent);
         }
-        finally { foreach (var g in objs) UnityEngine.Object.DestroyImmediate(g); GameManager.state = before; Engine.Step();
-            UnityEngine.Object.DestroyImmediate((UnityEngine.Object)driver.GetValue(null)); }
+        finally { foreach (var g in objs) UnityEngine.Object.DestroyImmediate(g); GameManager.state = before; Engine.Step(); }
     }
 
     [Fact]

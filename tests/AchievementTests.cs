@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using SELVARIA;
 using SELVARIA.AR;
 using SELVARIA.DB;
@@ -167,10 +166,8 @@ public class AchievementRuleTests
         Lib("first_ar_target", LibraryItemType.Achievement, -1);
         Lib("ach_swan", LibraryItemType.Achievement, -1, 3);
         Lib("foil_swan", LibraryItemType.Achievement, -1);
-        FieldInfo driver = typeof(GameManager).GetField("driver", BindingFlags.NonPublic | BindingFlags.Static);
         GameState before = GameManager.state;
         var log = Listen(() => {
-            driver.SetValue(null, null);                        // a live transition driver after Engine.Reset
             var go = new GameObject("AR");
             go.SetActive(false);
             go.AddComponent<ARContentManager>().tapGesture = go.AddComponent<TapGesture>();
@@ -187,7 +184,6 @@ public class AchievementRuleTests
             GameManager.state = before;
             Engine.Step(); Engine.Step();
             UnityEngine.Object.DestroyImmediate(go);
-            UnityEngine.Object.DestroyImmediate((UnityEngine.Object)driver.GetValue(null));
         });
         Assert.Equal(new[] { "unlocked first_ar_target", "ach_swan 0.33", "ach_swan 0.67", "ach_swan 1", "unlocked ach_swan", "unlocked foil_swan" },
             log.Where(l => !l.StartsWith("achievement_allitems")));

@@ -185,15 +185,19 @@ public class InventoryAndMessageRuleTests
             t.transform.SetParent(w.transform, false);
             t.AddComponent<Text>();
         });
-        tipsGo.SetActive(true);
-        Engine.Step();
-        tipsGo.SetActive(false);
-        tipsGo.SetActive(true);
-        Assert.Equal(1, tipsGo.transform.childCount);
-        Assert.NotNull(tipsGo.transform.FindChild("dummy"));
-        mdm.onMessageDisplayed(new MessagePacket { msg = new MessageDef { id = "m", caseId = 0, target = "tip", text = "x" } });
-        Assert.NotNull(tipsGo.transform.FindChild("tip"));
-        mdm.onMessageDisplayed(new MessagePacket { msg = new MessageDef { id = "m2", caseId = 1, target = "tip", text = "x" } });
-        Assert.Equal(2, tipsGo.transform.childCount);                                     // only case 0 messages drive tooltips
+        try
+        {
+            tipsGo.SetActive(true);
+            Engine.Step();
+            tipsGo.SetActive(false);
+            tipsGo.SetActive(true);
+            Assert.Equal(1, tipsGo.transform.childCount);
+            Assert.NotNull(tipsGo.transform.FindChild("dummy"));
+            mdm.onMessageDisplayed(new MessagePacket { msg = new MessageDef { id = "m", caseId = 0, target = "tip", text = "x" } });
+            Assert.NotNull(tipsGo.transform.FindChild("tip"));
+            mdm.onMessageDisplayed(new MessagePacket { msg = new MessageDef { id = "m2", caseId = 1, target = "tip", text = "x" } });
+            Assert.Equal(2, tipsGo.transform.childCount);                                     // only case 0 messages drive tooltips
+        }
+        finally { UnityEngine.Object.DestroyImmediate(canvas); }   // OnDisable drops its GameManager listeners (Engine.Reset does not)
     }
 }

@@ -97,7 +97,7 @@ public class NetworkingClientTests
         Assert.Equal("POST /api/data appid=7 | Basic cDp0 | application/json", server.Seen[0]);
         Assert.Equal(1, data["result"]["ok"].AsInt);
 
-        Engine.RegisterBundle("ar_pack", Engine.CreatePrefab("ArPack", go => { }));
+        Engine.RegisterBundle("ar_pack", () => Engine.CreatePrefab("ArPack", go => { }));
         var caught = new List<string>();
         string outDir = Path.Combine(Engine.PersistentDataPath, "out");
         for (int call = 0; call < 2; call++)

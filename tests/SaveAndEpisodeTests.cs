@@ -181,3 +181,20 @@ public class SaveAndEpisodeTests
         }
     }
 }
+
+/// <summary>A case's bundles loaded again after another case's: fresh assets, not the ones the case change destroyed.</summary>
+public class BundleReloadTests
+{
+    [Fact]
+    public void ACaseOpenedAgainAfterAnotherShowsItsARContent()
+    {
+        string output = new HostRun().Run("wait 5", "tap NextButton", "wait 1", "tap EpisodeCard/OpenButton", "wait 3", "tap RoomButton", "wait 8",
+            "tap MenuButton", "wait 3", "tap PrevButton", "wait 1", "tap ArchersOfficeCard/OpenButton", "wait 8",
+            "tap MenuButton", "wait 3", "tap NextButton", "wait 1", "tap EpisodeCard/OpenButton", "wait 3",
+            "tap CameraButton", "wait 8", "see target_case1", "wait 1", "screen");
+        string screen = HostRun.Screen(output, 0);
+        Assert.Contains("case 1", screen);
+        Assert.Contains("thing Figure1", screen);
+        Assert.DoesNotContain("Exception", output);
+    }
+}

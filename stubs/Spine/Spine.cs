@@ -62,7 +62,6 @@ namespace Spine
 	public class AnimationStateData
 	{
 		public SkeletonData skeletonData;
-		public float DefaultMix;
 		public AnimationStateData(SkeletonData skeletonData) { this.skeletonData = skeletonData; }
 		public SkeletonData SkeletonData { get { return skeletonData; } }
 	}

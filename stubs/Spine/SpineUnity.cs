@@ -31,7 +31,6 @@ namespace Spine.Unity
 	public class SkeletonAnimation : SkeletonRenderer
 	{
 		public bool loop;
-		public string AnimationName;   // the animation the inspector would start with, if any
 		AnimationState _state;
 		public AnimationState state { get { Initialize(false); return _state; } }
 
@@ -40,8 +39,7 @@ namespace Spine.Unity
 			if (_state != null && !overwrite) return;
 			base.Initialize(overwrite);
 			if (_skeleton == null) return;
-			_state = new AnimationState(new AnimationStateData(_skeleton.data) { DefaultMix = skeletonDataAsset.defaultMix });
-			if (!string.IsNullOrEmpty(AnimationName)) _state.SetAnimation(0, AnimationName, loop);
+			_state = new AnimationState(new AnimationStateData(_skeleton.data));
 		}
 
 		public virtual void Update()

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): plain replacement so the game's code can run; not Unity's code.
-// No animation data exists here: the Animator records triggers and the host says when a state is left; a host-side
-// clip (name, length, events) plays on enable (the first, the default state) or on the trigger of its name, and fires its
+// No animation data exists here: a host-side clip (name, length, events) plays on enable (the first, the default state) or on the trigger of its name, and fires its
 // events on simulated time to the methods of that name on the object's MonoBehaviours.
 using System.Collections;
 using System.Collections.Generic;
@@ -8,12 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public struct AnimatorStateInfo
-	{
-		public int fullPathHash { get; internal set; }
-		public float normalizedTime { get; internal set; }
-		public float length { get; internal set; }
-	}
+	public struct AnimatorStateInfo { }
 
 	public class AnimationEvent
 	{
@@ -31,25 +25,18 @@ namespace UnityEngine
 
 	public class StateMachineBehaviour : ScriptableObject
 	{
-		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 	}
 
 	public class Animator : Behaviour
 	{
-		// Host-side: every trigger set, in order, and the last one.
-		public readonly List<string> triggers = new List<string>();
-		public string lastTrigger => triggers.Count > 0 ? triggers[triggers.Count - 1] : null;
-		// Host-side: the state machine behaviours of the controller's states.
-		public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
-
 		// Host-side: the controller's clips; clips[0] is the default state.
 		public List<AnimationClip> clips = new List<AnimationClip>();
 		AnimationClip playing;
 		float at;
 		int next;
 
-		public void SetTrigger(string name) { triggers.Add(name); var c = clips.Find(x => x.name == name); if (c != null) Play(c); }
+		public void SetTrigger(string name) { var c = clips.Find(x => x.name == name); if (c != null) Play(c); }
 		void OnEnable() { if (clips.Count > 0) Play(clips[0]); }
 		void Play(AnimationClip c) { playing = c; at = 0; next = 0; }
 
@@ -80,18 +67,10 @@ namespace UnityEngine
 				}
 			if (!heard) Debug.LogError("'" + name + "' AnimationEvent '" + e.functionName + "' on animation '" + c.name + "' has no receiver! Are you missing a component?");
 		}
-		public void ResetTrigger(string name) => triggers.Remove(name);
-
-		// Host-side: the current state of layerIndex ends; its behaviours get OnStateExit.
-		public void ExitState(int layerIndex = 0)
-		{
-			foreach (var b in behaviours.ToArray()) b.OnStateExit(this, new AnimatorStateInfo { normalizedTime = 1 }, layerIndex);
-		}
 	}
 
 	public class Animation : Behaviour, IEnumerable
 	{
-		public bool isPlaying => false;
 		// Restarting the default clip; with no clip data it ends at once.
 		public bool Play() => true;
 		public IEnumerator GetEnumerator() { yield break; }

@@ -1,10 +1,13 @@
 // Stand-in for the Unity engine (AssetBundle): plain replacement so the game's code can run; not Unity's code.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
-	// a bundle file gives the prefab the host registered under the file's name (Engine.RegisterBundle)
+	// a bundle file gives the prefab the host's builder makes for the file's name (Engine.RegisterBundle), fresh on each load
 	public class AssetBundle : Object
 	{
 		internal GameObject prefab;
+		internal List<GameObject> made;   // every prefab this load made
 
 		public AssetBundleRequest LoadAllAssetsAsync()
 		{
@@ -14,8 +17,12 @@ namespace UnityEngine
 			return r;
 		}
 
-		// the registered prefab stays, so the file can be loaded again
-		public void Unload(bool unloadAllLoadedObjects) => Engine.loadedBundles.Remove(_name);
+		// the file can be loaded again (new assets); true also destroys the assets loaded from this one
+		public void Unload(bool unloadAllLoadedObjects)
+		{
+			Engine.loadedBundles.Remove(_name);
+			if (unloadAllLoadedObjects) foreach (var go in made) DestroyImmediate(go, true);
+		}
 	}
 
 	public class AssetBundleRequest : AsyncOperation

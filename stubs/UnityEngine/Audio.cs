@@ -17,7 +17,7 @@ namespace UnityEngine
 	{
 		[SerializeField] AudioClip m_Clip;
 		[SerializeField] float m_Volume = 1;
-		[SerializeField] bool m_Loop, m_PlayOnAwake = true, m_Mute;
+		[SerializeField] bool m_Loop, m_PlayOnAwake = true;
 		bool m_Playing;
 		float m_Start;
 		List<KeyValuePair<AudioClip, float>> m_OneShots;
@@ -25,9 +25,7 @@ namespace UnityEngine
 		public AudioClip clip { get => m_Clip; set => m_Clip = value; }
 		public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
 		public bool loop { get => m_Loop; set => m_Loop = value; }
-		public bool mute { get => m_Mute; set => m_Mute = value; }
 		public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
-		public float time => m_Playing && m_Clip != null && m_Clip.length > 0 ? (Time.time - m_Start) % m_Clip.length : 0;
 
 		bool Live => enabled && gameObject.activeInHierarchy;
 		bool ClipPlaying => m_Playing && m_Clip != null && (m_Loop || Time.time < m_Start + m_Clip.length);

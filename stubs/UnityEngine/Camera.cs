@@ -6,11 +6,9 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		[SerializeField] float m_FieldOfView = 60, m_OrthographicSize = 5, m_Near = 0.3f, m_Far = 1000, m_Depth;
+		[SerializeField] float m_FieldOfView = 60, m_OrthographicSize = 5, m_Near = 0.3f, m_Far = 1000;
 		[SerializeField] bool m_Orthographic;
 		[SerializeField] Rect m_Rect = new Rect(0, 0, 1, 1);
-		[SerializeField] Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
-		[SerializeField] int m_CullingMask = -1;
 		float m_Aspect; bool m_AspectSet;
 
 		// The first enabled camera on an active object tagged "MainCamera".
@@ -26,12 +24,8 @@ namespace UnityEngine
 
 		public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
 		public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
-		public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
 		public float nearClipPlane { get => m_Near; set => m_Near = value; }
 		public float farClipPlane { get => m_Far; set => m_Far = value; }
-		public float depth { get => m_Depth; set => m_Depth = value; }
-		public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
-		public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
 		// Viewport rectangle, normalized to the screen.
 		public Rect rect { get => m_Rect; set => m_Rect = value; }
 
@@ -46,8 +40,6 @@ namespace UnityEngine
 			}
 			set { float w = Screen.width, h = Screen.height; m_Rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h); }
 		}
-		public int pixelWidth => (int)pixelRect.width;
-		public int pixelHeight => (int)pixelRect.height;
 
 		// Width over height of the viewport unless set.
 		public float aspect
@@ -55,7 +47,6 @@ namespace UnityEngine
 			get { if (m_AspectSet) return m_Aspect; Rect p = pixelRect; return p.height > 0 ? p.width / p.height : 1; }
 			set { m_Aspect = value; m_AspectSet = true; }
 		}
-		public void ResetAspect() { m_AspectSet = false; }
 
 		// Half extents of the view at distance 1 (perspective) or in world units (orthographic).
 		Vector2 HalfExtents()

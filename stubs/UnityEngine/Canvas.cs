@@ -49,7 +49,6 @@ namespace UnityEngine
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
 		public TextAnchor alignment { get; set; }
 		public int fontSize { get; set; }
-		public bool wordWrap { get; set; }
 	}
 
 	public static class GUI
@@ -67,6 +66,5 @@ namespace UnityEngine
 			if (drawnFrame != Time.frameCount) { drawn.Clear(); drawnFrame = Time.frameCount; }
 			drawn.Add(new DrawnLabel { position = position, text = text, style = style });
 		}
-		public static void Label(Rect position, string text) => Label(position, text, new GUIStyle());
 	}
 }

@@ -8,7 +8,8 @@
 //   SceneManager.LoadSceneAsync builds it on a later frame. Objects created inside `build` belong to that scene;
 //   Awake/OnEnable are deferred until `build` returns, so the builder can AddComponent and then set fields.
 // - Prefabs: CreatePrefab(name, build) makes an asset (no lifecycle, not found, in no scene); Instantiate copies it.
-//   RegisterBundle(fileName, prefab): www.assetBundle of a file with that name yields the prefab.
+//   RegisterBundle(fileName, build): www.assetBundle of a file with that name yields the prefab `build` returns; each
+//   load of the file calls `build` again (fresh assets, as Unity's after Unload).
 // - RectTransform: a GameObject gets one with `go.AddComponent<RectTransform>()` (the Transform is replaced in place,
 //   as in Unity), with `new GameObject(name, typeof(RectTransform))`, or by adding a component whose class carries
 //   [RequireComponent(typeof(RectTransform))]. The topmost RectTransform is a screen-space canvas filling Screen;
@@ -46,7 +47,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		internal static readonly List<Component> components = new List<Component>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		internal static readonly Dictionary<string, GameObject> bundles = new Dictionary<string, GameObject>();
+		internal static readonly Dictionary<string, Func<GameObject>> bundles = new Dictionary<string, Func<GameObject>>();
 		internal static readonly HashSet<string> loadedBundles = new HashSet<string>();
 		static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
 		static readonly List<Object> destroyQueue = new List<Object>();
@@ -54,6 +55,7 @@ namespace UnityEngine
 		static readonly Stack<SceneData> building = new Stack<SceneData>();
 		static readonly Stack<List<Component>> defers = new Stack<List<Component>>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+		static List<GameObject> made;   // prefab roots created while a bundle loads
 
 		// frames ----------------------------------------------------------------------------------------
 		public static void Step()
@@ -64,6 +66,7 @@ namespace UnityEngine
 			frame++;
 			RunStarts();
 			Dispatch("FixedUpdate");
+			if (Input.GetMouseButtonDown(0)) MouseDown();
 			Dispatch("Update");
 			Coroutine.Pass(false);
 			Dispatch("LateUpdate");
@@ -102,6 +105,15 @@ namespace UnityEngine
 				var c = components[i];
 				if (!c.destroyed && c.onEnabled && c.started) Call(c, method);
 			}
+		}
+
+		// OnMouseDown goes to the object whose collider is under the pointer
+		static void MouseDown()
+		{
+			var cam = Camera.main;
+			if (cam == null || !Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit)) return;
+			foreach (var c in hit.collider.gameObject.comps.ToArray())
+				if (!c.destroyed && c.onEnabled) Call(c, "OnMouseDown");
 		}
 
 		internal static void Later(Action act) => later.Add((frame, act));
@@ -299,13 +311,25 @@ namespace UnityEngine
 			try
 			{
 				var root = new GameObject(name);
+				made?.Add(root);
 				build?.Invoke(root);
 				return root;
 			}
 			finally { building.Pop(); }
 		}
 
-		public static void RegisterBundle(string fileName, GameObject prefab) => bundles[fileName] = prefab;
+		public static void RegisterBundle(string fileName, Func<GameObject> build) => bundles[fileName] = build;
+
+		// one load of a bundle file: new assets from its builder, every prefab made kept for Unload(true)
+		internal static AssetBundle LoadBundle(string file, Func<GameObject> build)
+		{
+			var b = new AssetBundle { _name = file, made = new List<GameObject>() };
+			var outer = made;
+			made = b.made;
+			try { b.prefab = build(); }
+			finally { made = outer; }
+			return b;
+		}
 
 		// input and messages ----------------------------------------------------------------------------
 		public static void SetPointer(Vector2 screenPos, bool down) => Input.Set(screenPos, down);
@@ -320,6 +344,8 @@ namespace UnityEngine
 		// back to a fresh engine (settings are kept)
 		public static void Reset()
 		{
+			foreach (var go in objects) go.destroyed = true;   // old references compare null, as after Destroy (no callbacks)
+			foreach (var c in components) c.destroyed = true;
 			objects.Clear(); components.Clear(); coroutines.Clear(); destroyQueue.Clear(); later.Clear();
 			building.Clear(); defers.Clear(); sceneBuilders.Clear(); bundles.Clear(); loadedBundles.Clear();
 			OpenedUrls.Clear(); AnalyticsEvents.Clear(); AndroidCalls.Clear();

@@ -74,15 +74,10 @@ namespace UnityEngine
 		}
 
 		// Instantiate -------------------------------------------------------------------------------------
-		public static Object Instantiate(Object original) => Clone(original, null, false, null, default);
 		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, default);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, default);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-			=> (T)Clone(original, parent, worldPositionStays, null, default);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 			=> (T)Clone(original, null, true, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-			=> (T)Clone(original, parent, true, position, rotation);
 
 		static Object Clone(Object original, Transform parent, bool stays, Vector3? pos, Quaternion rot)
 		{

@@ -9,7 +9,6 @@ namespace UnityEngine
 		[SerializeField] bool m_Enabled = true;
 		[SerializeField] protected Vector3 m_Center, m_Size = Vector3.one;
 		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 		// Host-side for colliders other than BoxCollider: the box in the transform's local space.
 		public Vector3 center { get => m_Center; set => m_Center = value; }
 		public Vector3 size { get => m_Size; set => m_Size = value; }
@@ -102,14 +101,10 @@ namespace UnityEngine
 		[SerializeField] RigidbodyConstraints m_Constraints;
 		Vector3 m_Velocity, m_AngularVelocity;
 
-		public float mass { get => m_Mass; set => m_Mass = Math.Max(value, 1e-7f); }
 		public float drag { get => m_Drag; set => m_Drag = value; }
 		public float angularDrag { get => m_AngularDrag; set => m_AngularDrag = value; }
-		public float maxAngularVelocity { get => m_MaxAngularVelocity; set => m_MaxAngularVelocity = value; }
 		public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
-		public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
 		public RigidbodyConstraints constraints { get => m_Constraints; set => m_Constraints = value; }
-		public Vector3 velocity { get => m_Velocity; set => m_Velocity = value; }
 		// Radians per second, world space.
 		public Vector3 angularVelocity { get => m_AngularVelocity; set => m_AngularVelocity = value; }
 
@@ -125,12 +120,10 @@ namespace UnityEngine
 		}
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => m_Velocity += Delta(force, mode, m_Mass);
-		public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
 		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.rotation * force, mode);
 		public void AddRelativeForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddRelativeForce(new Vector3(x, y, z), mode);
 		// Plain inertia: the body's mass about every axis.
 		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => m_AngularVelocity += Delta(torque, mode, m_Mass);
-		public void AddTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddTorque(new Vector3(x, y, z), mode);
 		public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.rotation * torque, mode);
 		public void AddRelativeTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddRelativeTorque(new Vector3(x, y, z), mode);
 

@@ -12,23 +12,17 @@ namespace UnityEngine
 	public class Texture : Object
 	{
 		[SerializeField] protected int m_Width, m_Height;
-		public virtual int width => m_Width;
-		public virtual int height => m_Height;
 	}
 
 	public class Texture2D : Texture
 	{
 		[SerializeField] Color[] m_Pixels;
-		[SerializeField] TextureFormat m_Format;
 
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
 		{
-			m_Format = textureFormat;
 			Resize(width, height);
 		}
-
-		public TextureFormat format => m_Format;
 
 		public bool Resize(int width, int height)
 		{
@@ -44,7 +38,6 @@ namespace UnityEngine
 			try { img = ImageResult.FromMemory(data, ColorComponents.RedGreenBlueAlpha); }
 			catch (Exception) { return false; }
 			Resize(img.Width, img.Height);
-			m_Format = TextureFormat.RGBA32;
 			for (int y = 0; y < img.Height; y++)
 				for (int x = 0; x < img.Width; x++)
 				{
@@ -58,7 +51,6 @@ namespace UnityEngine
 
 		public Color GetPixel(int x, int y) => m_Pixels.Length == 0 ? Color.clear : m_Pixels[Index(x, y)];
 		public void SetPixel(int x, int y, Color color) { if (m_Pixels.Length > 0) m_Pixels[Index(x, y)] = color; }
-		public Color[] GetPixels() => (Color[])m_Pixels.Clone();
 
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
 		{
@@ -70,33 +62,21 @@ namespace UnityEngine
 			return r;
 		}
 
-		public void SetPixels(Color[] colors)
-		{
-			if (colors.Length != m_Pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-			Array.Copy(colors, m_Pixels, colors.Length);
-		}
-
 		// Pixels are the texture's data already; nothing to upload.
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
 	}
 
 	public class Sprite : Object
 	{
 		Texture2D m_Texture;
 		Rect m_Rect;
-		Vector2 m_Pivot;
-		float m_PixelsPerUnit = 100;
 
 		public Texture2D texture => m_Texture;
 		public Rect rect => m_Rect;
-		public Rect textureRect => m_Rect;
-		public Vector2 pivot => m_Pivot;
-		public float pixelsPerUnit => m_PixelsPerUnit;
 
 		// rect in texture pixels; pivot normalized (0..1) as in Unity's Sprite.Create.
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100)
-			=> new Sprite { m_Texture = texture, m_Rect = rect, m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), m_PixelsPerUnit = pixelsPerUnit };
+			=> new Sprite { m_Texture = texture, m_Rect = rect };
 
 		// Host-side: a named sprite over a blank white texture (the art is not part of this build).
 		public static Sprite Create(string name, int width = 4, int height = 4)
@@ -123,7 +103,6 @@ namespace UnityEngine
 	public class MaterialPropertyBlock
 	{
 		readonly Dictionary<string, object> values = new Dictionary<string, object>();
-		public bool isEmpty => values.Count == 0;
 		public void Clear() => values.Clear();
 		public void SetColor(string name, Color value) => values[name] = value;
 		public void SetFloat(string name, float value) => values[name] = value;
@@ -139,14 +118,11 @@ namespace UnityEngine
 		[SerializeField] bool m_Enabled = true;
 		[SerializeField] Material m_SharedMaterial;
 		[SerializeField] string m_SortingLayerName = "Default";
-		[SerializeField] int m_SortingOrder;
 		Material m_Instance;
 		MaterialPropertyBlock m_Block;
 		MaterialPropertyBlock Block => m_Block ??= new MaterialPropertyBlock();
 
 		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-		public bool isVisible => m_Enabled && gameObject.activeInHierarchy;
-		public Material sharedMaterial { get => m_SharedMaterial; set { m_SharedMaterial = value; m_Instance = null; } }
 		// First access gives this renderer its own copy, as in Unity.
 		public Material material
 		{
@@ -158,7 +134,6 @@ namespace UnityEngine
 			set { m_SharedMaterial = m_Instance = value; }
 		}
 		public string sortingLayerName { get => m_SortingLayerName; set => m_SortingLayerName = value; }
-		public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
 		public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(Block);
 		public void SetPropertyBlock(MaterialPropertyBlock properties) { if (properties == null) Block.Clear(); else Block.CopyFrom(properties); }
 	}
@@ -176,17 +151,13 @@ namespace UnityEngine
 	public class Light : Behaviour
 	{
 		[SerializeField] float m_Intensity = 1;
-		[SerializeField] Color m_Color = Color.white;
 		public float intensity { get => m_Intensity; set => m_Intensity = value; }
-		public Color color { get => m_Color; set => m_Color = value; }
 	}
 
 	public class Font : Object
 	{
-		[SerializeField] int m_FontSize = 16, m_LineHeight = 18;
-		public Font() { }
+		[SerializeField] int m_LineHeight = 18;
 		public Font(string name) { this.name = name; }
-		public int fontSize => m_FontSize;
 		// Host-side setter: the font's line height in pixels at its own size.
 		public int lineHeight { get => m_LineHeight; set => m_LineHeight = value; }
 	}

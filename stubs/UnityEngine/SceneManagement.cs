@@ -20,8 +20,6 @@ namespace UnityEngine.SceneManagement
 		internal Scene(SceneData d) { data = d; }
 
 		public string name => data?.name;
-		public bool isLoaded => data != null && data.loaded;
-		public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : Engine.Roots(data).ToArray();
 	}
 
 	public static class SceneManager

@@ -100,11 +100,11 @@ namespace UnityEngine
 				if (bundle != null || !done) return bundle;
 				var file = Path.GetFileName(LocalPath ?? new Uri(url).AbsolutePath);
 				if (err != null) Debug.LogError("The AssetBundle '" + url + "' can't be loaded: " + err);
-				else if (!Engine.bundles.TryGetValue(file, out var prefab))
+				else if (!Engine.bundles.TryGetValue(file, out var build))
 					Debug.LogError("The AssetBundle '" + url + "' can't be loaded because it was not built with the right version or build target.");
 				else if (!Engine.loadedBundles.Add(file))
 					Debug.LogError("The AssetBundle '" + url + "' can't be loaded because another AssetBundle with the same files is already loaded.");
-				else bundle = new AssetBundle { _name = file, prefab = prefab };
+				else bundle = Engine.LoadBundle(file, build);
 				return bundle;
 			}
 		}

@@ -31,12 +31,6 @@ namespace Vuforia
 			foreach (TrackableBehaviour b in TrackerManager.Instance.GetStateManager().GetTrackableBehaviours())
 				if (b.TrackableName == targetName) b.SetStatus(TrackableBehaviour.Status.NO_POSE);
 		}
-
-		public static IEnumerable<string> TrackedTargets()
-		{
-			return TrackerManager.Instance.GetStateManager().GetTrackableBehaviours()
-				.Where(b => b.CurrentStatus >= TrackableBehaviour.Status.DETECTED).Select(b => b.TrackableName);
-		}
 	}
 
 	public static class VuforiaUnity
@@ -334,7 +328,8 @@ namespace Vuforia
 			if (s == CurrentStatus) return;
 			Status prev = CurrentStatus;
 			CurrentStatus = s;
-			foreach (var h in handlers.ToList()) h.OnTrackableStateChanged(prev, s);
+			foreach (var h in handlers.ToList())
+				try { h.OnTrackableStateChanged(prev, s); } catch (Exception e) { Engine.LogException(e); }
 		}
 	}
 }

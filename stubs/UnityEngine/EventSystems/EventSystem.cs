@@ -11,19 +11,12 @@ namespace UnityEngine.EventSystems
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 
-	public abstract class AbstractEventData
-	{
-		protected bool m_Used;
-		public virtual bool used => m_Used;
-		public virtual void Use() { m_Used = true; }
-		public virtual void Reset() { m_Used = false; }
-	}
+	public abstract class AbstractEventData { }
 
 	public class BaseEventData : AbstractEventData
 	{
 		readonly EventSystem m_EventSystem;
 		public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-		public GameObject selectedObject { get; set; }
 	}
 
 	public class PointerEventData : BaseEventData
@@ -43,12 +36,9 @@ namespace UnityEngine.EventSystems
 	public struct RaycastResult
 	{
 		public GameObject gameObject { get; set; }
-		public float distance;
 		public int depth;
 		public int index;
 		public Vector2 screenPosition;
-		public bool isValid => gameObject != null;
-		public void Clear() { this = default; }
 		public override string ToString() => gameObject == null ? "" : "Name: " + gameObject.name + ", index: " + index + ", depth: " + depth;
 	}
 
@@ -96,13 +86,6 @@ namespace UnityEngine.EventSystems
 			if (canvas != null) { if (!canvas.enabled) return; if (sort == null) sort = canvas.sortingOrder; }
 			if (sort != null) foreach (var g in t.GetComponents<Graphic>()) into.Add((g, sort.Value, into.Count));
 			for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), sort, into);
-		}
-
-		public bool IsPointerOverGameObject()
-		{
-			var hits = new List<RaycastResult>();
-			RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, hits);
-			return hits.Count > 0;
 		}
 
 		GameObject Topmost(PointerEventData data)

@@ -26,10 +26,6 @@ namespace UnityEngine.Events
 		public void AddPersistentListener(Object target, string methodName)
 			=> (m_PersistentCalls ??= new List<PersistentCall>()).Add(new PersistentCall { target = target, methodName = methodName });
 
-		public int GetPersistentEventCount() => m_PersistentCalls?.Count ?? 0;
-		public Object GetPersistentTarget(int index) => m_PersistentCalls[index].target;
-		public string GetPersistentMethodName(int index) => m_PersistentCalls[index].methodName;
-
 		protected void InvokePersistent(object[] args)
 		{
 			if (m_PersistentCalls == null) return;
@@ -63,7 +59,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction call) => (m_Calls ??= new List<UnityAction>()).Add(call);
 		public void RemoveListener(UnityAction call) => m_Calls?.Remove(call);
-		public void RemoveAllListeners() => m_Calls?.Clear();
 
 		public void Invoke()
 		{
@@ -79,7 +74,6 @@ namespace UnityEngine.Events
 
 		public void AddListener(UnityAction<T0> call) => (m_Calls ??= new List<UnityAction<T0>>()).Add(call);
 		public void RemoveListener(UnityAction<T0> call) => m_Calls?.Remove(call);
-		public void RemoveAllListeners() => m_Calls?.Clear();
 
 		public void Invoke(T0 arg0)
 		{

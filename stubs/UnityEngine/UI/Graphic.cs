@@ -10,46 +10,31 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] Color m_Color = Color.white;
 		[SerializeField] bool m_RaycastTarget = true;
-		[SerializeField] Material m_Material;
 
 		public virtual Color color { get => m_Color; set => m_Color = value; }
 		public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-		public virtual Material material { get => m_Material; set => m_Material = value; }
 		public RectTransform rectTransform => transform as RectTransform;
-		public Canvas canvas => GetComponentInParent<Canvas>();
-		public virtual void SetAllDirty() { }
 	}
 
-	public class MaskableGraphic : Graphic
-	{
-		[SerializeField] bool m_Maskable = true;
-		public bool maskable { get => m_Maskable; set => m_Maskable = value; }
-	}
+	public class MaskableGraphic : Graphic { }
 
 	public class Image : MaskableGraphic
 	{
 		public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-		public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
 
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Type m_Type;
-		[SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
 		[SerializeField] float m_FillAmount = 1;
-		[SerializeField] bool m_PreserveAspect;
 
 		public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
 		public Type type { get => m_Type; set => m_Type = value; }
-		public FillMethod fillMethod { get => m_FillMethod; set => m_FillMethod = value; }
 		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-		public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
 	}
 
 	public class RawImage : MaskableGraphic
 	{
 		[SerializeField] Texture m_Texture;
-		[SerializeField] Rect m_UVRect = new Rect(0, 0, 1, 1);
 		public Texture texture { get => m_Texture; set => m_Texture = value; }
-		public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
 	}
 
 	public class Text : MaskableGraphic
@@ -58,15 +43,12 @@ namespace UnityEngine.UI
 		[SerializeField] Font m_Font;
 		[SerializeField] int m_FontSize = 14;
 		[SerializeField] float m_LineSpacing = 1;
-		[SerializeField] TextAnchor m_Alignment = TextAnchor.UpperLeft;
 		[SerializeField] bool m_RichText = true;
 
 		public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
 		public Font font { get => m_Font; set => m_Font = value; }
 		public int fontSize { get => m_FontSize; set => m_FontSize = value; }
 		public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
-		public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
-		public bool supportRichText { get => m_RichText; set => m_RichText = value; }
 
 		static readonly Regex tags = new Regex("</?(b|i|size|color|material|quad)(=[^>]*)?>");
 		// What is shown, without rich-text tags.

@@ -8,22 +8,17 @@ namespace UnityEngine.UI
 {
 	public class ScrollRect : UIBehaviour
 	{
-		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-
 		[SerializeField] RectTransform m_Content, m_Viewport;
 		[SerializeField] bool m_Horizontal = true, m_Vertical = true;
-		[SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 		Vector2 m_Position; // only used while there is no content to move
 
 		public RectTransform content { get => m_Content; set => m_Content = value; }
 		public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
 		public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
 		public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-		public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
 		public float horizontalNormalizedPosition { get => Get(0); set => Set(0, value); }
 		public float verticalNormalizedPosition { get => Get(1); set => Set(1, value); }
-		public Vector2 normalizedPosition { get => new Vector2(Get(0), Get(1)); set { Set(0, value.x); Set(1, value.y); } }
 
 		RectTransform View => m_Viewport != null ? m_Viewport : transform as RectTransform;
 
@@ -55,7 +50,6 @@ namespace UnityEngine.UI
 				p[axis] += delta / scale;
 				m_Content.anchoredPosition = p;
 			}
-			m_OnValueChanged.Invoke(normalizedPosition);
 		}
 	}
 
@@ -91,10 +85,7 @@ namespace UnityEngine.UI
 		[SerializeField] float m_ScaleFactor = 1, m_MatchWidthOrHeight;
 		[SerializeField] Vector2 m_ReferenceResolution = new Vector2(800, 600);
 
-		public ScaleMode uiScaleMode { get => m_UiScaleMode; set => m_UiScaleMode = value; }
-		public float scaleFactor { get => m_ScaleFactor; set => m_ScaleFactor = Math.Max(0.01f, value); }
 		public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
-		public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set => m_MatchWidthOrHeight = value; }
 
 		// The scale the canvas gets for the current screen.
 		public float CurrentScale()

@@ -32,7 +32,6 @@ namespace UnityEngine.UI
 	{
 		public Sprite highlightedSprite { get; set; }
 		public Sprite pressedSprite { get; set; }
-		public Sprite disabledSprite { get; set; }
 	}
 
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler
@@ -47,7 +46,6 @@ namespace UnityEngine.UI
 
 		public bool interactable { get => m_Interactable; set => m_Interactable = value; }
 		public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-		public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 		public Transition transition { get => m_Transition; set => m_Transition = value; }
 		public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
 		public SpriteState spriteState { get => m_SpriteState; set => m_SpriteState = value; }
@@ -81,9 +79,6 @@ namespace UnityEngine.UI
 		[SerializeField] bool m_WholeNumbers;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-		public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-		public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-		public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
 		public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
 		public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
@@ -92,8 +87,6 @@ namespace UnityEngine.UI
 			get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
 			set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
 		}
-
-		public void SetValueWithoutNotify(float input) => Set(input, false);
 
 		protected virtual void Set(float input, bool sendCallback)
 		{
