@@ -68,11 +68,9 @@ public class DragObject : MonoBehaviour, SELVARIA.Toolkit.IResetable
 			previousPoint = gameObjectToDrag.transform.position;
 			Ray ray = myCamera.ScreenPointToRay(Input.mousePosition);
 
-			if (Physics.Raycast(ray, out hit))
+			// Only a touch on the serialized object (or a child of it) starts a drag.
+			if (Physics.Raycast(ray, out hit) && hit.collider.transform.IsChildOf(gameObjectToDrag.transform))
 			{
-				// Whatever collider the touch hits becomes the dragged object, not necessarily the
-				// serialized one.
-				gameObjectToDrag = hit.collider.gameObject;
 				GOcenter = gameObjectToDrag.transform.position;
 				touchPosition = myCamera.ScreenToWorldPoint(Input.mousePosition);
 				offset = (touchPosition - GOcenter);

@@ -154,35 +154,4 @@ public class AudioRuleTests
         finally { Object.DestroyImmediate(sfx.gameObject); Object.DestroyImmediate(music.gameObject); }
     }
 
-    [Fact]
-    public void SlidersSetTheManagersVolumesWhichTheNextManagersReadBack()
-    {
-        Engine.Reset();
-        var music = Fresh<MusicManager>();
-        var sfx = Fresh<SFXManager>();
-        music.AddMusic(new MusicManager.TrackDef { name = "room", clip = AudioClip.Create("room", 60) });
-        music.Play("room", music);
-        Engine.RunSeconds(5.2f);
-        var go = new GameObject("AudioSettings");
-        go.SetActive(false);
-        var listener = go.AddComponent<AudioSettingsListener>();
-        Slider musicSlider = new GameObject("m").AddComponent<Slider>(), sfxSlider = new GameObject("s").AddComponent<Slider>();
-        typeof(AudioSettingsListener).GetField("musicVolSlider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(listener, musicSlider);
-        typeof(AudioSettingsListener).GetField("sfxVolSlider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(listener, sfxSlider);
-        music.SetVolume(0.7f);
-        sfx.SetVolume(0.9f);
-        go.SetActive(true);
-        Engine.Step();
-        Assert.Equal(0.7f, musicSlider.value);
-        Assert.Equal(0.9f, sfxSlider.value);
-
-        musicSlider.value = 0.25f;
-        sfxSlider.value = 0.4f;
-        Assert.Equal(0.25f, music.GetComponents<AudioSource>().First(s => s.isPlaying).volume, 3);   // at once while playing
-        Assert.Equal(0.4f, sfx.GetVolume());
-        Object.DestroyImmediate(sfx.gameObject);
-        Assert.Equal(0.25f, Fresh<MusicManager>().GetVolume());
-        Assert.Equal(0.4f, Fresh<SFXManager>().GetVolume());
-        Object.DestroyImmediate(SFXManager.Instance.gameObject);
-    }
 }

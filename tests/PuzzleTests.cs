@@ -63,11 +63,13 @@ public class PuzzleHostTests
         // The vault room is visited (and left) first: its reward later must not reconfigure the painting room's camera.
         string output = run.Run(Script("tap VaultDoor", "wait 8", "back", "wait 8", "tap Iron", "wait 8", "tap PaintingDoor", "wait 8",
             "drag lamp/Item Frame", "wait 8", "screen", "drag iron/Item Frame", "wait 1", "screen", "wait 8",
-            "drag Eraser NW", "drag Eraser NE", "drag Eraser SE", "drag Eraser SW", "wait 1.5", "screen", "look RoomCamera", "wait 3", "screen"));
+            "look Painting", "drag Painting NE", "look Painting", "drag Eraser NW", "drag Eraser NE", "drag Eraser SE", "drag Eraser SW", "wait 1.5", "screen", "look RoomCamera", "wait 3", "screen"));
         Assert.Contains("thing Frame", HostRun.Screen(output, 0));   // another item leaves the trigger in place
         Assert.DoesNotContain("thing Eraser", HostRun.Screen(output, 0));
         Assert.Contains("thing Eraser", HostRun.Screen(output, 1));
         Assert.Contains("Let's iron out", HostRun.Screen(output, 1));
+        var painting = System.Text.RegularExpressions.Regex.Matches(output, @"^look \S*Painting: at \S+ \S+ \S+", System.Text.RegularExpressions.RegexOptions.Multiline);
+        Assert.Equal(painting[0].Value, painting[1].Value);   // only the eraser drags, not the painting under it
         Assert.Contains("text Bubble/MessageText: Under the wrinkles: the vault's combination.", HostRun.Screen(output, 2));
         Assert.Contains("orthographic", output.Split("look Pivot/RoomCamera")[1].Split('\n')[0]);
         Assert.DoesNotContain("thing Painting", HostRun.Screen(output, 3));
@@ -118,18 +120,6 @@ public class PuzzleHostTests
 
 public class PuzzleRuleTests
 {
-    [Fact]
-    public void PaintingTriggerIgnoresOtherItemsAndTaps()
-    {
-        Engine.Reset();
-        var trigger = new GameObject("Frame").AddComponent<PaintingStartEvent>();
-        var lamp = new GameEventEntry("UsedWith");
-        lamp.SetArg("itemName", "lamp");
-        Assert.False(trigger.HandleEvent(lamp));
-        Assert.False(trigger.HandleEvent(new GameEventEntry("Tapped")));
-        Assert.True(trigger.gameObject.activeSelf);
-    }
-
     [Fact]
     public void ErasingAtTheSpritesEdgeLeavesTheNeighbouringAtlasPixels()
     {

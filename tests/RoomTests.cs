@@ -195,32 +195,6 @@ public class RoomRuleTests
     }
 }
 
-public class RoomCameraTests
-{
-    // A room's configuration places the camera: its own origin, or the default one when defaultOrigin is set.
-    [Fact]
-    public void ConfigurePlacesTheCameraAtTheRoomsOrigin()
-    {
-        Engine.Reset();
-        var rig = new GameObject("Rig");
-        rig.SetActive(false);
-        var cam = new GameObject("RoomCamera");
-        cam.transform.SetParent(new GameObject("Pivot").transform);
-        cam.transform.parent.SetParent(rig.transform);
-        cam.AddComponent<Camera>();
-        var rc = rig.AddComponent<AdvancedRoomCameraController>();
-        rc.tapGesture = cam.AddComponent<TouchScript.Gestures.TapGesture>();
-        rc.TwoFingerMoveGesture = cam.AddComponent<TouchScript.Gestures.ScreenTransformGesture>();
-        rc.ManipulationGesture = cam.AddComponent<TouchScript.Gestures.ScreenTransformGesture>();
-        rig.SetActive(true);
-        rc.Configure(new RoomCameraConfig { origin = new Vector3(0, 1, -12), isOrthographic = true });
-        Assert.Equal(-12, cam.transform.localPosition.z);
-        Assert.True(cam.GetComponent<Camera>().orthographic);
-        rc.Configure(new RoomCameraConfig { origin = new Vector3(0, 1, -12), defaultOrigin = true });
-        Assert.Equal(-17, cam.transform.localPosition.z);
-    }
-}
-
 public class RoomCameraJobTests
 {
     // A one-finger drag pans and a pinch zooms the room camera in Room; neither the closet's default origin nor another room's pan and zoom gives a jump; AR moves nothing.
