@@ -26,8 +26,8 @@ static class Content
 		return list;
 	}
 
-	// Vuforia target databases (StreamingAssets/QCAR): each loaded with its case; none always loaded.
-	public static readonly List<string> PermanentDatabases = new List<string>();
+	// Vuforia target databases (StreamingAssets/QCAR): each loaded with its case; Swans (no case's targets) always loaded.
+	public static readonly List<string> PermanentDatabases = new List<string> { "Swans" };
 	public static List<CaseDatabase> ARDatabases() => new List<CaseDatabase> { new CaseDatabase { caseNum = 0, databaseName = "Case0" },
 		new CaseDatabase { caseNum = 1, databaseName = "Case1" } };
 
@@ -225,6 +225,9 @@ static class Content
 		foreach (var m in messages) m.caseId = caseId;
 		go.AddComponent<LibraryLoader>().items = new List<LibraryItem>(items);
 		if (caseId == 0) go.AddComponent<LibraryLoader>().items = Awards();   // the achievements of no case (issue 9)
+		var swans = caseId == 0 ? go.AddComponent<ARContentLoader>() : null;   // four swans of no case (issue 9), loaded in every case, their targets in Swans.xml
+		if (swans != null) { swans.caseId = -1; swans.items = System.Array.ConvertAll(new[] { "swan_1", "swan_2", "swan_3", "swan_4" },
+			n => new ARContentItem { name = n, targets = new[] { n }, prefab = Prefab(n, p => Thing3D(p.transform, "Swan", null, Vector3.zero, false, false)) }); }
 		go.AddComponent<MessagesLoader>().messages = messages;
 		var icon = Obj("ArcherIcon", go.transform).AddComponent<MessageIconLoader>();
 		icon.iconName = "Archer";
@@ -258,9 +261,6 @@ static class Content
 		ar.prePool = true;
 		ar.items = new[] { new ARContentItem { name = "ar_case" + caseId, targets = new[] { "target_case" + caseId, "target_case" + caseId + "b" },
 			associatedItem = caseId == 0 ? "photo" : "client", prefab = Prefab("ar_case" + caseId, p => Thing3D(p.transform, "Figure" + caseId, null, Vector3.zero, false, false)) } };
-		var swans = caseId == 0 ? go.AddComponent<ARContentLoader>() : null;   // four swans of no case (issue 9), their targets in Case0.xml
-		if (swans != null) { swans.caseId = -1; swans.items = System.Array.ConvertAll(new[] { "swan_1", "swan_2", "swan_3", "swan_4" },
-			n => new ARContentItem { name = n, targets = new[] { n }, prefab = Prefab(n, p => Thing3D(p.transform, "Swan", null, Vector3.zero, false, false)) }); }
 	});
 
 	// A room: its context, camera configuration, music and objects; with a parent room, back goes there.

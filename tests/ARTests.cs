@@ -74,10 +74,11 @@ public class ARHostTests
     public void ACaseChosenBeforeTheFirstARBringsItsTargetsAndContentInsteadOfCaseZeros()
     {
         string output = new HostRun().Run("wait 5", "tap NextButton", "wait 1", "tap EpisodeCard/OpenButton", "wait 1", "tap CameraButton", "wait 8",
-            "see target_case0", "see target_case1", "wait 1", "screen");
+            "see target_case0", "see target_case1", "wait 1", "screen", "see swan_1");
         string ar = HostRun.Screen(output, 0);
         Assert.Contains("not tracked: target_case0", output);
         Assert.Contains("seen target_case1", output);
+        Assert.Contains("seen swan_1", output);   // no case's targets (permanent database) in case 1 too
         Assert.Contains("case 1", ar);
         Assert.Contains("thing Figure1", ar);
     }
