@@ -24,6 +24,8 @@ public class RoomJobTests
         Assert.Contains("room archer_nexus", HostRun.Screen(o, 2));
         // the room left last is saved as the last item: a restart opens the office again
         Assert.Contains("room archer_nexus", HostRun.Screen(h.Run("wait 5", "tap RoomButton", "wait 8", "screen"), 0));
+        // the door of Interactable.goToRoom: after the fade-in the room's enter message
+        Assert.Contains("text Bubble/MessageText: The desk. Papers everywhere.", HostRun.Screen(Run(new HostRun(), "tap Desk", "wait 3", "screen"), 0));
     }
 
     [Fact]
@@ -192,6 +194,45 @@ public class RoomRuleTests
         other.GetComponent<BoxCollider>().enabled = false;
         l.OnRoomExit();
         Assert.False(other.GetComponent<BoxCollider>().enabled);            // nothing left to exit
+    }
+}
+
+// RoomManager.showRoom on the host's own game, in-process (no player path reaches these): a second call while a fade
+// runs is refused, an unknown room throws, and a room of another case switches the case first, then shows the room.
+public class RoomShowRuleTests
+{
+    [Fact]
+    public void ShowRoomRefusesDuringAFadeThrowsOnAnUnknownRoomAndSwitchesCaseFirst()
+    {
+        Engine.Reset();
+        Engine.PersistentDataPath = System.IO.Directory.CreateTempSubdirectory("rooms").FullName;
+        Engine.StreamingAssetsPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets");
+        Scenes.Register();   // the host's scenes and bundles
+        Engine.LoadScene(Scenes.Boot);
+        try
+        {
+            Engine.RunSeconds(5);
+            PlayerManager.SetLastItem("archer_nexus");
+            GameManager.changeState(GameState.Room, false);
+            Engine.RunSeconds(8);
+            var rooms = RoomManager.Instance;
+            rooms.showRoom("archer_desk");
+            rooms.showRoom("archer_closet");                         // refused: the fade to the desk runs
+            Engine.RunSeconds(8);
+            Assert.Equal("archer_desk", rooms.currentRoom);
+            Assert.Throws<UnityException>(() => rooms.showRoom("no_such_room"));
+            rooms.showRoom("heiress_lobby");                         // case 1's room: the case switches first
+            Assert.Equal(1, PlayerManager.currentCase);
+            Assert.Equal("heiress_lobby", PlayerManager.lastItem.name);
+            Engine.RunSeconds(10);
+            Assert.Equal("heiress_lobby", rooms.currentRoom);
+            Assert.Equal(GameState.Room, GameManager.state);
+        }
+        finally
+        {
+            foreach (var go in System.Linq.Enumerable.ToList(Engine.RootObjects())) Object.DestroyImmediate(go);   // OnDisable drops the static listeners
+            Engine.Reset();
+        }
     }
 }
 
