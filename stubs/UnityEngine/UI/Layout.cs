@@ -77,34 +77,11 @@ namespace UnityEngine.UI
 		public bool ignoreLayout { get => m_IgnoreLayout; set => m_IgnoreLayout = value; }
 	}
 
+	// Only the reference resolution is read; the canvas keeps a scale of 1 (constant pixel size).
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
-
-		[SerializeField] ScaleMode m_UiScaleMode;
-		[SerializeField] float m_ScaleFactor = 1, m_MatchWidthOrHeight;
 		[SerializeField] Vector2 m_ReferenceResolution = new Vector2(800, 600);
-
 		public Vector2 referenceResolution { get => m_ReferenceResolution; set => m_ReferenceResolution = value; }
-
-		// The scale the canvas gets for the current screen.
-		public float CurrentScale()
-		{
-			if (m_UiScaleMode != ScaleMode.ScaleWithScreenSize) return m_ScaleFactor;
-			double lw = Math.Log(Screen.width / m_ReferenceResolution.x, 2), lh = Math.Log(Screen.height / m_ReferenceResolution.y, 2);
-			return (float)Math.Pow(2, lw + (lh - lw) * m_MatchWidthOrHeight);
-		}
-
-		// A screen-space root canvas is scaled so its rect is the reference size in canvas units.
-		void Handle()
-		{
-			var canvas = GetComponent<Canvas>();
-			if (canvas == null || canvas.renderMode == RenderMode.WorldSpace || transform.parent is RectTransform) return;
-			float s = CurrentScale();
-			if (transform.localScale != new Vector3(s, s, s)) transform.localScale = new Vector3(s, s, s);
-		}
-		void OnEnable() => Handle();
-		void Update() => Handle();
 	}
 
 	public static class LayoutUtility

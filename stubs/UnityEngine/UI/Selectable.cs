@@ -75,23 +75,16 @@ namespace UnityEngine.UI
 	{
 		[Serializable] public class SliderEvent : UnityEvent<float> { }
 
-		[SerializeField] float m_MinValue, m_MaxValue = 1, m_Value;
-		[SerializeField] bool m_WholeNumbers;
+		[SerializeField] float m_Value;   // 0 to 1
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
-		public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-		public float normalizedValue
-		{
-			get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-			set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-		}
+		public virtual float value { get => m_Value; set => Set(value, true); }
 
 		protected virtual void Set(float input, bool sendCallback)
 		{
-			float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-			if (m_WholeNumbers) v = Mathf.Round(v);
+			float v = Mathf.Clamp01(input);
 			if (m_Value == v) return;
 			m_Value = v;
 			if (sendCallback) m_OnValueChanged.Invoke(v);
@@ -102,7 +95,7 @@ namespace UnityEngine.UI
 		{
 			if (!IsActive() || !IsInteractable() || !(transform is RectTransform rt)) return;
 			Rect r = rt.GetScreenRect();
-			if (r.width > 0) normalizedValue = (eventData.position.x - r.x) / r.width;
+			if (r.width > 0) value = (eventData.position.x - r.x) / r.width;
 		}
 	}
 }
