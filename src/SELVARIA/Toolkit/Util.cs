@@ -118,14 +118,11 @@ namespace SELVARIA.Toolkit
 		}
 
 		/// <summary>
-		/// The folder under StreamingAssets/Bundles that holds the bundles built for platform.
+		/// The folder under StreamingAssets/Bundles that holds the bundles built for platform
+		/// (its name, e.g. "Android").
 		/// </summary>
 		public static string GetPlatformForAssetBundles(RuntimePlatform platform)
 		{
-			if (platform == RuntimePlatform.Android)
-			{
-				return "Android";
-			}
 			return platform.ToString();
 		}
 

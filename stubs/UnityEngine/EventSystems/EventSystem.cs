@@ -21,16 +21,9 @@ namespace UnityEngine.EventSystems
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 		public Vector2 position { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public GameObject pointerPress { get; set; }
-		public GameObject rawPointerPress { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
-		public RaycastResult pointerPressRaycast { get; set; }
-		public InputButton button { get; set; }
-		public int clickCount { get; set; }
 	}
 
 	public struct RaycastResult
@@ -93,7 +86,6 @@ namespace UnityEngine.EventSystems
 			var hits = new List<RaycastResult>();
 			RaycastAll(data, hits);
 			if (hits.Count == 0) return null;
-			data.pointerCurrentRaycast = hits[0];
 			return hits[0].gameObject;
 		}
 
@@ -104,10 +96,8 @@ namespace UnityEngine.EventSystems
 			Vector2 pos = Input.mousePosition;
 			if (Input.GetMouseButtonDown(0))
 			{
-				m_Press = new PointerEventData(this) { position = pos, pressPosition = pos };
+				m_Press = new PointerEventData(this) { position = pos };
 				GameObject hit = Topmost(m_Press);
-				m_Press.pointerPressRaycast = m_Press.pointerCurrentRaycast;
-				m_Press.rawPointerPress = hit;
 				GameObject pressed = ExecuteHierarchy<IPointerDownHandler>(hit, h => h.OnPointerDown(m_Press));
 				m_Press.pointerPress = pressed ?? GetEventHandler<IPointerClickHandler>(hit);
 			}
@@ -119,7 +109,7 @@ namespace UnityEngine.EventSystems
 				GameObject pressed = data.pointerPress;
 				if (pressed == null) return;
 				Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
-				if (GetEventHandler<IPointerClickHandler>(hit) == pressed) { data.clickCount = 1; Execute<IPointerClickHandler>(pressed, h => h.OnPointerClick(data)); }
+				if (GetEventHandler<IPointerClickHandler>(hit) == pressed) Execute<IPointerClickHandler>(pressed, h => h.OnPointerClick(data));
 			}
 		}
 

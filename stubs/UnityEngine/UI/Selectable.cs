@@ -9,22 +9,7 @@ namespace UnityEngine.UI
 	[Serializable]
 	public struct ColorBlock
 	{
-		public Color normalColor { get; set; }
-		public Color highlightedColor { get; set; }
 		public Color pressedColor { get; set; }
-		public Color disabledColor { get; set; }
-		public float colorMultiplier { get; set; }
-		public float fadeDuration { get; set; }
-
-		public static ColorBlock defaultColorBlock => new ColorBlock
-		{
-			normalColor = Color.white,
-			highlightedColor = new Color(245 / 255f, 245 / 255f, 245 / 255f, 1),
-			pressedColor = new Color(200 / 255f, 200 / 255f, 200 / 255f, 1),
-			disabledColor = new Color(200 / 255f, 200 / 255f, 200 / 255f, 128 / 255f),
-			colorMultiplier = 1,
-			fadeDuration = 0.1f
-		};
 	}
 
 	[Serializable]
@@ -41,7 +26,7 @@ namespace UnityEngine.UI
 		[SerializeField] bool m_Interactable = true;
 		[SerializeField] Graphic m_TargetGraphic;
 		[SerializeField] Transition m_Transition = Transition.ColorTint;
-		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+		[SerializeField] ColorBlock m_Colors = new ColorBlock { pressedColor = new Color(200 / 255f, 200 / 255f, 200 / 255f, 1) };
 		[SerializeField] SpriteState m_SpriteState;
 
 		public bool interactable { get => m_Interactable; set => m_Interactable = value; }
@@ -66,7 +51,7 @@ namespace UnityEngine.UI
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
+			if (!IsActive() || !IsInteractable()) return;
 			m_OnClick.Invoke();
 		}
 	}
