@@ -167,7 +167,7 @@ static class Content
 			Def("archer", Stage("archer", "archer_nexus", r => Thing3D(r, "ArcherPortrait", null, Vector3.zero, false, false))),
 			Def("lamp", Stage("lamp", "archer_nexus", r => {   // the lamp close-up: showing it the photo advances an achievement
 				Thing3D(r, "LampCloseUp", "lamp", Vector3.zero, false, false);
-				On(Find(r, "LampCloseUp"), "UsedWith itemName=photo", "AdvanceItemState itemName=ach_lamp"); })),
+				On(Find(r, "LampCloseUp"), "UsedWith itemName=photo", "Message messageId=used_photo_lamp", "AdvanceItemState itemName=ach_lamp"); })),
 			Def("ach_lamp", null)));
 		Engine.RegisterBundle("ep1_global", () => Global(1,
 			new[] { Thing("client", LibraryItemType.Item, true), Room("heiress_lobby", "The Lobby", true),   // the lobby last: the case opens on the last default item

@@ -135,7 +135,7 @@ public class InventoryAndMessageRuleTests
         var it = door.AddComponent<Interactable>();    // no listeners: the used message falls back to the generator
         it.itemName = "j8_door";
         door.SetActive(true);
-        Assert.Equal(new[] { "j8_key_on_door" }, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Distinct(Capture(() => it.OnUsed("j8_key")))));
+        Assert.Equal(new[] { "j8_key_on_door" }, Capture(() => it.OnUsed("j8_key")));   // once
         MessageManager.AddMessage(Def("j8_key_on_door", "j8_key", "j8_other"));    // no longer matches the target
         Assert.Equal(new[] { "j8_key_any" }, Capture(() => MessageGenerator.OnItemUsedWith("j8_key", "j8_door")));
         Assert.Empty(Capture(() => MessageGenerator.OnItemUsedWith("j8_key", "j8_unknown")));

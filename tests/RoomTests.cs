@@ -28,6 +28,27 @@ public class RoomJobTests
         Assert.Contains("text Bubble/MessageText: The desk. Papers everywhere.", HostRun.Screen(Run(new HostRun(), "tap Desk", "wait 3", "screen"), 0));
     }
 
+    // Issue 17: the lamp's close-up names the office as its parent (GoBackToRoom): back goes there, not to the desk it was
+    // opened from; after a restart into the close-up the on-screen back button goes there too.
+    [Fact]
+    public void BackInARoomWithAParentRoomGoesToTheParent()
+    {
+        var h = new HostRun();
+        Assert.Contains("room archer_nexus", HostRun.Screen(Run(h, "tap Desk", "wait 8", "tap Grid/lamp", "wait 8", "back", "wait 8", "screen", "tap Grid/lamp", "wait 8"), 0));
+        string o = h.Run("wait 5", "tap RoomButton", "wait 8", "screen", "tap BackButton", "wait 8", "screen");
+        Assert.Contains("room lamp", HostRun.Screen(o, 0));
+        Assert.Contains("room archer_nexus", HostRun.Screen(o, 1));
+    }
+
+    // Issue 17: the safe's listener takes the key, so no "used" message comes before its own.
+    [Fact]
+    public void TheRightItemOnAnObjectGivesOnlyTheListenersMessage()
+    {
+        string o = Run(new HostRun(), "tap Closet", "wait 8", "tap Key", "wait 2", "drag closet_key/Item Safe", "wait 0.3", "screen", "wait 1", "screen");
+        Assert.DoesNotContain("MessageText: That do", HostRun.Screen(o, 0));   // "That doesn't go there." typing out
+        Assert.Contains("text Bubble/MessageText: The safe swings open.", HostRun.Screen(o, 1));
+    }
+
     [Fact]
     public void TapGivesTheListenersAnswerOrTheItemsTapMessage()
     {

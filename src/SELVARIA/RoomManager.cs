@@ -279,12 +279,11 @@ namespace SELVARIA {
 				prevRoomItem = null;
 			}
 			clearRoom ();
+			// Back on Android goes to the previous room, unless the room's own resets (GoBackToRoom) set it.
+			BackButton.Instance.SetAndroidOnly (this, GoToPreviousRoom);
 			Logger.LogRoom ("RoomManager setting stage to content for item {0}",_nextRoom);
 			StageManager.Instance.SetContentFromItem (_nextRoom);
 			_currentRoom = _nextRoom;
-
-			// Back on Android goes to the previous room.
-			BackButton.Instance.SetAndroidOnly (this, GoToPreviousRoom);
 
 			if (GameManager.onRoomChanged != null) {
 				GameManager.onRoomChanged (currentRoom);

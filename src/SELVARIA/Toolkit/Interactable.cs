@@ -162,7 +162,6 @@ namespace SELVARIA.Toolkit
 				return false;
 			}
 
-			MessageGenerator.OnItemUsedWith(usedWith, itemName);
 			if(itemUsedWith != null)
 			{
 				itemUsedWith.Invoke(usedWith);
