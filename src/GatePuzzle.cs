@@ -382,6 +382,7 @@ public class GatePuzzle : MonoBehaviour, IEventHandler, SELVARIA.Toolkit.IReseta
 			return;
 		}
 		waitingForMessages = false;
+		MessageDisplayManager.Instance.onMessagesEnd -= AdvanceAfterMessages;
 		if (puzzleState != PuzzleState.Advancing)
 		{
 			Logger.LogRoomWarning("Was waiting for messages to advance state, but state already advanced!");

@@ -20,11 +20,14 @@ public class PuzzleHostTests
     {
         var run = new HostRun();
         string output = run.Run(Script("tap GateDoor", "wait 8", "tap Gate", "wait 1", "screen", "wait 8",
-            "drag gate_key/Item Gate", "wait 1", "screen", "wait 2", "screen", "wait 8", "screen"));
+            "drag gate_key/Item Gate", "wait 1", "screen", "wait 2.5", "screen", "wait 1", "tap Gate", "wait 0.5", "screen", "wait 8", "screen"));
         Assert.Contains("text Bubble/MessageText: The gate rattles", HostRun.Screen(output, 0));
         Assert.Contains("text Bubble/MessageText: The key turns.", HostRun.Screen(output, 1));
         Assert.Contains("The gate swings open.", HostRun.Screen(output, 2));
-        Assert.Contains("room puzzle_hall", HostRun.Screen(output, 3));
+        Assert.Contains("room gate_room", HostRun.Screen(output, 2));          // the auto gate holds for its message
+        Assert.DoesNotContain("fade", HostRun.Screen(output, 2));
+        Assert.Contains("room puzzle_hall", HostRun.Screen(output, 3));       // its bubble (begun as the last one ended) took the tap and ended
+        Assert.Contains("room puzzle_hall", HostRun.Screen(output, 4));
         Assert.Equal(3, State(run, "gate_lock"));
         Assert.Equal(2, State(run, "medal"));
         Assert.Equal(0, State(run, "coin"));

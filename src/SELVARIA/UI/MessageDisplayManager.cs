@@ -506,13 +506,12 @@ namespace SELVARIA.UI
 			_currentPacket = new MessagePacket();
 			Logger.LogUI("Messages stopped displaying - Queue count {0}", queue.Count);
 			state = TextState.Idle;
+			clickImage.raycastTarget = false;
 
 			if (onMessagesEnd != null)
 			{
 				onMessagesEnd();
 			}
-
-			clickImage.raycastTarget = false;
 		}
 
 		/**
