@@ -57,6 +57,15 @@ public class ARHostTests
         Assert.Contains("room photo", room);
     }
 
+    // Issue 19: the photo collected at the desk, its content tapped in AR from the office: the photo's room, not the office.
+    [Fact]
+    public void TappingTheContentOfAnOwnedItemShowsTheItemsRoom()
+    {
+        string output = new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap Desk", "wait 8", "tap Photo", "wait 8", "back", "wait 8",
+            "tap CameraButton", "wait 3", "see target_case0", "wait 1", "tap CloseButton", "wait 1", "tap SettingsButton", "wait 1", "tap Figure0", "wait 3", "screen");
+        Assert.Contains("room photo", HostRun.Screen(output, 0));
+    }
+
     [Fact]
     public void LosingTheShownTargetGivesItsItemWhileLosingAnEarlierTargetKeepsTheContent()
     {

@@ -47,6 +47,17 @@ public class AchievementJobTests
         Assert.Equal("true", db.ExecuteScalar<string>("SELECT val FROM KeyValEntry WHERE key = ?", "found_ar_swan_4"));
     }
 
+    // Issue 19: Swan Song unlocked and one more swan seen (its listener is dropped), then RESET GAME: a swan counts again.
+    [Fact]
+    public void AfterAResetTheSwansCountAgain()
+    {
+        var run = new HostRun();
+        run.Run("wait 5", "tap CameraButton", "wait 3", "see swan_1", "lose swan_1", "see swan_2", "lose swan_2", "see swan_3", "lose swan_3", "see swan_4", "lose swan_4", "wait 1");
+        string output = run.Run("wait 5", "tap CameraButton", "wait 3", "see swan_1", "wait 1", "tap RoomButton", "wait 8", "tap MenuButton", "wait 3",
+            "tap ResetButton", "wait 1", "tap CameraButton", "wait 3", "see swan_3", "wait 1", "screen");
+        Assert.Contains("text Panel/AlertText1: Swan 1 of 4", HostRun.Screen(output, 0));
+    }
+
     [Fact]
     public void ThePageListsEveryAchievementCountsUnlocksOnceFollowsProgressAndResets()
     {
@@ -108,11 +119,14 @@ public class AchievementRuleTests
             PlayerManager.AddItem("j9_item0");                  // before the menu is initialized: not counted yet
             AchievementsMenu.onInitialized();
             for (int i = 1; i < 56; i++) PlayerManager.AddItem("j9_item" + i);
+            PlayerManager.ClearItems();                         // a reset game counts again
+            GameManager.onGameReset();
+            PlayerManager.AddItem("j9_item0");
         }, "allitems");
         Assert.Equal("achievement_allitems 0.02", log[0]);
         Assert.Equal("achievement_allitems 0.04", log[1]);
-        Assert.Equal(new[] { "achievement_allitems 1", "unlocked achievement_allitems" }, log.Skip(log.Count - 2));
-        Assert.Equal(56, log.Count);                           // 1 + 54 steps + unlock; the 56th item is not heard
+        Assert.Equal(new[] { "achievement_allitems 1", "unlocked achievement_allitems" }, log.Skip(54).Take(2));
+        Assert.Equal(new[] { "achievement_allitems 0", "achievement_allitems 0.02" }, log.Skip(56));   // the 56th item was not heard
     }
 
     [Fact]

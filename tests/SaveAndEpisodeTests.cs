@@ -114,8 +114,8 @@ public class SaveAndEpisodeTests
         Assert.Equal(1, Row(run, "archer_desk").Flags);   // seen
     }
 
-    // After a restart a completed case opened from the menu is reset, but its episode item stays.
-    // (`back` leads from a room of case 1 to its lobby, and does nothing in the lobby.)
+    // After a restart a completed case opened from the menu is reset, but its episode item stays; left before a room is
+    // entered, the replay has its default rooms on the next start. (`back` leads from a room of case 1 to its lobby.)
     [Fact]
     public void GettingTheEpisodeItemCompletesTheCaseAndReopeningItResetsIt()
     {
@@ -129,8 +129,10 @@ public class SaveAndEpisodeTests
 
         Assert.Equal((int)LibraryItemType.Achievement, Row(run, "episode1").ItemType);
 
-        output = run.Run(Boot, "tap EpisodeCard/OpenButton", "wait 3", "tap RoomButton", "wait 8", "screen");
+        run.Run(Boot, "tap EpisodeCard/OpenButton", "wait 3");
+        output = run.Run(Boot, "tap RoomButton", "wait 8", "screen");
         Assert.Contains("case 1", HostRun.Screen(output, 0));
+        Assert.Contains("room heiress_lobby", HostRun.Screen(output, 0));
         Assert.Equal("true", Key(run, "intro_episode_1"));
         Assert.NotNull(Row(run, "episode1"));
     }

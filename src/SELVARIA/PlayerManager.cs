@@ -278,6 +278,8 @@ namespace SELVARIA
 
 			SetStartedCase(caseId, false);
 			LoadDefaults(caseId);
+			// Saved too: a replay is marked started and then never given its defaults again.
+			items.FindAll(i => i.def != null && i.def.defaultItem && i.def.caseId == caseId).ForEach(DB.DataService.SetPlayerDatum);
 			lastItem = null;
 		}
 

@@ -167,14 +167,15 @@ namespace SELVARIA.AR {
 				Logger.LogError("Player tapped AR content {0}, which has no associated item.", currentTarget);
 				return;
 			}
-			// Both branches award the item; only an item already owned also switches to the Room
-			// state.
+			// Both branches award the item; an item already owned becomes the last item and the
+			// Room state shows its room.
 			if (!PlayerManager.HasItem(currentItem)) {
 				Logger.LogAR("Player tapped AR content {0} with NEW associated item {1}.  Going player the item.", currentTarget, currentItem);
 				AddCurrentItem();
 			} else {
 				Logger.LogAR("Player tapped AR content {0} with associated item {1}.  Going to {1} room.", currentTarget, currentItem);
 				AddCurrentItem();
+				PlayerManager.SetLastItem(currentItem);
 				GameManager.state = GameState.Room;
 			}
 		}

@@ -163,10 +163,10 @@ namespace SELVARIA.UI
     {
       var arItem = ARContentManager.Instance.GetItemByTarget(trackableName);
       var datum2 = PlayerManager.GetItem("ach_swan");
-      // Once the swan achievement is unlocked, this listener is removed for the rest of the game.
+      // Once the swan achievement is unlocked, this listener is removed until the game is reset.
       if (datum2 != null && datum2.IsAchUnlocked())
       {
-        ARContentManager.onTargetFound -= Check_Swan; // cancel for the game
+        ARContentManager.onTargetFound -= Check_Swan; // cancel until a reset
         return;
       }
 
@@ -340,6 +340,11 @@ namespace SELVARIA.UI
 
     private void GameManager_OnGameReset()
     {
+      // A reset game counts again: the listeners removed once their achievement unlocked come back.
+      UnregisterAll();
+      RegisterAll();
+      ARContentManager.onTargetFound -= Check_Swan;
+      ARContentManager.onTargetFound += Check_Swan;
       UpdateAll();
     }
 
