@@ -98,15 +98,11 @@ static class Content
 		UIButton(panel, "CloseButton", "CLOSE", 0.5f, 0.1f, new Vector2(300, 100));
 		Set(go.AddComponent<WebviewAlert>(), "webview", Rect("Page", panel, 0, 0.2f, 1, 1).gameObject.AddComponent<Webview>()); }) };
 
-	// The case board's alert: SwitchCaseOnClick reads the case from "ALERT EPISODE TEXT" and switches to it.
-	static AlertDefinition EpisodeAlert() => new AlertDefinition { name = "EpisodeSelectionAlert", prefab = Prefab("EpisodeSelectionAlert", go => {
-		var rt = go.AddComponent<RectTransform>();
-		rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.sizeDelta = Vector2.zero;
-		go.AddComponent<AlertItem>();
-		var box = Rect("Box", Rect("Panel", go.transform, 0.1f, 0.35f, 0.9f, 0.65f), 0, 0, 1, 1);
-		Panel(box, Color.white);
+	// The case board's alert, a generic one (CLOSE, back): SwitchCaseOnClick reads the case from "ALERT EPISODE TEXT" and switches to it.
+	static AlertDefinition EpisodeAlert() => Alert<GenericAlert>("EpisodeSelectionAlert", go => {
+		var box = Rect("Box", go.transform.Find("Panel"), 0, 0, 1, 1);
 		Label(box, "ALERT EPISODE TEXT", "Case 1 is waiting: the heiress.", 0, 0.5f, 1, 0.9f);
-		UIButton(box, "SwitchButton", "GO", 0.5f, 0.2f, new Vector2(300, 100)).gameObject.AddComponent<SwitchCaseOnClick>(); }) };
+		UIButton(box, "SwitchButton", "GO", 0.5f, 0.4f, new Vector2(300, 100)).gameObject.AddComponent<SwitchCaseOnClick>(); });
 
 	// AR help: a generic alert with ARHelpAlert; the top one has buttons to its pages, a page goes back to it.
 	static AlertDefinition ARHelp(string name, string text, params string[] pages) => Alert<ARHelpAlert>(name, go => {
@@ -124,13 +120,14 @@ static class Content
 			new[] { Room("archer_nexus", "Archer's Office", true), Room("archer_desk", "The Desk", false),
 				Tracked(Thing("lamp", LibraryItemType.Item, true)), Tracked(Thing("photo", LibraryItemType.Item, false)),
 				Room("puzzle_hall", "The Back Room", false), Room("gate_room", "The Gate", false), Room("vault_room", "The Vault", false), Room("painting_room", "The Painting", false),
-				Thing("gate_key", LibraryItemType.Item, false), Thing("coin", LibraryItemType.Item, false), Thing("medal", LibraryItemType.Item, false), Thing("vault", LibraryItemType.Item, false), Thing("iron", LibraryItemType.Item, false),
+				Thing("gate_key", LibraryItemType.Item, false, 1), Thing("coin", LibraryItemType.Item, false), Thing("medal", LibraryItemType.Item, false), Thing("vault", LibraryItemType.Item, false), Thing("iron", LibraryItemType.Item, false),
 				Thing("case_file", LibraryItemType.Item, true), Thing("gate_lock", LibraryItemType.Item, false),
-				Room("archer_closet", "The Closet", false), Thing("closet_key", LibraryItemType.Item, false), Thing("closet_note", LibraryItemType.Item, false),
+				Room("archer_closet", "The Closet", false), Thing("closet_key", LibraryItemType.Item, false, 2), Thing("closet_note", LibraryItemType.Item, false),
 				Room("promo_ar_room", "The Promo", false), Room("intro_ext_est", "Outside", false), Thing("intro_int_est", LibraryItemType.Item, false),
 				Thing("promo_rocksglass", LibraryItemType.Item, false), Thing("promo_whiskey", LibraryItemType.Item, false), Thing("briefcase", LibraryItemType.Item, false),
 				Thing("archer", LibraryItemType.Item, true), Award("episode0", "Office Hours", "Finish the tutorial.", 0, null),
-				new LibraryItem { name = "ach_lamp", displayName = "Bright Idea", type = LibraryItemType.Achievement, maxState = 1, extraText = "Clue {0} of {1}", icon = Sprite.Create("icon_ach_lamp"), keepIconInMemory = true } },
+				new LibraryItem { name = "ach_lamp", displayName = "Bright Idea", type = LibraryItemType.Achievement, maxState = 1, extraText = "Clue {0} of {1}", icon = Sprite.Create("icon_ach_lamp"), keepIconInMemory = true } }));
+		Engine.RegisterBundle("ep0_rooms", () => Rooms(0, new[] {
 			Msg("enter", "archer_nexus", "Archer's office. The coffee is cold again."),
 			Msg("enter", "archer_desk", "The desk. Papers everywhere."),
 			Say("desk_cuckoo", "Cuckoo! The clock says Archer is late again."),
@@ -149,8 +146,7 @@ static class Content
 			Msg("enter", "photo", "The client, smiling. Nobody smiles like that."),
 			new MessageDef { id = "enter_lamp", action = "enter", context = "lamp", target = "tip_photo", text = "The lamp, up close.", type = MessageType.Monologue },
 			new MessageDef { id = "used_photo_lamp", action = "used", context = "photo", target = "lamp", text = "Under the lamp: a name on the back of the photo.", type = MessageType.Monologue },
-			Msg("used", null, "That doesn't go there.")));
-		Engine.RegisterBundle("ep0_rooms", () => Rooms(0,
+			Msg("used", null, "That doesn't go there.") },
 			Def("archer_nexus", Stage("archer_nexus", null, r => {
 				Thing3D(r, "Desk", "archer_desk", new Vector3(-3, -1, 0), true, true);
 				CaseBoard(r, new Vector3(0, 3, 0));
@@ -161,21 +157,24 @@ static class Content
 				Thing3D(r, "Lamp", "lamp", new Vector3(3, 1, 0), false, false); })),
 			Def("archer_desk", Stage("archer_desk", "archer_nexus", r => { Thing3D(r, "Photo", "photo", Vector3.zero, true, false); DeskAlerts(r); DeskClock(r); })),
 			Def("photo", Stage("photo", "archer_desk", r => Thing3D(r, "PhotoCloseUp", null, Vector3.zero, false, false))),
-			Def("archer_closet", Closet()), Def("closet_key", null), Def("promo_ar_room", Promo()),
+			Def("archer_closet", Closet()), Def("promo_ar_room", Promo()),
 			Def("puzzle_hall", Hall()), Def("gate_room", GateRoom()), Def("vault_room", VaultRoom()), Def("painting_room", PaintingRoom()),
 			Def("intro_ext_est", Stage("intro_ext_est", null, r => Thing3D(r, "OfficeDoor", "archer_nexus", Vector3.zero, true, true))),
 			Def("archer", Stage("archer", "archer_nexus", r => Thing3D(r, "ArcherPortrait", null, Vector3.zero, false, false))),
 			Def("lamp", Stage("lamp", "archer_nexus", r => {   // the lamp close-up: showing it the photo advances an achievement
 				Thing3D(r, "LampCloseUp", "lamp", Vector3.zero, false, false);
 				On(Find(r, "LampCloseUp"), "UsedWith itemName=photo", "Message messageId=used_photo_lamp", "AdvanceItemState itemName=ach_lamp"); })),
-			Def("ach_lamp", null)));
+			Def("ach_lamp", null),
+			CloseUp("gate_key", "gate_room"), CloseUp("coin", "gate_room"), CloseUp("medal", "gate_room"), CloseUp("gate_lock", "gate_room"), CloseUp("vault", "painting_room"),
+			CloseUp("iron", "puzzle_hall"), CloseUp("case_file", "puzzle_hall"), CloseUp("closet_key", "archer_closet"), CloseUp("closet_note", "archer_closet"),
+			CloseUp("promo_rocksglass", "archer_nexus"), CloseUp("promo_whiskey", "archer_nexus"), CloseUp("intro_int_est", "archer_nexus"), CloseUp("briefcase", "archer_desk")));
 		Engine.RegisterBundle("ep1_global", () => Global(1,
 			new[] { Thing("client", LibraryItemType.Item, true), Room("heiress_lobby", "The Lobby", true),   // the lobby last: the case opens on the last default item
-				Award("episode1", "Found Her", "Solve the missing heiress.", 0, null) },
+				Award("episode1", "Found Her", "Solve the missing heiress.", 0, null) }));
+		Engine.RegisterBundle("ep1_rooms", () => Rooms(1, new[] {
 			Msg("enter", "heiress_lobby", "The hotel lobby. The heiress was last seen here."),
 			Msg("ring", "bell", "Nobody comes to the desk."),
-			Talk("client_thanks", "Thank you for listening, detective.", "client_more"), Talk("client_more", "She left with a man in a grey coat.")));
-		Engine.RegisterBundle("ep1_rooms", () => Rooms(1,
+			Talk("client_thanks", "Thank you for listening, detective.", "client_more"), Talk("client_more", "She left with a man in a grey coat.") },
 			Def("heiress_lobby", Stage("heiress_lobby", null, r => { Thing3D(r, "Bell", null, new Vector3(0, -2, 0), false, false);
 				On(Find(r, "Bell"), "Tapped", "PlaySound name=ring", "WaitForSound", "Message messageId=ring_bell").gameObject.AddComponent<InteractionEventMessenger>();
 				Thing3D(r, "CaseFile", "episode1", new Vector3(3, 1, 0), true, false); })),   // collecting it completes case 1
@@ -213,21 +212,32 @@ static class Content
 	static LibraryItem Room(string name, string display, bool isDefault) =>
 		new LibraryItem { name = name, displayName = display, type = LibraryItemType.Item, defaultItem = isDefault };
 
-	static LibraryItem Thing(string name, LibraryItemType type, bool isDefault) =>
-		new LibraryItem { name = name, displayName = name, type = type, defaultItem = isDefault };
+	static LibraryItem Thing(string name, LibraryItemType type, bool isDefault, int invisibleState = StateID.NONE) =>
+		new LibraryItem { name = name, displayName = name, type = type, defaultItem = isDefault, invisibleState = invisibleState };
 
 	static MessageDef Msg(string action, string context, string text) =>
 		new MessageDef { id = action + "_" + (context ?? "any"), action = action, context = context, text = text, type = MessageType.Monologue };
 
-	// Global bundle: library items, messages and the speaker icons.
-	static GameObject Global(int caseId, LibraryItem[] items, params MessageDef[] messages) => Prefab("ep" + caseId + "_global", go => {
+	// Global bundle (loaded once, at the start): library items, and the achievements and AR content of no case.
+	static GameObject Global(int caseId, LibraryItem[] items) => Prefab("ep" + caseId + "_global", go => {
 		foreach (var i in items) i.caseId = caseId;
-		foreach (var m in messages) m.caseId = caseId;
 		go.AddComponent<LibraryLoader>().items = new List<LibraryItem>(items);
 		if (caseId == 0) go.AddComponent<LibraryLoader>().items = Awards();   // the achievements of no case (issue 9)
 		var swans = caseId == 0 ? go.AddComponent<ARContentLoader>() : null;   // four swans of no case (issue 9), loaded in every case, their targets in Swans.xml
 		if (swans != null) { swans.caseId = -1; swans.items = System.Array.ConvertAll(new[] { "swan_1", "swan_2", "swan_3", "swan_4" },
 			n => new ARContentItem { name = n, targets = new[] { n }, prefab = Prefab(n, p => Thing3D(p.transform, "Swan", null, Vector3.zero, false, false)) }); }
+	});
+
+	static RoomPrefabLoader.RoomPrefabDef Def(string item, GameObject prefab) =>
+		new RoomPrefabLoader.RoomPrefabDef(item, prefab) { icon = Sprite.Create("icon_" + item) };
+
+	// An item the player can own shows as a room: a bare close-up whose back goes to where it is found.
+	static RoomPrefabLoader.RoomPrefabDef CloseUp(string item, string foundIn) => Def(item, Stage(item, foundIn, r => Thing3D(r, "CloseUp", null, Vector3.zero, false, false)));
+
+	// Room bundle (loaded each time its case is set): the case's messages and the speaker icons, the rooms' prefabs and icons,
+	// music, sounds and AR content.
+	static GameObject Rooms(int caseId, MessageDef[] messages, params RoomPrefabLoader.RoomPrefabDef[] defs) => Prefab("ep" + caseId + "_rooms", go => {
+		foreach (var m in messages) m.caseId = caseId;
 		go.AddComponent<MessagesLoader>().messages = messages;
 		var icon = Obj("ArcherIcon", go.transform).AddComponent<MessageIconLoader>();
 		icon.iconName = "Archer";
@@ -235,13 +245,6 @@ static class Content
 		var client = Obj("ClientIcon", go.transform).AddComponent<MessageIconLoader>();
 		client.iconName = "Client";
 		client.icon = Sprite.Create("icon_client");
-	});
-
-	static RoomPrefabLoader.RoomPrefabDef Def(string item, GameObject prefab) =>
-		new RoomPrefabLoader.RoomPrefabDef(item, prefab) { icon = Sprite.Create("icon_" + item) };
-
-	// Room bundle: the rooms' prefabs and icons, music, sounds and AR content.
-	static GameObject Rooms(int caseId, params RoomPrefabLoader.RoomPrefabDef[] defs) => Prefab("ep" + caseId + "_rooms", go => {
 		go.AddComponent<RoomPrefabLoader>().defs = new List<RoomPrefabLoader.RoomPrefabDef>(defs);
 		var music = go.AddComponent<MusicLoader>();
 		music.caseId = caseId;

@@ -36,10 +36,13 @@ public class MenuAndAlertJobTests
     [Fact]
     public void EpisodeAlertSwitchesToTheCaseInItsText()
     {
-        string o = Run(Office, "tap CaseBoard", "wait 1", "screen", "tap SwitchButton", "wait 8", "screen");
+        string o = Run(Office, "tap CaseBoard", "wait 1", "screen", "tap CloseButton", "wait 1", "screen", "tap CaseBoard", "wait 1", "back", "wait 1", "screen",
+            "tap CaseBoard", "wait 1", "tap SwitchButton", "wait 8", "screen");
         Assert.Contains("alert EpisodeSelectionAlert", HostRun.Screen(o, 0));
-        Assert.Contains("case 1", HostRun.Screen(o, 1));
-        Assert.DoesNotContain("alert ", HostRun.Screen(o, 1));
+        Assert.DoesNotContain("alert ", HostRun.Screen(o, 1));   // CLOSE, as the generic alerts
+        Assert.DoesNotContain("alert ", HostRun.Screen(o, 2));   // back
+        Assert.Contains("case 1", HostRun.Screen(o, 3));
+        Assert.DoesNotContain("alert ", HostRun.Screen(o, 3));
     }
 
     [Fact]
@@ -103,9 +106,11 @@ public class MenuAndAlertJobTests
     [Fact]
     public void DebugDisplaysShowTheFrameRateAndGiveAllItems()
     {
-        string o = new HostRun().Run("wait 5", "screen", "tap AllItemsButton", "tap ArchersOfficeCard/OpenButton", "wait 8", "screen");
+        string o = new HostRun().Run("wait 5", "screen", "tap AllItemsButton", "tap RoomButton", "wait 8", "screen", "back", "wait 8", "screen");
         Assert.Contains("gui 33.3 ms (30 fps)", HostRun.Screen(o, 0));
         Assert.Contains("image photo/Item: icon_photo", HostRun.Screen(o, 1));
+        Assert.Contains("room briefcase", HostRun.Screen(o, 1));                 // the last item given: its close-up
+        Assert.Contains("room archer_desk", HostRun.Screen(o, 2));              // back where it is found
     }
 }
 

@@ -157,7 +157,7 @@ public class AnalyticsTests
     [Fact]
     public void PageViewsAndActionsFollowThePlayerWithVersionAndTimeOfDay()
     {
-        string office = HostRun.Screen(new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap CaseBoard", "wait 2",
+        string office = HostRun.Screen(new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap CaseBoard", "wait 2", "back", "wait 1",
             "tap CameraButton", "wait 4", "see target_case0", "wait 2", "screen"), 0);
         string case1 = HostRun.Screen(new HostRun().Run("wait 5", "tap NextButton", "wait 2", "tap EpisodeCard/OpenButton", "wait 3",
             "tap RoomButton", "wait 8", "tap CaseFile", "wait 8", "tap AchievementsButton", "wait 3", "screen"), 0);

@@ -88,7 +88,7 @@ public class SaveAndEpisodeTests
         string output = new HostRun().Run(Boot, "tap ArchersOfficeCard/OpenButton", "wait 8", "tap CaseBoard", "wait 1", "screen",
             "tap SwitchButton", "wait 8", "screen", "wait 8", "tap MenuButton", "wait 3", "tap NextButton", "wait 1",
             "tap EpisodeCard/OpenButton", "wait 3", "screen", "tap PrevButton", "wait 1", "tap PrevButton", "wait 1",
-            "tap ArchersOfficeCard/OpenButton", "wait 8", "screen");
+            "tap ArchersOfficeCard/OpenButton", "wait 8", "tap Lamp", "wait 1", "screen");
         Assert.Contains("text Box/ALERT EPISODE TEXT: Case 1 is waiting", HostRun.Screen(output, 0));
         string lobby = HostRun.Screen(output, 1);
         Assert.Contains("case 1", lobby);
@@ -100,6 +100,7 @@ public class SaveAndEpisodeTests
         string office = HostRun.Screen(output, 3);
         Assert.Contains("case 0", office);
         Assert.Contains("room archer_nexus", office);
+        Assert.Contains("text Bubble/MessageText: The lamp has seen better days.", office);   // the case's messages came back with it
     }
 
     [Fact]
