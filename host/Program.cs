@@ -152,11 +152,11 @@ static class Program
 
 	static string Name(Transform t) => t.name.EndsWith("(Clone)") ? t.name.Substring(0, t.name.Length - 7) : t.name;
 
-	// The active object named by `path` ("Name" or "Parent/Name"), preferring one whose point is on screen.
+	// The point of the active object named by `path` ("Name" or "Parent/Name") on the screen; one off the screen cannot be touched.
 	static Vector2 Point(string path)
 	{
 		string[] parts = path.Split('/');
-		Vector2? best = null;
+		bool found = false;
 		foreach (var t in All(true))
 		{
 			var p = t;
@@ -166,9 +166,9 @@ static class Program
 			Vector2? at = ScreenPoint(t);
 			if (at == null) continue;
 			if (OnScreen(at.Value)) return at.Value;
-			best ??= at;
+			found = true;
 		}
-		return best ?? throw new ArgumentException("no active object " + path);
+		throw new ArgumentException(found ? path + " is not on the screen" : "no active object " + path);
 	}
 
 	static bool OnScreen(Vector2 p) => p.x >= 0 && p.y >= 0 && p.x < UnityEngine.Screen.width && p.y < UnityEngine.Screen.height;

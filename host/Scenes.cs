@@ -210,8 +210,10 @@ static class Scenes
 		inv.gameObject.AddComponent<ScreenTransformGesture>();
 		menu.caseName = Label(inv, "CaseName", "", 0, 0.75f, 1, 1);
 		var view = Rect("Viewport", inv, 0, 0, 1, 0.75f);
-		menu.grid = Rect("Grid", view, 0, 0, 0, 1, new Vector2(1080, 0), new Vector2(540, 0)).gameObject;
+		menu.grid = Rect("Grid", view, 0, 0, 0, 1).gameObject;
+		((RectTransform)menu.grid.transform).pivot = new Vector2(0, 0.5f);   // grows to the right from the viewport's left edge
 		menu.grid.AddComponent<HorizontalLayoutGroup>().spacing = 20;   // slots in a row, as the grid's layout group does
+		menu.grid.AddComponent<ContentSizeFitter>().horizontalFit = ContentSizeFitter.FitMode.PreferredSize;   // as wide as its slots: the drawer scrolls
 		menu.scrollView = inv.gameObject.AddComponent<ScrollRect>();
 		menu.scrollView.viewport = view;
 		menu.scrollView.content = (RectTransform)menu.grid.transform;

@@ -29,6 +29,18 @@ public class InventoryAndMessageJobTests
     static string Office(int n) => HostRun.Screen(office.Value, n);
     static string Client(int n) => HostRun.Screen(client.Value, n);
 
+    // Issue 21: the drawer is as wide as its slots; it scrolls the gate's new key onto the screen, and swipes bring the first slots back.
+    [Fact]
+    public void TheDrawerScrollsToANewItemAndASwipeScrollsItBack()
+    {
+        string o = new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap BackDoor", "wait 8", "tap GateDoor", "wait 8", "tap Gate", "wait 8",
+            "look Grid/gate_key", "tap Grid/archer_nexus", "drag Grid/vault_room Grid/medal", "drag Grid/lamp Grid/vault_room", "look Grid/archer_nexus");
+        float keyX = float.Parse(System.Text.RegularExpressions.Regex.Match(o, @"look Grid/gate_key: at \(([-\d.]+),").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+        Assert.InRange(keyX, 90, 990);
+        Assert.Contains("error: Grid/archer_nexus is not on the screen", o);
+        Assert.Contains("look Grid/archer_nexus: at (110.0, 108.0, 0.0)", o);
+    }
+
     [Fact]
     public void DrawerListsTheCasesItemsWithHeaderAndHighlightsTheNewOne()
     {

@@ -67,8 +67,9 @@ public class PuzzleHostTests
         var run = new HostRun();
         // The vault room is visited (and left) first: its reward later must not reconfigure the painting room's camera.
         string output = run.Run(Script("tap VaultDoor", "wait 8", "back", "wait 8", "tap Iron", "wait 8", "tap PaintingDoor", "wait 8",
-            "drag lamp/Item Frame", "wait 8", "screen", "drag iron/Item Frame", "wait 1", "screen", "wait 8",
-            "look Painting", "drag Painting NE", "look Painting", "drag Eraser NW", "drag Eraser NE", "drag Eraser SE", "drag Eraser SW", "wait 1.5", "screen", "look RoomCamera", "wait 3", "screen"));
+            "drag Grid/gate_room Grid/coin", "drag lamp/Item Frame", "wait 8", "screen",                                   // swipes bring the slots on screen
+            "drag Grid/gate_room Grid/archer_desk", "drag Grid/coin Grid/gate_room", "drag iron/Item Frame", "wait 1", "screen", "wait 8",
+            "look Painting", "drag Painting NE", "look Painting", "drag Eraser NW", "drag Eraser NE", "wait 2", "screen", "look RoomCamera", "wait 3", "screen"));
         Assert.Contains("thing Frame", HostRun.Screen(output, 0));   // another item leaves the trigger in place
         Assert.DoesNotContain("thing Eraser", HostRun.Screen(output, 0));
         Assert.Contains("thing Eraser", HostRun.Screen(output, 1));

@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine (UnityEngine.UI): plain replacement so the game's code can run; not Unity's code.
-// ScrollRect moves its content; HorizontalLayoutGroup places its children (not those a LayoutElement takes out); CanvasScaler scales its root canvas; LayoutUtility measures.
+// ScrollRect moves its content (and follows a horizontal swipe begun on it); HorizontalLayoutGroup places its children (not those a
+// LayoutElement takes out) and, with a ContentSizeFitter, takes their width; CanvasScaler scales its root canvas; LayoutUtility measures.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -11,6 +13,8 @@ namespace UnityEngine.UI
 		[SerializeField] RectTransform m_Content, m_Viewport;
 		[SerializeField] bool m_Horizontal = true, m_Vertical = true;
 		Vector2 m_Position; // only used while there is no content to move
+		Vector2 m_PointerStart, m_ContentStart;
+		bool m_Swiping;   // the pointer went down on this view (on it or on its content)
 
 		public RectTransform content { get => m_Content; set => m_Content = value; }
 		public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
@@ -51,6 +55,36 @@ namespace UnityEngine.UI
 				m_Content.anchoredPosition = p;
 			}
 		}
+
+		// The input module's drag: while horizontal is on, the content follows the pointer's horizontal travel, kept within the view.
+		void Update()
+		{
+			if (m_Content == null || EventSystem.current == null) return;
+			Vector2 at = Input.mousePosition;
+			if (Input.GetMouseButtonDown(0))
+			{
+				var hits = new List<RaycastResult>();
+				EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = at }, hits);
+				m_Swiping = hits.Count > 0 && hits[0].gameObject.transform.IsChildOf(transform);
+				m_PointerStart = at;
+				m_ContentStart = m_Content.anchoredPosition;
+			}
+			else if (!Input.GetMouseButton(0)) m_Swiping = false;
+			else if (m_Swiping && m_Horizontal)
+			{
+				float scale = m_Content.GetScreenRect().width / m_Content.rect.width;
+				m_Content.anchoredPosition = new Vector2(m_ContentStart.x + (at.x - m_PointerStart.x) / scale, m_Content.anchoredPosition.y);
+				bool fits = m_Content.GetScreenRect().width <= View.GetScreenRect().width;
+				Set(0, fits ? 0 : Math.Clamp(Get(0), 0, 1));
+			}
+		}
+	}
+
+	// Sizes its rect to its layout group's preferred size along an axis set to PreferredSize (HorizontalLayoutGroup reads it).
+	public class ContentSizeFitter : UIBehaviour
+	{
+		public enum FitMode { Unconstrained, PreferredSize }
+		public FitMode horizontalFit;
 	}
 
 	// Lays its active children out left to right, each at its own size, spacing apart (rebuilt every frame).
@@ -67,6 +101,9 @@ namespace UnityEngine.UI
 				c.anchoredPosition = new Vector2(x + c.rect.width * c.pivot.x, 0);
 				x += c.rect.width + spacing;
 			}
+			var fitter = GetComponent<ContentSizeFitter>();
+			if (fitter != null && fitter.isActiveAndEnabled && fitter.horizontalFit == ContentSizeFitter.FitMode.PreferredSize)
+				((RectTransform)transform).sizeDelta += new Vector2(x - ((RectTransform)transform).rect.width, 0);
 		}
 	}
 
