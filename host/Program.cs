@@ -22,6 +22,7 @@ static class Program
 		{
 			if (args[i] == "--data") data = args[i + 1];
 			if (args[i] == "--assets") assets = args[i + 1];
+			if (args[i] == "--camera-permission" && args[i + 1] == "denied") Engine.DeniedPermissions.Add("android.permission.CAMERA");   // the device's setting (default: granted)
 			if (args[i] == "--focus")   // the camera's focus modes, e.g. TRIGGERAUTO,NORMAL (default: all)
 				Vuforia.VuforiaDevice.SupportedFocusModes = new HashSet<Vuforia.CameraDevice.FocusMode>(args[i + 1].Split(',').Select(m => Enum.Parse<Vuforia.CameraDevice.FocusMode>("FOCUS_MODE_" + m)));
 		}

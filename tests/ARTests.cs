@@ -62,7 +62,7 @@ public class ARHostTests
     public void TappingTheContentOfAnOwnedItemShowsTheItemsRoom()
     {
         string output = new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap Desk", "wait 8", "tap Photo", "wait 8", "back", "wait 8",
-            "tap CameraButton", "wait 3", "see target_case0", "wait 1", "tap CloseButton", "wait 1", "tap SettingsButton", "wait 1", "tap Figure0", "wait 3", "screen");
+            "tap CameraButton", "wait 3", "see target_case0", "wait 1", "tap CloseButton", "wait 1", "tap Figure0", "wait 3", "screen");
         Assert.Contains("room photo", HostRun.Screen(output, 0));
     }
 

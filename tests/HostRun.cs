@@ -9,10 +9,11 @@ public sealed class HostRun
 
     public string Assets;   // another StreamingAssets folder (--assets) when set
     public string Focus;    // the camera's focus modes (--focus, e.g. "TRIGGERAUTO,NORMAL") when set
+    public bool CameraDenied;   // the device's camera permission turned off (--camera-permission denied)
 
     public string Run(params string[] commands)
     {
-        var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" --data \"{Data}\"" + (Assets != null ? $" --assets \"{Assets}\"" : "") + (Focus != null ? " --focus " + Focus : ""))
+        var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" --data \"{Data}\"" + (Assets != null ? $" --assets \"{Assets}\"" : "") + (Focus != null ? " --focus " + Focus : "") + (CameraDenied ? " --camera-permission denied" : ""))
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
             WorkingDirectory = AppContext.BaseDirectory,

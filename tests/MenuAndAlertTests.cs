@@ -90,8 +90,8 @@ public class MenuAndAlertJobTests
     [Fact]
     public void CameraWithoutPermissionShowsTheAlertLateItsButtonOpensSettingsAndItComesBack()
     {
-        string o = Run(Office, "tap CameraButton", "wait 0.5", "screen", "wait 1", "screen", "tap SettingsButton", "wait 1", "screen",
-            "tap RoomButton", "wait 8", "tap CameraButton", "wait 2", "screen");
+        string o = new HostRun { CameraDenied = true }.Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(Office, new[] { "tap CameraButton", "wait 0.5", "screen", "wait 1", "screen", "tap SettingsButton", "wait 1", "screen",
+            "tap RoomButton", "wait 8", "tap CameraButton", "wait 2", "screen" })));
         Assert.DoesNotContain("PermissionText", HostRun.Screen(o, 0));
         Assert.Contains("android tv.belrito.lanravel.unityplugins.Permission.wasPermissionGranted", HostRun.Screen(o, 0));
         Assert.Contains("text PermissionAlert/PermissionText: Camera access is off.", HostRun.Screen(o, 1));
@@ -101,6 +101,16 @@ public class MenuAndAlertJobTests
         Assert.Contains("text PermissionAlert/PermissionText", HostRun.Screen(o, 3));   // still not granted: asked again
         o = Run(Legal, "tap PermissionsButton", "screen");
         Assert.Contains("android tv.belrito.lanravel.unityplugins.Permission.openAppSettings", HostRun.Screen(o, 0));
+    }
+
+    // Issue 22: on a device where the player allowed the camera (the host's default), CAMERA from a room enters AR with no alert.
+    [Fact]
+    public void CameraWithPermissionEntersARWithoutTheAlert()
+    {
+        string o = Run(Office, "tap CameraButton", "wait 2", "screen");
+        Assert.Contains("state AR", HostRun.Screen(o, 0));
+        Assert.Contains("android tv.belrito.lanravel.unityplugins.Permission.wasPermissionGranted", HostRun.Screen(o, 0));
+        Assert.DoesNotContain("PermissionText", HostRun.Screen(o, 0));
     }
 
     [Fact]

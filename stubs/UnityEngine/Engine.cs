@@ -15,6 +15,7 @@
 //   [RequireComponent(typeof(RectTransform))]. The topmost RectTransform is a screen-space canvas filling Screen;
 //   world space under it is screen pixels. RectTransform.GetScreenRect() gives the rectangle in pixels.
 // - Input: SetPointer(pos, down), PressKey(key). OnApplicationPause: SendApplicationPause(paused).
+// - Device: DeniedPermissions, the Android permissions the player turned off (the permission plugin answers from it).
 // - Records: OpenedUrls, AnalyticsEvents, AndroidCalls (static plugin calls, "class.method"). RootObjects() lists live roots in scene load order.
 // - Exceptions thrown by game callbacks and coroutines are caught and printed to stderr (Unity logs and goes on).
 using System;
@@ -32,6 +33,7 @@ namespace UnityEngine
 		public static string StreamingAssetsPath = Path.GetFullPath("StreamingAssets");
 		public static int ScreenWidth = 1080, ScreenHeight = 1920;
 		public static string AppVersion = "1.0", BundleIdentifier = "com.Company.ProductName";
+		public static readonly HashSet<string> DeniedPermissions = new HashSet<string>();   // the device's settings: permissions turned off (others are granted)
 
 		// records for the host's screen
 		public static readonly List<string> OpenedUrls = new List<string>();
