@@ -14,7 +14,8 @@ public class MenuAndAlertJobTests
     static readonly string[] Desk = { "wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap Desk", "wait 8" };
     static readonly string[] Legal = { "wait 5", "tap LegalButton", "wait 1" };
 
-    static string Run(string[] start, params string[] more) => new HostRun().Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(start, more)));
+    static string Run(string[] start, params string[] more) => Run(new HostRun(), start, more);
+    static string Run(HostRun h, string[] start, params string[] more) => h.Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(start, more)));
 
     [Fact]
     public void RoomObjectsShowAlertsThatCloseByButtonTimerAndBackKey()
@@ -90,8 +91,8 @@ public class MenuAndAlertJobTests
     [Fact]
     public void CameraWithoutPermissionShowsTheAlertLateItsButtonOpensSettingsAndItComesBack()
     {
-        string o = new HostRun { CameraDenied = true }.Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(Office, new[] { "tap CameraButton", "wait 0.5", "screen", "wait 1", "screen", "tap SettingsButton", "wait 1", "screen",
-            "tap RoomButton", "wait 8", "tap CameraButton", "wait 2", "screen" })));
+        string o = Run(new HostRun { CameraDenied = true }, Office, "tap CameraButton", "wait 0.5", "screen", "wait 1", "screen", "tap SettingsButton", "wait 1", "screen",
+            "tap RoomButton", "wait 8", "tap CameraButton", "wait 2", "screen");
         Assert.DoesNotContain("PermissionText", HostRun.Screen(o, 0));
         Assert.Contains("android tv.belrito.lanravel.unityplugins.Permission.wasPermissionGranted", HostRun.Screen(o, 0));
         Assert.Contains("text PermissionAlert/PermissionText: Camera access is off.", HostRun.Screen(o, 1));
