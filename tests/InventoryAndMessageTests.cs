@@ -30,15 +30,20 @@ public class InventoryAndMessageJobTests
     static string Client(int n) => HostRun.Screen(client.Value, n);
 
     // Issue 21: the drawer is as wide as its slots; it scrolls the gate's new key onto the screen, and swipes bring the first slots back.
+    // Issue 25: scrolled again, then case 1 chosen from the menu: its drawer shows its first slots.
     [Fact]
     public void TheDrawerScrollsToANewItemAndASwipeScrollsItBack()
     {
         string o = new HostRun().Run("wait 5", "tap ArchersOfficeCard/OpenButton", "wait 8", "tap BackDoor", "wait 8", "tap GateDoor", "wait 8", "tap Gate", "wait 8",
-            "look Grid/gate_key", "tap Grid/archer_nexus", "drag Grid/vault_room Grid/medal", "drag Grid/lamp Grid/vault_room", "look Grid/archer_nexus");
+            "look Grid/gate_key", "tap Grid/archer_nexus", "drag Grid/vault_room Grid/medal", "drag Grid/lamp Grid/vault_room", "look Grid/archer_nexus",
+            "drag Grid/lamp Grid/archer_nexus", "tap MenuButton", "wait 3", "tap NextButton", "wait 1", "tap EpisodeCard/OpenButton", "wait 2", "tap RoomButton", "wait 8",
+            "look Grid/client", "tap heiress_lobby", "wait 8", "screen");
         float keyX = float.Parse(System.Text.RegularExpressions.Regex.Match(o, @"look Grid/gate_key: at \(([-\d.]+),").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
         Assert.InRange(keyX, 90, 990);
         Assert.Contains("error: Grid/archer_nexus is not on the screen", o);
         Assert.Contains("look Grid/archer_nexus: at (110.0, 108.0, 0.0)", o);
+        Assert.Contains("look Grid/client: at (110.0, 108.0, 0.0)", o);
+        Assert.Contains("room heiress_lobby", HostRun.Screen(o, 0));
     }
 
     [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.UI): plain replacement so the game's code can run; not Unity's code.
-// ScrollRect moves its content (and follows a horizontal swipe begun on it); HorizontalLayoutGroup places its children (not those a
+// ScrollRect moves its content (follows a horizontal swipe begun on it, keeps it within its view); HorizontalLayoutGroup places its children (not those a
 // LayoutElement takes out) and, with a ContentSizeFitter, takes their width; CanvasScaler scales its root canvas; LayoutUtility measures.
 using System;
 using System.Collections.Generic;
@@ -56,7 +56,7 @@ namespace UnityEngine.UI
 			}
 		}
 
-		// The input module's drag: while horizontal is on, the content follows the pointer's horizontal travel, kept within the view.
+		// While horizontal is on, the content follows the input module's horizontal drag and is kept within the view every frame.
 		void Update()
 		{
 			if (m_Content == null || EventSystem.current == null) return;
@@ -74,9 +74,8 @@ namespace UnityEngine.UI
 			{
 				float scale = m_Content.GetScreenRect().width / m_Content.rect.width;
 				m_Content.anchoredPosition = new Vector2(m_ContentStart.x + (at.x - m_PointerStart.x) / scale, m_Content.anchoredPosition.y);
-				bool fits = m_Content.GetScreenRect().width <= View.GetScreenRect().width;
-				Set(0, fits ? 0 : Math.Clamp(Get(0), 0, 1));
 			}
+			if (m_Horizontal) Set(0, m_Content.GetScreenRect().width <= View.GetScreenRect().width ? 0 : Math.Clamp(Get(0), 0, 1));
 		}
 	}
 
