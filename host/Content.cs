@@ -135,7 +135,7 @@ static class Content
 			Msg("used", "lamp", "Archer won't fix the lamp."),
 			Msg("tap", null, "Nothing interesting there."),
 			Msg("collect", "photo", "A photo of the client. Keep it."),
-			Say("gate_rattle", "The gate rattles. A key falls out of the lock."), Say("gate_key_turns", "The key turns."), Say("gate_reward", "Behind the bars: a coin and a medal."),
+			Say("gate_rattle", "The gate rattles. A key falls out of the lock."), Say("gate_key_turns", "The key turns."), Say("gate_reward", "Behind the bars: a coin and a medal.", "gate_opens"),
 			Say("gate_opens", "The gate swings open."), Say("use_iron_on_painting", "Let's iron out those wrinkles."), Say("finished_painting_puzzle", "Under the wrinkles: the vault's combination."),
 			Msg("tap", "case_file", "The case file. Thick as a brick."),
 			Say("tut_a1", "Archer: Find my rocks glass, kid."), Say("tut_c2", "Archer: Now pour me a whiskey."), Say("tut_pour", "You pour a stiff one."),
@@ -339,7 +339,8 @@ static class Content
 	}
 
 	// ---- rooms of the designer's events (issue 7) -------------------------------------------------
-	static MessageDef Say(string id, string text) => new MessageDef { id = id, action = "say", text = text, type = MessageType.Monologue };
+	static MessageDef Say(string id, string text, params string[] chain) =>
+		new MessageDef { id = id, action = "say", text = text, type = MessageType.Monologue, chain = chain.Length > 0 ? chain : null };
 
 	// A GameEventListener as the inspector holds it: "Type arg=value ...", conditions start with '?'.
 	static GameEventListener On(GameObject go, string evt, params string[] steps)
@@ -491,7 +492,7 @@ static class Content
 			new GatePuzzle.Gate { gateType = GatePuzzle.GateType.Tap, exitMessage = "gate_rattle", actionGiveItem = "gate_key" },
 			new GatePuzzle.Gate { gateType = GatePuzzle.GateType.GiveItem, condGiveItem = "gate_key", giveItemDestroy = true, exitMessage = "gate_key_turns",
 				actionGiveItem = "coin,medal:2", actionMessage = "gate_reward", actionNotification = "tip_gate" },
-			new GatePuzzle.Gate { gateType = GatePuzzle.GateType.Auto, exitMessage = "gate_opens", actionGoToRoom = "puzzle_hall" },
+			new GatePuzzle.Gate { gateType = GatePuzzle.GateType.Auto, actionGoToRoom = "puzzle_hall" },   // holds for the reward and its chained "gate_opens"
 			new GatePuzzle.Gate { gateType = GatePuzzle.GateType.Stop } };
 	});
 

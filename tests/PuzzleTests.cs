@@ -20,15 +20,16 @@ public class PuzzleHostTests
     {
         var run = new HostRun();
         string output = run.Run(Script("tap GateDoor", "wait 8", "tap Gate", "wait 1", "screen", "wait 8",
-            "drag gate_key/Item Gate", "wait 1", "screen", "wait 2.5", "screen", "wait 1", "tap Gate", "wait 0.5", "screen", "wait 8", "screen", "look Grid/gate_key"));
+            "drag gate_key/Item Gate", "wait 1", "screen", "wait 3", "screen", "wait 5", "screen", "tap Gate", "wait 0.5", "screen", "wait 8", "screen", "look Grid/gate_key"));
         Assert.Contains("text Bubble/MessageText: The gate rattles", HostRun.Screen(output, 0));
         Assert.Contains("text Bubble/MessageText: The key turns.", HostRun.Screen(output, 1));
-        Assert.Contains("The gate swings open.", HostRun.Screen(output, 2));
-        Assert.Contains("room gate_room", HostRun.Screen(output, 2));          // the auto gate holds for its message
-        Assert.DoesNotContain("fade", HostRun.Screen(output, 2));
-        Assert.Contains("room puzzle_hall", HostRun.Screen(output, 3));       // its bubble (begun as the last one ended) took the tap and ended
-        Assert.Contains("room puzzle_hall", HostRun.Screen(output, 4));
-        Assert.Contains("image GotItem/Icon: icon_coin", HostRun.Screen(output, 2));   // the reward has its icon
+        Assert.Contains("text Bubble/MessageText: Behind the bars: a coin and a medal.", HostRun.Screen(output, 2));   // read before the gate opens
+        Assert.Contains("image GotItem/Icon: icon_medal", HostRun.Screen(output, 2));  // the reward has its icons (the coin came first)
+        Assert.Contains("The gate swings open.", HostRun.Screen(output, 3));
+        Assert.Contains("room gate_room", HostRun.Screen(output, 3));          // the auto gate holds for the messages
+        Assert.DoesNotContain("fade", HostRun.Screen(output, 3));
+        Assert.Contains("room puzzle_hall", HostRun.Screen(output, 4));       // its bubble (begun as the last one ended) took the tap and ended
+        Assert.Contains("room puzzle_hall", HostRun.Screen(output, 5));
         Assert.Contains("look Grid/gate_key: not shown", output);                      // the used key at its invisible state: no slot
         Assert.Equal(3, State(run, "gate_lock"));
         Assert.Equal(2, State(run, "medal"));
