@@ -177,7 +177,12 @@ static class Content
 			Talk("client_thanks", "Thank you for listening, detective.", "client_more"), Talk("client_more", "She left with a man in a grey coat.") },
 			Def("heiress_lobby", Stage("heiress_lobby", null, r => { Thing3D(r, "Bell", null, new Vector3(0, -2, 0), false, false);
 				On(Find(r, "Bell"), "Tapped", "PlaySound name=ring", "WaitForSound", "Message messageId=ring_bell").gameObject.AddComponent<InteractionEventMessenger>();
-				Thing3D(r, "CaseFile", "episode1", new Vector3(3, 1, 0), true, false); })),   // collecting it completes case 1
+				// The case file, gone while the lobby is at state 1 (a replay starts it at 0 again): taking it gives the award, or
+				// in a replay steps it on, and that change completes case 1.
+				Thing3D(r, "CaseFile", "heiress_lobby", new Vector3(3, 1, 0), false, false);
+				On(Find(r, "CaseFile"), "RoomStateEnter state=1", "RendererVisibility enabled=0", "EnableCollider enabled=0");
+				On(Find(r, "CaseFile"), "Tapped", "?NotHasItem itemName=episode1", "AdvanceItemState itemName=heiress_lobby", "GiveItem itemName=episode1");
+				On(Find(r, "CaseFile"), "Tapped", "AdvanceItemState itemName=heiress_lobby", "AdvanceItemState itemName=episode1"); })),
 			Def("client", Stage("client", "heiress_lobby", Client))));
 	}
 

@@ -116,7 +116,8 @@ public class SaveAndEpisodeTests
     }
 
     // After a restart a completed case opened from the menu is reset, but its episode item stays; left before a room is
-    // entered, the replay has its default rooms on the next start. (`back` leads from a room of case 1 to its lobby.)
+    // entered, the replay has its default rooms on the next start, and its case file completes it again.
+    // (`back` leads from a room of case 1 to its lobby.)
     [Fact]
     public void GettingTheEpisodeItemCompletesTheCaseAndReopeningItResetsIt()
     {
@@ -131,11 +132,14 @@ public class SaveAndEpisodeTests
         Assert.Equal((int)LibraryItemType.Achievement, Row(run, "episode1").ItemType);
 
         run.Run(Boot, "tap EpisodeCard/OpenButton", "wait 3");
-        output = run.Run(Boot, "tap RoomButton", "wait 8", "screen");
+        output = run.Run(Boot, "tap RoomButton", "wait 8", "screen", "tap CaseFile", "wait 3", "tap AchievementsButton", "wait 2", "screen");
         Assert.Contains("case 1", HostRun.Screen(output, 0));
         Assert.Contains("room heiress_lobby", HostRun.Screen(output, 0));
-        Assert.Equal("true", Key(run, "intro_episode_1"));
-        Assert.NotNull(Row(run, "episode1"));
+        Assert.Contains("thing CaseFile", HostRun.Screen(output, 0));   // the replay's end is there again
+        Assert.Contains("Achievements 1/8", HostRun.Screen(output, 1)); // taking it completed the case again; the award is counted once
+        Assert.Equal("false", Key(run, "intro_episode_1"));
+        Assert.Equal("heiress_lobby", Key(run, "lastItem"));
+        Assert.Equal(1, Row(run, "episode1").State);
     }
 
     [Fact]
