@@ -48,6 +48,6 @@ public abstract class CaseAnimationController : MonoBehaviour {
         StopAllCoroutines();
     }
 
-    // Triggers an event.
-    public virtual void TriggerEvent(string name) { }
+    // Triggers an event. An animation event ends WaitForAnim.
+    public virtual void TriggerEvent(string name) { opened = true; }
 }

@@ -216,6 +216,27 @@ public class RoomRuleTests
         l.OnRoomExit();
         Assert.False(other.GetComponent<BoxCollider>().enabled);            // nothing left to exit
     }
+
+    class OpeningCase : CaseAnimationController
+    {
+        public bool opened;
+        public System.Collections.IEnumerator Open() { yield return WaitForAnim(); opened = true; }
+    }
+
+    // Issue 30: the open clip's event ends WaitForAnim, so the sequence goes on.
+    [Fact]
+    public void CaseAnimationGoesOnAfterTheOpenClipsEvent()
+    {
+        Engine.Reset();
+        var go = new GameObject("case");
+        var clip = new AnimationClip { name = "open", length = 1 };
+        clip.AddEvent(new AnimationEvent { time = 1, functionName = "TriggerEvent", stringParameter = "opened" });
+        go.AddComponent<Animator>().clips.Add(clip);
+        var c = go.AddComponent<OpeningCase>();
+        c.StartCoroutine(c.Open());
+        Engine.RunSeconds(2);
+        Assert.True(c.opened);
+    }
 }
 
 // RoomManager.showRoom on the host's own game, in-process (no player path reaches these): a second call while a fade
