@@ -126,6 +126,7 @@ public class Archer_Nexus : GameEventDispatcher, IRoomEnter, IPreResetable, IRes
   public void OnDisable()
   {
     HelpButton.Instance.UnsetAction(this);
+    DrawerController.Instance.FullscreenLock.Release(this);
   }
 
   // Hold the fullscreen lock for two seconds.

@@ -240,7 +240,8 @@ public class RoomRuleTests
 }
 
 // RoomManager.showRoom on the host's own game, in-process (no player path reaches these): a second call while a fade
-// runs is refused, an unknown room throws, and a room of another case switches the case first, then shows the room.
+// runs is refused, an unknown room throws, and a room of another case switches the case first, then shows the room;
+// the guide's fullscreen hold ends when it is disabled.
 public class RoomShowRuleTests
 {
     [Fact]
@@ -269,6 +270,17 @@ public class RoomShowRuleTests
             Engine.RunSeconds(10);
             Assert.Equal("heiress_lobby", rooms.currentRoom);
             Assert.Equal(GameState.Room, GameManager.state);
+
+            // Issue 30: the guide hides the drawer for two seconds under a replayed intro; disabled within them (the
+            // office left), it ends the hold.
+            Archer_Nexus.RestartTutorial();
+            rooms.showRoom("archer_nexus");
+            var fullscreen = SELVARIA.UI.DrawerController.Instance.FullscreenLock;
+            for (int i = 0; i < 300 && !fullscreen.Locked; i++) Engine.Step();
+            Assert.True(fullscreen.Locked);
+            GameObject.Find("Archer").SetActive(false);
+            Engine.RunSeconds(3);
+            Assert.False(fullscreen.Locked);
         }
         finally
         {
