@@ -159,6 +159,18 @@ public class SaveAndEpisodeTests
         Assert.Null(Row(run, "heiress_lobby"));
     }
 
+    // Issue 30: the restart button stays to be used; only a second one in the scene goes.
+    [Fact]
+    public void TheRestartButtonStaysAndASecondOneGoes()
+    {
+        Engine.Reset();
+        var first = new GameObject("Restart").AddComponent<SELVARIA.UI.RestartGameButton>();
+        var second = new GameObject("Restart").AddComponent<SELVARIA.UI.RestartGameButton>();
+        Engine.Step();
+        Assert.True(first != null);
+        Assert.True(second == null);
+    }
+
     // The case's first default room is skipped when the player holds that room at its invisible state.
     [Fact]
     public void CompletingACaseSetsTheLastItemToItsFirstDefaultRoomNotInvisible()

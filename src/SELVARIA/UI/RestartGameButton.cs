@@ -7,7 +7,8 @@ namespace SELVARIA.UI
 		void Awake()
 		{
 			//only ever one of these per scene.
-			Object.Destroy(gameObject);
+			if (Object.FindObjectOfType(typeof(RestartGameButton)) != this)
+				Object.Destroy(gameObject);
 		}
 
 		public void RestartGame()
