@@ -171,6 +171,33 @@ public class SaveAndEpisodeTests
         Assert.True(second == null);
     }
 
+    // Issue 30: case 0 completed while the promo button shows: it takes the completed look with its badge.
+    [Fact]
+    public void ThePromoButtonShowsItsBadgeWhenCaseZeroCompletes()
+    {
+        Engine.Reset();
+        Directory.CreateDirectory(Engine.PersistentDataPath);   // PlayerManager opens its save there
+        var screen = new GameObject("EpisodeSelect");
+        var parent = screen.transform;
+        for (int i = 0; i < 4; i++) { var level = new GameObject("Level").transform; level.SetParent(parent); parent = level; }
+        var go = new GameObject("Promo");
+        go.SetActive(false);
+        go.transform.SetParent(parent);
+        foreach (var n in new[] { "CompletedBadge", "PlayAgainText", "Text" }) new GameObject(n).transform.SetParent(go.transform);
+        go.transform.Find("CompletedBadge").gameObject.AddComponent<UnityEngine.UI.Image>();
+        go.transform.Find("Text").gameObject.AddComponent<UnityEngine.UI.Text>();
+        go.AddComponent<UnityEngine.UI.Button>().targetGraphic = go.AddComponent<UnityEngine.UI.Image>();
+        var button = go.AddComponent<SELVARIA.UI.EpisodeButton>();
+        typeof(SELVARIA.UI.EpisodeButton).GetField("isPromo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(button, true);
+        go.SetActive(true);
+        try
+        {
+            PlayerManager.onCaseComplete(0);
+            Assert.True(go.transform.Find("CompletedBadge").gameObject.activeSelf);
+        }
+        finally { UnityEngine.Object.DestroyImmediate(screen); }   // OnDisable drops its completion listener
+    }
+
     // The case's first default room is skipped when the player holds that room at its invisible state.
     [Fact]
     public void CompletingACaseSetsTheLastItemToItsFirstDefaultRoomNotInvisible()

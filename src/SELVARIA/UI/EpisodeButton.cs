@@ -203,9 +203,10 @@ namespace SELVARIA.UI {
             state.pressedSprite = completedButtonPress;
             button.spriteState = state;
             
-            // episodeNumber is only assigned in Init, so on a promo button this throws, and
-            // ChangeState catches and logs it.
-            episodeNumber.GetComponent<Text>().color = yellow;
+            // A promo button has no episode number.
+            if (!isPromo) {
+                episodeNumber.GetComponent<Text>().color = yellow;
+            }
 
             completedBadgeObj.SetActive(true);
         }
