@@ -324,7 +324,8 @@ public class GatePuzzle : MonoBehaviour, IEventHandler, SELVARIA.Toolkit.IReseta
 	#region Tappable implementation
 	public bool OnTapped()
 	{
-		if (curGate.gateType == GateType.Tap)
+		// A tap while the gate is advancing is ignored, as item use is.
+		if (curGate.gateType == GateType.Tap && puzzleState != PuzzleState.Advancing)
 		{
 			Log("User tapped to advance state");
 			AdvanceRoom();
