@@ -312,9 +312,9 @@ namespace SELVARIA.UI
         {
             StopAllCoroutines();
             // Detaching first makes SetParent below re-add the image even if it is already a
-            // child.
+            // child; both keep its local placement.
             if(itemObject.parent == transform) {
-                itemObject.SetParent(null);
+                itemObject.SetParent(null, false);
             }
             state = IconState.Idle;
             itemObject.SetParent(transform, false);
