@@ -46,8 +46,7 @@ namespace SELVARIA.UI
 		public void Display()
 		{
 
-			// With device-specific URLs both must be set, even though only androidUrl is ever
-			// loaded.
+			// With device-specific URLs both must be set; the device's own one is loaded.
 			if((!useDeviceSpecificUrls && string.IsNullOrEmpty(url)) ||
 				(useDeviceSpecificUrls && (string.IsNullOrEmpty(androidUrl) || string.IsNullOrEmpty(iOSUrl))))
 			{
@@ -148,7 +147,7 @@ namespace SELVARIA.UI
 			string urlToUse = url;
 			if (useDeviceSpecificUrls)
 			{
-				urlToUse = androidUrl;
+				urlToUse = Application.platform == RuntimePlatform.IPhonePlayer ? iOSUrl : androidUrl;
 			}
 
 			// Prefers the page currently shown over the initial URL.
@@ -187,7 +186,7 @@ namespace SELVARIA.UI
 			string urlToUse = url;
 			if (useDeviceSpecificUrls)
 			{
-				urlToUse = androidUrl;
+				urlToUse = Application.platform == RuntimePlatform.IPhonePlayer ? iOSUrl : androidUrl;
 			}
 
 			Logger.Log("[Webview] Initial load for {0}", urlToUse);
