@@ -245,9 +245,8 @@ namespace SELVARIA.Proto
 
 		void SnapInPlace(SpinnerDirection dir)
 		{
-			// Reads the z Euler angle, so snapping assumes rotation about z, while
-			// GetDivisionFromAngle uses the gesture axis.
-			float currentAngle = rigidBody.transform.localRotation.eulerAngles.z;
+			// Reads the angle about the gesture axis, as GetDivisionFromAngle does.
+			float currentAngle = Vector3.Dot(transformGesture.RotationAxis, rigidBody.transform.localRotation.eulerAngles);
 			if (dir == SpinnerDirection.CounterClockwise)
 			{
 				// Shifts half a division in the drag direction before rounding, so small drags
