@@ -192,11 +192,9 @@ namespace SELVARIA.UI {
                 }
                 else {
                     curLine = curLine.Length > 0 ? string.Format("{0} {1}", curLine, curWord) : curWord;
+                    curPx += wordPx;
                 }
 
-                // On the wrap branch curPx already equals wordPx, so adding it again counts the
-                // last word twice in the width.
-                curPx += wordPx;
                 totalTextWidth = Mathf.Max(totalTextWidth, curPx + totalHorizontalMargins);
                 lines.Add(curLine);
             }
