@@ -188,11 +188,10 @@ namespace SELVARIA.UI {
 			// fixes issue with current room not being marked as seen when inventory opens after change
 			if (GameManager.state == GameState.Room) {
 				PlayerDatum item = PlayerManager.GetItem(RoomManager.Instance.currentRoom);
-				// With no data for the current room, the header isn't updated here.
-				if (item == null) {
-					return;
+				// With no data for the current room, only the header is updated.
+				if (item != null) {
+					PlayerManager.SetItemFlag(item, PlayerFlagType.Seen);
 				}
-				PlayerManager.SetItemFlag(item, PlayerFlagType.Seen);
 			}
 
 			SetCaseHeader();
