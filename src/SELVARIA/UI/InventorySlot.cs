@@ -41,7 +41,7 @@ namespace SELVARIA.UI
                                 // tap handler twice.
                                 DisableTouches();
                 _isDraggable = value;
-                if(value) {
+                if(value && isActiveAndEnabled) {
                     EnableTouches();
                 }
             }
