@@ -87,9 +87,9 @@ namespace SELVARIA.UI
     private void UpdateOverallProgressUI()
     {
       progressText.text = string.Format("Achievements {0}/{1}", unlockedCount, achievementCount);
-      // With zero achievements this is NaN. Any nonzero share under 10% is raised to 10% so the
-      // bar stays visible.
-      var progressPct = unlockedCount / (float)achievementCount;
+      // With zero achievements the bar is empty. Any nonzero share under 10% is raised to 10% so
+      // the bar stays visible.
+      var progressPct = achievementCount > 0 ? unlockedCount / (float)achievementCount : 0;
       if (progressPct > 0 && progressPct < .1f)
         progressPct = .1f;
       progressBarFill.anchorMin = new Vector2(0, 0);
