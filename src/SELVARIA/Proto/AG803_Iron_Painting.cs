@@ -263,7 +263,9 @@ namespace SELVARIA.Proto
 			wrinkledPainting.SetActive(true);
 			usedWithColliderObj.SetActive(true);
 
-			// Make a copy of the painting's texture so we can erase it.
+			// Make a copy of the painting's texture so we can erase it; the last reset's copy goes.
+			if (copyTex != null)
+				Destroy(copyTex);
 			copyTex = Instantiate(wrinkledPaintingSprite.texture);
 			var props = new MaterialPropertyBlock();
 			props.SetTexture("_MainTex", copyTex);
