@@ -179,7 +179,7 @@ public class ARRuleTests
     }
 
     [Fact]
-    public void EachTargetReportsOnceWhenSeveralDatabasesLoad()
+    public void EachTargetReportsOnceWhenSeveralDatabasesLoadAndAMissingOneStopsNoTracking()
     {
         Engine.Reset();
         Engine.StreamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
@@ -187,7 +187,7 @@ public class ARRuleTests
         CameraDevice.Instance.Start();
         var found = new List<string>();
         GameObject go = Made("GlobalTracker", g => { var t = g.AddComponent<GlobalTracker>();
-            t.permanentDatabases = new List<string> { "Case0", "Case1" }; t.caseDatabases = new List<CaseDatabase>(); });
+            t.permanentDatabases = new List<string> { "Case0", "Case1", "Missing" }; t.caseDatabases = new List<CaseDatabase>(); });
         try
         {
             Engine.Step();

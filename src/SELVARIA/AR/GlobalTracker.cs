@@ -503,7 +503,7 @@ namespace SELVARIA.AR
             {
 
                 // Stop the tracker to load the set.  The tracker will be restarted
-                // after the set is loaded.
+                // after the set is loaded, or after a set that fails to load is dropped.
                 objectTracker.Stop();
 
                 // Trash any set that already exists by this name.
@@ -551,6 +551,10 @@ namespace SELVARIA.AR
                     return true;
 
                 }
+
+                // A set that fails to load is dropped and tracking goes on with the others.
+                datasets.Remove(datasetName);
+                objectTracker.Start();
 
             }
 
