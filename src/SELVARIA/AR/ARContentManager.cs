@@ -154,7 +154,7 @@ namespace SELVARIA.AR {
 			// Any state other than AR turns listening off.
 			if (GameManager.state == GameState.AR && !listening) {
 				EnableListening();
-			} else if (listening) {
+			} else if (GameManager.state != GameState.AR && listening) {
 				DisableListening();
 			}
 		}
