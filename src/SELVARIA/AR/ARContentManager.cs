@@ -114,9 +114,9 @@ namespace SELVARIA.AR {
 		}
 
 		void OnStateTransition() {
-			// Leaving AR with content in view awards its item and releases the target.
+			// Leaving AR with content in view awards its item, if it has one, and releases the target.
 			// AddCurrentItem skips owned items, so TargetLost awards nothing twice.
-			if (GameManager.prevState == GameState.AR && !string.IsNullOrEmpty(currentItem)) {
+			if (GameManager.prevState == GameState.AR) {
 				AddCurrentItem();
 				if (!string.IsNullOrEmpty(currentTarget)) {
 					TargetLost(currentTarget);
