@@ -144,6 +144,10 @@ public class NetworkingClientTests
         Assert.Equal(RequestState.Error, missing.state);
         Assert.Equal("404 Not Found", Assert.Single(errors));
 
+        errors.Clear();   // bytes no bundle was built from
+        Assert.Equal(RequestState.Error, Run(client.GetRequest<AssetRequest>(server.Url + "files/ar_pack", r => succeeded = true, errors.Add)).state);
+        Assert.Single(errors);
+
         errors.Clear();
         Assert.Null(client.PostRequest<JSONRequest>("not a url", "{}", r => succeeded = true, errors.Add));
         Assert.Null(client.GetRequest<ZipRequest>("", r => succeeded = true, errors.Add));

@@ -31,6 +31,13 @@ namespace SELVARIA.Networking
 				yield break;
 			}
 
+			// Bytes that are not an asset bundle give a null bundle rather than an exception.
+			if (bundle == null)
+			{
+				if (onError != null) onError("No asset bundle in response");
+				yield break;
+			}
+
 			AssetBundleRequest request = bundle.LoadAllAssetsAsync();
 			while (!request.isDone)
 				yield return request;
