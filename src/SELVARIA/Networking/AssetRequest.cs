@@ -49,6 +49,8 @@ namespace SELVARIA.Networking
 			else
 			{
 				if (onError != null) onError("No assets in bundle request");
+				bundle.Unload(false);
+				www.Dispose();
 				yield break;
 			}
 
