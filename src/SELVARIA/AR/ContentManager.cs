@@ -30,6 +30,10 @@ namespace SELVARIA.AR {
   }
 
   void AddContent(string trackableName) {
+   // The content of an earlier trackable goes, so one instance is kept.
+   if (contentInstance != null) {
+    Destroy(contentInstance);
+   }
    contentInstance = Instantiate(aContent) as GameObject;
    contentInstance.transform.parent = gameObject.transform;
    
@@ -43,7 +47,8 @@ namespace SELVARIA.AR {
   }
 
   void RemoveContent(string trackableName) {
-	  if (contentInstance != null) {
+	  // Only the loss of the trackable the content is on removes it.
+	  if (contentInstance != null && trackable.name == trackableName) {
 		  Destroy(contentInstance);
 		  contentInstance = null;
 		  trackable = null;
