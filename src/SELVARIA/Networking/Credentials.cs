@@ -5,13 +5,13 @@ namespace SELVARIA.Networking
 {
 
 	/// <summary>
-	/// An immutable class for storing player credentials
+	/// A class for storing player credentials; its fields are not readonly, so that JsonUtility fills them
 	/// </summary>
 	[Serializable]
 	public class Credentials
 	{
-		public readonly string playerId;
-		public readonly string token;
+		public string playerId;
+		public string token;
 
 		/// <summary>
 		/// Both values are fixed here. Nothing in this class changes them afterwards.
