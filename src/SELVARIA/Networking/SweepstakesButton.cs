@@ -43,8 +43,9 @@ namespace SELVARIA.Networking {
 
     void Start () {
       PromotionCheck();
-      // Subscribed in Start but removed in OnDisable, so disabling and re-enabling leaves it
-      // unsubscribed.
+      // Subscribed here once the manager exists, and again in OnEnable after a disable; removing
+      // first keeps one subscription when OnEnable already added it.
+      MessageDisplayManager.Instance.onMessageDisplayed -= HandleOnMessageDisplayed;
       MessageDisplayManager.Instance.onMessageDisplayed += HandleOnMessageDisplayed;
     }
 
@@ -55,6 +56,8 @@ namespace SELVARIA.Networking {
       SweepstakesBehavior.onPlayed += SweepstakesBehavior_OnPlayed;
       GameManager.onStateChanged += GameManager_OnStateChanged;
       GameManager.onRoomTransition += GameManager_OnRoomTransition;
+      if (MessageDisplayManager.Instance != null)
+        MessageDisplayManager.Instance.onMessageDisplayed += HandleOnMessageDisplayed;
     }
 
     void OnDisable () {
