@@ -233,6 +233,7 @@ namespace SELVARIA.Networking {
             return;
           }
 
+          playerState = SweepstakesPlayerState.NotActive;
           InvisibleButton();
         });
       }
