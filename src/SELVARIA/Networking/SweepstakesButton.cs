@@ -224,6 +224,7 @@ namespace SELVARIA.Networking {
             SweepstakesBehavior.RegistrationCheck(delegate(bool isRegistered) {
 
               if (isRegistered) {
+                playerState = SweepstakesPlayerState.Registered;
                 PlayerIsRegistered();
                 return;
               }
