@@ -121,6 +121,11 @@ namespace SELVARIA.Networking {
     /// </summary>
     void OnApplicationPause (bool isPaused) {
       if (!isPaused) {
+        // The window may have ended while paused, and PromotionCheck asks nothing outside it.
+        if (!SweepstakesBehavior.IsWithinPromotionWindow()) {
+          playerState = SweepstakesPlayerState.NotActive;
+          InvisibleButton();
+        }
         PromotionCheck();
       }
     }
