@@ -152,7 +152,7 @@ namespace SimpleJSON
 				if (tmp.Length > 3)
 					tmp += ", ";
 				tmp += "\n" + s;
-				tmp += string.Format("\"{0}\": {1}",N.Key, N.Value.ToJSON(prefix+1));
+				tmp += string.Format("\"{0}\": {1}",JSONNode.Escape(N.Key), N.Value.ToJSON(prefix+1));
 			}
 			tmp += "\n" + s + "}";
 			return tmp;
