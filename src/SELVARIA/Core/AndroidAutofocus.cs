@@ -23,7 +23,7 @@ namespace SELVARIA.Core
 						string currentMode = autofocusCamera.Call<string>("getAutofocusMode");
 						AndroidJavaObject modes = autofocusCamera.Call<AndroidJavaObject>("getSupportedAutofocusModes");
 	            		// A zero raw pointer means no array came back, so conversion is skipped.
-	            		if(modes.GetRawObject().ToInt32() != 0) {
+	            		if(modes.GetRawObject() != System.IntPtr.Zero) {
 							string[] supportedModes = AndroidJNIHelper.ConvertFromJNIArray<string[]>(modes.GetRawObject());
 							foreach(string s in supportedModes) {
 								Debug.Log("___Mode: " + s);
