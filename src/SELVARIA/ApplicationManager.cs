@@ -879,16 +879,8 @@ namespace SELVARIA
         Logger.LogHeaderChannel("Core", "Loading asset {0} from {1}", assets[0].name, bundlePath);
 
         GameObject content = Instantiate((assets[0] as GameObject));
-        Destroy(content);
-        content = new GameObject();
         content.SetActive(true);
 
-        Destroy(content);
-        Destroy(assets[0] as GameObject);
-        assets[0] = new GameObject();
-        (assets[0] as GameObject).SetActive(true);
-
-        Destroy(assets[0] as GameObject);
         assets = new UnityEngine.Object[0];
 
         // Marks that leftover assets should be freed on the next unload pass.
