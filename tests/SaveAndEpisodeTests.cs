@@ -75,11 +75,14 @@ public class SaveAndEpisodeTests
         File.Delete(Path.Combine(run.Assets, "Bundles", "Android", "ep1_rooms"));
         run.Run(Boot);
         SetKey(run, "currentEpisode", "1");
-        string output = run.Run(Boot, "screen", "tap RoomButton", "wait 8", "screen");
+        string output = run.Run(Boot, "screen", "tap RoomButton", "wait 8", "screen",
+            "tap CaseBoard", "wait 1", "tap SwitchButton", "wait 8", "tap MenuButton", "wait 5", "screen");
         Assert.Contains("case 0", HostRun.Screen(output, 0));
         string room = HostRun.Screen(output, 1);
         Assert.Contains("room archer_nexus", room);
         Assert.Contains("thing Lamp", room);
+        Assert.Contains("state MainMenu", HostRun.Screen(output, 2));   // a failed case change frees the transition and the loading alert
+        Assert.DoesNotContain("LoadingAlert", HostRun.Screen(output, 2));
     }
 
     [Fact]

@@ -943,7 +943,8 @@ namespace SELVARIA
 
             if (bundleLoadStatus != BundleLoadStatus.Success)
             {
-                // On failure both locks stay held.
+                GameManager.LoadingLock.Release(this);
+                GameManager.TransitionLock.Release(this);
                 throw new UnityException(string.Format("Failed to load content bundle for {0}!", caseId));
             }
 
