@@ -848,6 +848,7 @@ namespace SELVARIA
         if (!String.IsNullOrEmpty(www.error))
         {
             LogConsoleError("WWW Error: {0}", www.error);
+            www.Dispose();
             yield break;
         }
 
@@ -866,6 +867,8 @@ namespace SELVARIA
         if (request.allAssets == null)
         {
             LogConsoleError("No assets in bundle at {0}", bundlePath);
+            bundle.Unload(true);
+            www.Dispose();
             yield break;
         }
 
@@ -873,6 +876,8 @@ namespace SELVARIA
         if (assets.Length != 1)
         {
             LogConsoleError("There should only be a single asset in {0}", bundlePath);
+            bundle.Unload(true);
+            www.Dispose();
             yield break;
         }
 
