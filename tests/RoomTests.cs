@@ -102,6 +102,8 @@ public class RoomJobTests
         Assert.Contains("thing Box", HostRun.Screen(o, 0));
         Assert.DoesNotContain("thing Safe", HostRun.Screen(o, 1));
         Assert.Contains("thing Poster", HostRun.Screen(o, 1));
+        o = Run(new HostRun(), Concat(OpenSafe, new[] { "wait 0.1", "back", "wait 8", "screen" }));
+        Assert.DoesNotContain("fade", HostRun.Screen(o, 0));   // left while its swap waits for black: the black screen goes
     }
 
     [Fact]

@@ -25,9 +25,10 @@ namespace SELVARIA.Toolkit {
 
         void OnDisable() {
             PlayerManager.onItemChanged -= CheckNewItem;
-            // Releasing here frees input if the object is disabled mid-transition and the
-            // coroutine stops.
+            // Releasing here frees input and the black screen if the object is disabled
+            // mid-transition and the coroutine stops.
             GameManager.InputLock.Release(this);
+            Fader.Instance.BlackScreenLock.Release(this);
         }
 
         void CheckNewItem(string newItem, int itemState) {
