@@ -242,8 +242,8 @@ public class RoomRuleTests
 }
 
 // RoomManager.showRoom on the host's own game, in-process (no player path reaches these): a second call while a fade
-// runs is refused, an unknown room throws, and a room of another case switches the case first, then shows the room;
-// the guide's fullscreen hold ends when it is disabled.
+// runs is refused, an unknown room throws, a room of another case switches the case first, then shows the room; the
+// guide's fullscreen hold ends when it is disabled, and a fade to a room stops when room mode is left.
 public class RoomShowRuleTests
 {
     [Fact]
@@ -283,6 +283,11 @@ public class RoomShowRuleTests
             GameObject.Find("Archer").SetActive(false);
             Engine.RunSeconds(3);
             Assert.False(fullscreen.Locked);
+            rooms.showRoom("client");
+            GameManager.changeState(GameState.MainMenu);             // room mode left while the fade to the client runs
+            Engine.RunSeconds(8);
+            Assert.Null(rooms.currentRoom);
+            Assert.Equal(SELVARIA.UI.Fader.FadeState.Clear, SELVARIA.UI.Fader.Instance.state);
         }
         finally
         {

@@ -56,6 +56,7 @@ namespace SELVARIA {
 		}
 
 		LibraryItem prevRoomItem;
+		Coroutine fadeToRoom;	// the running FadeThenRoom, null when none runs
 
 
 
@@ -108,6 +109,15 @@ namespace SELVARIA {
 					state = RoomManagerState.Transition;
 					StartCoroutine (FadeThenDestroy ());
 				} else { 
+					// A fade to a room is stopped, with the locks it holds, so it shows no room once room mode is left.
+					if (fadeToRoom != null) {
+						StopCoroutine (fadeToRoom);
+						fadeToRoom = null;
+						Fader.Instance.BlackScreenLock.Release (this);
+						if (DrawerController.Instance != null) {
+							DrawerController.Instance.FullscreenLock.Release (this);
+						}
+					}
 					clearRoom ();
 					state = RoomManagerState.Idle;
 				}
@@ -190,7 +200,7 @@ namespace SELVARIA {
 					}
 					Logger.LogRoom ("Starting FadeThenRoom coroutine for {0}", itemName);
 
-					StartCoroutine (FadeThenRoom ());
+					fadeToRoom = StartCoroutine (FadeThenRoom ());
 				}
 
 
@@ -330,6 +340,7 @@ namespace SELVARIA {
 			Logger.LogRoom ("After onRoomEnter on {0}", currentRoom);
 
 			state = RoomManagerState.Idle;
+			fadeToRoom = null;
 
 
 		}
