@@ -307,7 +307,7 @@ namespace SELVARIA {
 			}
 
 			// Fade-in waits until the drawer has lowered to a yPosition of 0.3 or less.
-			while (DrawerController.Instance.yPosition > 0.3f) {
+			while (DrawerController.Instance != null && DrawerController.Instance.yPosition > 0.3f) {
 				yield return null;
 			}
 
