@@ -77,9 +77,14 @@ namespace SELVARIA {
 			Logger.LogDisable (this);
 			GameManager.onStateTransition -= OnStateTransition;
 			PlayerManager.onCaseChanged -= OnCaseChanged;
-			// Releases the input lock on disable so input is not left locked if this goes away
-			// mid-transition.
+			// Releases the locks a fade holds on disable so transitions, the screen and the drawer
+			// are not left locked if this goes away mid-transition.
 			GameManager.InputLock.Release (this);
+			GameManager.TransitionLock.Release (this);
+			Fader.Instance.BlackScreenLock.Release (this);
+			if (DrawerController.Instance != null) {
+				DrawerController.Instance.FullscreenLock.Release (this);
+			}
 		}
 
 
