@@ -137,7 +137,7 @@ namespace SELVARIA.Toolkit
 			
 			// StartCoroutine fails on an inactive object, so the actions are skipped with a
 			// warning instead.
-			if (gameObject.activeSelf) {
+			if (gameObject.activeInHierarchy) {
 				StartCoroutine(RunActionsCo());
 			}
 			else {
