@@ -96,9 +96,8 @@ namespace SELVARIA.Toolkit
 		public class GameEvent
 		{
 			/// <summary>
-			/// The array is handed out as is, so every entry of this type shares it until ResetArgs
-			/// is called. SetTypeName calls it on construction, so entries made with a type start
-			/// on the shared array.
+			/// The template; each entry gets its own copies of it, so a value set on one entry
+			/// leaves the others alone.
 			/// </summary>
 			GamePropertyArg[] args;
 
@@ -109,7 +108,7 @@ namespace SELVARIA.Toolkit
 
 			public virtual GamePropertyArg[] GetArgs()
 			{
-				return args;
+				return args == null ? null : args.Select(a => new GamePropertyArg(a.name, a.defaultValue, a.className)).ToArray();
 			}
 		}
 
