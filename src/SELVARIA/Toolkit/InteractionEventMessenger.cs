@@ -256,7 +256,8 @@ namespace SELVARIA.Toolkit
 
 			if (spineAnim != null)
 			{
-				// Not removed beforehand, so resetting twice without disabling subscribes twice.
+				// Removed beforehand, so resetting twice without disabling subscribes once.
+				spineAnim.state.Event -= OnSpineEvent;
 				spineAnim.state.Event += OnSpineEvent;
 				Logger.LogRoom("Registered OnSpineEvent delegate");
 			}
