@@ -129,6 +129,7 @@ namespace SELVARIA.Toolkit {
 
             if (isMouthMoving) {
                 Log("Mouth was moving - ending that.");
+                isMouthMoving = false;
                 EndMouthAnim();
             }
             Log("Playing one-off anim {0}:{1}", name, loop);
