@@ -364,7 +364,7 @@ namespace SELVARIA.Toolkit {
 
         /// <summary>
         /// Only base-track completions of the desired animation advance the state machine; idle
-        /// loops and stale completions are ignored.
+        /// loops, a looping one-off's loops and stale completions are ignored.
         /// </summary>
         void OnAnimComplete(TrackEntry track) {
 
@@ -385,6 +385,11 @@ namespace SELVARIA.Toolkit {
 
             if (track.animation.name != desiredAnim) {
                 Logger.LogSpineWarning("Animation {0} ended but it is not my currently-desired animation {1}", track.animation.name, desiredAnim);
+                return;
+            }
+
+            // A one-off asked to loop goes on looping; its loop completions do not end it.
+            if (animState == AnimState.OneOff && track.loop) {
                 return;
             }
 
