@@ -174,8 +174,8 @@ namespace SELVARIA.Toolkit {
         }
             
         /// <summary>
-        /// Subscribes to message, item and track events; OnDeactivated must remove exactly these,
-        /// or a reset repeated without deactivating adds duplicate handlers.
+        /// Subscribes to message, item and track events, each removed first, so a reset repeated
+        /// without deactivating adds no duplicate handlers; OnDeactivated removes exactly these.
         /// </summary>
         public void ResetContent() {
             animState = AnimState.Idle;
@@ -184,11 +184,17 @@ namespace SELVARIA.Toolkit {
             }
             roomItem = PlayerManager.GetItem(itemName);
             currentState = roomItem.state;
+            MessageDisplayManager.Instance.onMessageDisplayed -= OnMessageDisplayed;
             MessageDisplayManager.Instance.onMessageDisplayed += OnMessageDisplayed;
+            MessageDisplayManager.Instance.onMessageAnimationComplete -= OnMessageAnimationComplete;
             MessageDisplayManager.Instance.onMessageAnimationComplete += OnMessageAnimationComplete;
+            MessageDisplayManager.Instance.onMessagesEnd -= OnMessagesEnd;
             MessageDisplayManager.Instance.onMessagesEnd += OnMessagesEnd;
+            PlayerManager.onItemChanged -= PlayerManager_OnItemChanged;
             PlayerManager.onItemChanged += PlayerManager_OnItemChanged;
+            anim.state.Complete -= OnAnimComplete;
             anim.state.Complete += OnAnimComplete;
+            anim.state.End -= OnAnimEnd;
             anim.state.End += OnAnimEnd;
             Log("{0} SpineController Reset.  Item {1}, state {2}", gameObject.name, roomItem.name, roomItem.state);
             OnEnterGate();
