@@ -34,8 +34,10 @@ namespace SELVARIA.Toolkit
 		// Release the 'music lock' so we don't suppress subsequent audio events
 		public override void Cleanup(GameActionEntry entry, UnityEngine.GameObject target = null)
 		{
-			// Assumes MusicManager exists here, unlike Run, which checks for null.
-			MusicManager.Instance.MusicLock.Release(target);
+			// Like Run, does nothing without a MusicManager.
+			if (MusicManager.Instance != null) {
+				MusicManager.Instance.MusicLock.Release(target);
+			}
 		}
 	}
 }
