@@ -273,6 +273,14 @@ public class RoomShowRuleTests
             Assert.Equal("heiress_lobby", rooms.currentRoom);
             Assert.Equal(GameState.Room, GameManager.state);
 
+            rooms.showRoom("client");
+            GameManager.changeState(GameState.MainMenu);             // room mode left while the fade to the client runs
+            Engine.RunSeconds(8);
+            Assert.Null(rooms.currentRoom);
+            Assert.Equal(SELVARIA.UI.Fader.FadeState.Clear, SELVARIA.UI.Fader.Instance.state);
+            GameManager.changeState(GameState.Room, false);
+            Engine.RunSeconds(8);
+
             // Issue 30: the guide hides the drawer for two seconds under a replayed intro; disabled within them (the
             // office left), it ends the hold.
             Archer_Nexus.RestartTutorial();
@@ -283,11 +291,6 @@ public class RoomShowRuleTests
             GameObject.Find("Archer").SetActive(false);
             Engine.RunSeconds(3);
             Assert.False(fullscreen.Locked);
-            rooms.showRoom("client");
-            GameManager.changeState(GameState.MainMenu);             // room mode left while the fade to the client runs
-            Engine.RunSeconds(8);
-            Assert.Null(rooms.currentRoom);
-            Assert.Equal(SELVARIA.UI.Fader.FadeState.Clear, SELVARIA.UI.Fader.Instance.state);
         }
         finally
         {
