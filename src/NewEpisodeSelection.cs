@@ -249,7 +249,7 @@ public class NewEpisodeSelection : MonoBehaviour {
 			// A completed case that is not yet started is reset to replay it, then marked started
 			// so it is reset only once.
 			if (PlayerManager.HasCompletedCase(curCase) && curCase != 0 && !PlayerManager.HasStartedCase(curCase)) {
-				Logger.LogUI("Resetting case {0} via UI button.", curCase);
+				SELVARIA.Logger.LogUI("Resetting case {0} via UI button.", curCase);
 				PlayerManager.ResetCase(curCase);
 				PlayerManager.SetStartedCase(curCase, true);
 			}
