@@ -98,7 +98,8 @@ namespace SELVARIA.UI
 			float[] viewportMargins = CalculateWebviewMargins(windowSize, centerOffset);
 
 			// CalculateWebviewMargins returns top, right, bottom, left, while SetMargins takes
-			// left, top, right, bottom, hence the reordering.
+			// left, top, right, bottom; its right margin is the left one here, since it takes a
+			// +x offset off its left, while Unity's +x moves the window right.
 			webViewObject.SetMargins((int)Mathf.Round(viewportMargins[1]), (int)Mathf.Round(viewportMargins[0]), (int)Mathf.Round(viewportMargins[3]), (int)Mathf.Round(viewportMargins[2]));
 			
 			StartCoroutine(LoadUrl());
