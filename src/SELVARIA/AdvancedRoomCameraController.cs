@@ -585,7 +585,7 @@ namespace SELVARIA
 
 
             // Determines if we've hit an alibi trigger.
-            Vector3 touchPosition = (Vector3)tapGesture.ScreenPosition;
+            Vector3 touchPosition = tapGesture.ScreenPosition;
 
             // Get any touchable alibi item at this touch location.
             ITappable tappable = Toolkit.Util.TappableUnderScreenPoint(touchPosition);

@@ -40,7 +40,7 @@ namespace SELVARIA
 			get {
 				// currentTrackNum only ever holds 0 or 1, because ToggleTrack is the only place
 				// that changes it.
-				return tracks[(int)currentTrackNum];
+				return tracks[currentTrackNum];
 			}
 		}
 
@@ -448,7 +448,7 @@ namespace SELVARIA
 		}
 
 		void ToggleTrack() {
-			currentTrackNum = (int)UnityEngine.Mathf.Abs( currentTrackNum - 1 );	
+			currentTrackNum = UnityEngine.Mathf.Abs( currentTrackNum - 1 );	
 		}
 
 		void RefreshSettings() {
