@@ -112,7 +112,7 @@ namespace SELVARIA.Toolkit
 			// Broadcasts a "Custom" event, carrying the trigger name, to every active messenger in
 			// the scene.
 			InteractionEventMessenger[] messengers = FindObjectsOfType(typeof(InteractionEventMessenger)) as InteractionEventMessenger[];
-			GameEventEntry e = new GameEventEntry("Custom");
+			GameEventEntry e = new GameEventEntry(GameEventType.Custom);
 			e.SetArg("name", triggerName);
 			foreach (InteractionEventMessenger messenger in messengers)
 			{
@@ -154,7 +154,7 @@ namespace SELVARIA.Toolkit
 					break;
 				default:
 					Logger.LogRoom("Custom Spine Event Triggered : {0}", e.data.name);
-					GameEventEntry gameEvent = new GameEventEntry("SpineEvent");
+					GameEventEntry gameEvent = new GameEventEntry(GameEventType.SpineEvent);
 					gameEvent.SetArg("name", e.data.name);
 					TriggerListeners(gameEvent);
 					break;
@@ -167,7 +167,7 @@ namespace SELVARIA.Toolkit
 		{
 			Logger.LogRoom("Player tapped object {0}", gameObject.name);
 
-			GameEventEntry gameEvent = new GameEventEntry("Tapped");
+			GameEventEntry gameEvent = new GameEventEntry(GameEventType.Tapped);
 			EventResponse listenersTriggered = TriggerListeners(gameEvent);
 			Logger.LogRoom(listenersTriggered);
 
@@ -190,7 +190,7 @@ namespace SELVARIA.Toolkit
 		{
 			Logger.LogRoom("Player dragged {0} onto object {1}", usedWith, gameObject.name);
 
-			GameEventEntry gameEvent = new GameEventEntry("UsedWith");
+			GameEventEntry gameEvent = new GameEventEntry(GameEventType.UsedWith);
 			gameEvent.SetArg("itemName", usedWith);
 
 			// Listeners preempt this action
@@ -284,7 +284,7 @@ namespace SELVARIA.Toolkit
 
 			itemState = state;
 
-			GameEventEntry gameEvent = new GameEventEntry("RoomStateExit");
+			GameEventEntry gameEvent = new GameEventEntry(GameEventType.RoomStateExit);
 			gameEvent.SetArg("state", prevState.ToString());
 			Logger.LogRoom("Triggering room exit from {0}!", prevState);
 
@@ -295,7 +295,7 @@ namespace SELVARIA.Toolkit
 
 		private void TriggerRoomStateEnter(int state)
 		{
-			GameEventEntry gameEvent = new GameEventEntry("RoomStateEnter");
+			GameEventEntry gameEvent = new GameEventEntry(GameEventType.RoomStateEnter);
 			gameEvent.SetArg("state", state.ToString());
 
 			Logger.LogRoom("Triggering room enter to  {0}!", state);
