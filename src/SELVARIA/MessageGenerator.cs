@@ -51,7 +51,7 @@ namespace SELVARIA
 		/// <returns>The message types.</returns>
 		public static string[] GetMessageTypes()
 		{
-			return new string[] { "enter", "used", "tap", "collect", "achievement" };
+			return new string[] { MessageEventType.Enter, MessageEventType.Used, MessageEventType.Tap, MessageEventType.Collect, MessageEventType.Achievement };
 		}
 
 		/// <summary>Picks a random message from the given set.</summary>
@@ -113,10 +113,10 @@ namespace SELVARIA
 			MessageDef itemsMsg = RandomMessage(
 									msg => (msg.context == itemName) &&
 											(msg.state == item.state || msg.state < 0) &&
-											msg.action == "tap",
+											msg.action == MessageEventType.Tap,
 									msg => string.IsNullOrEmpty(msg.context) &&
 											msg.state < 0 &&
-											msg.action == "tap"
+											msg.action == MessageEventType.Tap
 									);
 
 			if (itemsMsg != null)
@@ -154,21 +154,21 @@ namespace SELVARIA
 										(msg.state < 0 || msg.state == item1DatumPlayer.state) &&
 										(msg.targetState < 0 || msg.targetState == item2DatumPlayer.state) &&
 										msg.target == item2 && 
-										msg.action == "used",
+										msg.action == MessageEventType.Used,
 
 									msg => msg.context == item1 && 
 									    string.IsNullOrEmpty(msg.target) && 
 										(msg.state < 0 || msg.state == item1DatumPlayer.state) &&
-										msg.action == "used", 
+										msg.action == MessageEventType.Used, 
 									msg => msg.target == item2 && 
 										string.IsNullOrEmpty(msg.context) && 
 										(msg.targetState < 0 || msg.targetState == item2DatumPlayer.state) && 
-										msg.action == "used",
+										msg.action == MessageEventType.Used,
 
 									msg => string.IsNullOrEmpty(msg.context) && 
 										string.IsNullOrEmpty(msg.target) &&
 										msg.state < 0 &&									
-										msg.action == "used"
+										msg.action == MessageEventType.Used
 									);
 
 			if (usedMsg != null)
@@ -196,8 +196,8 @@ namespace SELVARIA
 				return;
 
 			MessageDef itemsMsg = RandomMessage(
-				msg => msg.context == itemName && msg.action == "collect",
-				msg => string.IsNullOrEmpty(msg.context) && msg.action == "collect"
+				msg => msg.context == itemName && msg.action == MessageEventType.Collect,
+				msg => string.IsNullOrEmpty(msg.context) && msg.action == MessageEventType.Collect
 				);
 
 			if (itemsMsg != null)
@@ -249,7 +249,7 @@ namespace SELVARIA
 			MessageDef enterMsg = RandomMessage(
 									msg => (msg.context == roomName) &&
 											(msg.state < 0 || msg.state == roomState) &&
-											msg.action == "enter"
+											msg.action == MessageEventType.Enter
 									);
 			if (enterMsg != null)
 			{
