@@ -594,7 +594,7 @@ namespace SELVARIA
 					) {
 					// State 0 is never treated as invisible; the first matching item in list order
 					// wins.
-					if (libItem.invisibleState == 0 || p.state != libItem.invisibleState) {
+					if (libItem.invisibleState == StateID.NONE || p.state != libItem.invisibleState) {
 						best = p;
 						Logger.LogPlayer(
 							"Found best item for case {0}: {1}!", caseId, p.name);
@@ -772,7 +772,7 @@ namespace SELVARIA
 				foreach (var room in rooms) {
 					if (room.defaultItem && room.caseId == activatedEpisode) {
 						// Picks the case's first default room not at its invisible state.
-						if (room.invisibleState == 0 || !HasItem(room.name, room.invisibleState)) {
+						if (room.invisibleState == StateID.NONE || !HasItem(room.name, room.invisibleState)) {
 							lastItem = GetItem(room.name);
 							break;
 						}
