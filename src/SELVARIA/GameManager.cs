@@ -100,7 +100,7 @@ namespace SELVARIA
 		/// <summary>
 		/// Starts a transition to newState even when that is the current state (re-entering Room
 		/// loads the room of a new case). Set during a transition, it changes its destination.
-		/// storeState: its meaning is unknown and it has no effect here.
+		/// storeState has no effect here.
 		/// </summary>
 		public static void changeState(GameState newState, bool storeState = true)
 		{
