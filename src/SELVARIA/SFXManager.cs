@@ -114,8 +114,7 @@ namespace SELVARIA {
 			}
 			// Random.Range with int arguments excludes the upper bound, so any clip index is
 			// valid.
-			AudioClip randomClip = def.clips [UnityEngine.Random.Range (0, def.clips.Length)];
-			return randomClip;
+			return def.clips [UnityEngine.Random.Range (0, def.clips.Length)];
 		}
 
 		AudioClip GetRandomClip(string name) {
