@@ -103,7 +103,7 @@ public class NetworkingClientTests
         for (int call = 0; call < 2; call++)
         {
             var asset = client.GetRequest<AssetRequest>(server.Url + "files/ar_pack", null, errors.Add);
-            asset.onCatalyst = go => caught.Add(go.name);
+            asset.onPrefabLoaded = go => caught.Add(go.name);
             Run(asset);
             var zip = client.GetRequest<ZipRequest>(server.Url + "files/pack.zip", null, errors.Add);
             zip.outputDirectory = outDir + call;

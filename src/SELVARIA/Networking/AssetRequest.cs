@@ -7,10 +7,10 @@ namespace SELVARIA.Networking
 
 	public class AssetRequest : AbstractRequest
 	{
-		public delegate void OnCatalyst(GameObject catalyst);
+		public delegate void OnPrefabLoaded(GameObject prefab);
 
 		public UnityEngine.Object[] assets;
-		public OnCatalyst onCatalyst;
+		public OnPrefabLoaded onPrefabLoaded;
 
 		public AssetRequest(Func<IEnumerator, Coroutine> aCoroutineRunner, Uri aUri) : base(aCoroutineRunner, aUri)
 		{
@@ -54,11 +54,11 @@ namespace SELVARIA.Networking
 				yield break;
 			}
 
-			// onCatalyst fires only when the bundle holds exactly one GameObject, and it fires
+			// onPrefabLoaded fires only when the bundle holds exactly one GameObject, and it fires
 			// before onSuccess.
-			if (assets.Length == 1 && assets[0] is GameObject && onCatalyst != null)
+			if (assets.Length == 1 && assets[0] is GameObject && onPrefabLoaded != null)
 			{
-				onCatalyst((GameObject)assets[0]);
+				onPrefabLoaded((GameObject)assets[0]);
 			}
 
 			if (onSuccess != null) onSuccess(this);
