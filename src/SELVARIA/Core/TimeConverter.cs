@@ -68,22 +68,22 @@ namespace SELVARIA.Core
         Logger.LogCore ("Determining time zone...", new object[] {});
         // Two clock reads a moment apart make the difference slightly off a whole hour, and
         // rounding absorbs that. Half-hour offsets are also rounded to a whole hour.
-        int num = Convert.ToInt32 ((DateTime.Now - DateTime.UtcNow).TotalHours);
+        int utcOffset = Convert.ToInt32 ((DateTime.Now - DateTime.UtcNow).TotalHours);
         Logger.LogCore ("UTC Offset = {0}", new object[] {
-            num
+            utcOffset
         });
         // Summer offsets are one hour ahead of the standard offsets the enum uses, so one hour is
         // removed. For example, Eastern daylight time gives -4, which becomes -5.
         if (DateTime.Now.IsDaylightSavingTime ()) {
-            num--;
+            utcOffset--;
             Logger.LogCore ("It's daylight savings time! New UTC Offset = {0}", new object[] {
-                num.ToString ()
+                utcOffset.ToString ()
             });
         }
         // The cast is valid only for -4 to -10, the range the named zones cover. Any other offset
         // maps to Other.
-        if (num <= -4 && num >= -10) {
-            TimeConverter.timeZone = (LocalTimeZone)num;
+        if (utcOffset <= -4 && utcOffset >= -10) {
+            TimeConverter.timeZone = (LocalTimeZone)utcOffset;
         } else {
             TimeConverter.timeZone = LocalTimeZone.Other;
         }
