@@ -82,7 +82,7 @@ namespace SELVARIA.Core
         }
         // The cast is valid only for -4 to -10, the range the named zones cover. Any other offset
         // maps to Other.
-        if (utcOffset <= -4 && utcOffset >= -10) {
+        if (utcOffset <= (int)LocalTimeZone.Atlantic && utcOffset >= (int)LocalTimeZone.Hawaii) {
             TimeConverter.timeZone = (LocalTimeZone)utcOffset;
         } else {
             TimeConverter.timeZone = LocalTimeZone.Other;
