@@ -65,20 +65,16 @@ namespace SELVARIA.Core
 
     private void DetermineTimeZone ()
     {
-        Logger.LogCore ("Determining time zone...", new object[] {});
+        Logger.LogCore ("Determining time zone...");
         // Two clock reads a moment apart make the difference slightly off a whole hour, and
         // rounding absorbs that. Half-hour offsets are also rounded to a whole hour.
         int utcOffset = Convert.ToInt32 ((DateTime.Now - DateTime.UtcNow).TotalHours);
-        Logger.LogCore ("UTC Offset = {0}", new object[] {
-            utcOffset
-        });
+        Logger.LogCore ("UTC Offset = {0}", utcOffset);
         // Summer offsets are one hour ahead of the standard offsets the enum uses, so one hour is
         // removed. For example, Eastern daylight time gives -4, which becomes -5.
         if (DateTime.Now.IsDaylightSavingTime ()) {
             utcOffset--;
-            Logger.LogCore ("It's daylight savings time! New UTC Offset = {0}", new object[] {
-                utcOffset.ToString ()
-            });
+            Logger.LogCore ("It's daylight savings time! New UTC Offset = {0}", utcOffset.ToString ());
         }
         // The cast is valid only for -4 to -10, the range the named zones cover. Any other offset
         // maps to Other.
@@ -87,9 +83,7 @@ namespace SELVARIA.Core
         } else {
             TimeConverter.timeZone = LocalTimeZone.Other;
         }
-        Logger.LogCore ("Device Time Zone = {0}", new object[] {
-            TimeConverter.timeZone.ToString ()
-        });
+        Logger.LogCore ("Device Time Zone = {0}", TimeConverter.timeZone.ToString ());
     }
 }
 }
