@@ -29,14 +29,10 @@ public class Easing {
             // half the mirrored Out curve offset to 0.5.
             if ((k *= 2f) < 1f)
             {
-                var half = 0.5f;
-                return half * k * k;
+                return 0.5f * k * k;
             }
 
-            var negHalf = -0.5f;
-            var shifted = k - 1f;
-            k = shifted;
-            return negHalf * ((shifted * (k - 2f)) - 1f);
+            return -0.5f * (((k -= 1f) * (k - 2f)) - 1f);
         }
     }
 
@@ -49,24 +45,17 @@ public class Easing {
 
         public static float Out(float k)
         {
-            var one = 1f;
-            var shifted = k - 1f;
-            k = shifted;
-            return one + (shifted * k * k);
+            return 1f + ((k -= 1f) * k * k);
         }
 
         public static float InOut(float k)
         {
             if ((k *= 2f) < 1f)
             {
-                var halfIn = 0.5f;
-                return halfIn * k * k * k;
+                return 0.5f * k * k * k;
             }
 
-            var halfOut = 0.5f;
-            var shifted = k - 2f;
-            k = shifted;
-            return halfOut * ((shifted * k * k) + 2);
+            return 0.5f * (((k -= 2f) * k * k) + 2);
         }
     }
 
@@ -79,24 +68,17 @@ public class Easing {
 
         public static float Out(float k)
         {
-            var one = 1f;
-            var shifted = k - 1f;
-            k = shifted;
-            return one - (shifted * k * k * k);
+            return 1f - ((k -= 1f) * k * k * k);
         }
 
         public static float InOut(float k)
         {
             if ((k *= 2f) < 1f)
             {
-                var half = 0.5f;
-                return half * k * k * k * k;
+                return 0.5f * k * k * k * k;
             }
 
-            var negHalf = -0.5f;
-            var shifted = k - 2f;
-            k = shifted;
-            return negHalf * ((shifted * k * k * k) - 2f);
+            return -0.5f * (((k -= 2f) * k * k * k) - 2f);
         }
     }
 
@@ -109,24 +91,17 @@ public class Easing {
 
         public static float Out(float k)
         {
-            var one = 1f;
-            var shifted = k - 1f;
-            k = shifted;
-            return one + (shifted * k * k * k * k);
+            return 1f + ((k -= 1f) * k * k * k * k);
         }
 
         public static float InOut(float k)
         {
             if ((k *= 2f) < 1f)
             {
-                var halfIn = 0.5f;
-                return halfIn * k * k * k * k * k;
+                return 0.5f * k * k * k * k * k;
             }
 
-            var halfOut = 0.5f;
-            var shifted = k - 2f;
-            k = shifted;
-            return halfOut * ((shifted * k * k * k * k) + 2f);
+            return 0.5f * (((k -= 2f) * k * k * k * k) + 2f);
         }
     }
 
@@ -185,25 +160,17 @@ public class Easing {
 
         public static float Out(float k)
         {
-            var one = 1f;
-            var shifted = k - 1f;
-            k = shifted;
-            return Mathf.Sqrt(one - (shifted * k));
+            return Mathf.Sqrt(1f - ((k -= 1f) * k));
         }
 
         public static float InOut(float k)
         {
             if ((k *= 2f) < 1f)
             {
-                var negHalf = -0.5f;
-                return negHalf * (Mathf.Sqrt(1f - (k * k)) - 1f);
+                return -0.5f * (Mathf.Sqrt(1f - (k * k)) - 1f);
             }
 
-            var half = 0.5f;
-            var one = 1f;
-            var shifted = k - 2f;
-            k = shifted;
-            return half * (Mathf.Sqrt(one - (shifted * k)) + one);
+            return 0.5f * (Mathf.Sqrt(1f - ((k -= 2f) * k)) + 1f);
         }
     }
 
@@ -271,9 +238,7 @@ public class Easing {
 
         public static float Out(float k)
         {
-            var shifted = k - 1f;
-            k = shifted;
-            return shifted * k * ((s + 1f) * k + s) + 1f;
+            return (k -= 1f) * k * ((s + 1f) * k + s) + 1f;
         }
 
         public static float InOut(float k)
@@ -283,10 +248,7 @@ public class Easing {
                 return 0.5f * (k * k * ((s2 + 1f) * k - s2));
             }
 
-            var half = 0.5f;
-            var shifted = k - 2f;
-            k = shifted;
-            return half * (shifted * k * ((s2 + 1f) * k + s2) + 2f);
+            return 0.5f * ((k -= 2f) * k * ((s2 + 1f) * k + s2) + 2f);
         }
     }
 
@@ -309,24 +271,15 @@ public class Easing {
 
             if (k < 0.72727275f)
             {
-                var factor1 = 7.5625f;
-                var shifted1 = k - 0.54545456f;
-                k = shifted1;
-                return factor1 * shifted1 * k + 0.75f;
+                return 7.5625f * (k -= 0.54545456f) * k + 0.75f;
             }
 
             if (k < 0.90909094f)
             {
-                var factor2 = 7.5625f;
-                var shifted2 = k - 0.8181818f;
-                k = shifted2;
-                return factor2 * shifted2 * k + 0.9375f;
+                return 7.5625f * (k -= 0.8181818f) * k + 0.9375f;
             }
 
-            var factor3 = 7.5625f;
-            var shifted3 = k - 0.95454544f;
-            k = shifted3;
-            return factor3 * shifted3 * k + 0.984375f;
+            return 7.5625f * (k -= 0.95454544f) * k + 0.984375f;
         }
 
         public static float InOut(float k)
