@@ -121,7 +121,7 @@ namespace SELVARIA.UI
     {
       // Example: 12 of 48 items gives 0.25. A total of zero makes this NaN or infinity, and only
       // infinity reaches 1.
-      var progressPct = (float)Core.Stats.GetCurrentItems() / (float)Core.Stats.GetTotalItems();
+      var progressPct = (float)Core.Stats.GetCurrentItems() / Core.Stats.GetTotalItems();
       if (TryUnlock("achievement_allitems", progressPct))
         PlayerManager.onItemAdded -= Check_AllItems;
     }
