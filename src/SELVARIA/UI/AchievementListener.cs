@@ -162,9 +162,9 @@ namespace SELVARIA.UI
     private void Check_Swan(string trackableName)
     {
       var arItem = ARContentManager.Instance.GetItemByTarget(trackableName);
-      var datum2 = PlayerManager.GetItem("ach_swan");
+      var swanDatum = PlayerManager.GetItem("ach_swan");
       // Once the swan achievement is unlocked, this listener is removed until the game is reset.
-      if (datum2 != null && datum2.IsAchUnlocked())
+      if (swanDatum != null && swanDatum.IsAchUnlocked())
       {
         ARContentManager.onTargetFound -= Check_Swan; // cancel until a reset
         return;
