@@ -81,7 +81,7 @@ public class BookViewer : MonoBehaviour
 
 		SELVARIA.Logger.LogUI("Setting book texture size to {0}x{1}", x, y);
 		targetTex = new Texture2D(x, y, TextureFormat.RGBA32, false);
-		img.texture =  targetTex as Texture;
+		img.texture = targetTex;
 
 		if(SELVARIA.UI.DrawerController.Instance != null)
 			SELVARIA.UI.DrawerController.Instance.FullscreenLock.Acquire(this);

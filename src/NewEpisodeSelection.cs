@@ -46,9 +46,9 @@ public class NewEpisodeSelection : MonoBehaviour {
 		}
 		GameObject card;
 		if (caseId == 0)
-			card = (GameObject) Instantiate(archerCardPrefab);
+			card = Instantiate(archerCardPrefab);
 		else
-			card = (GameObject) Instantiate(cardPrefab);
+			card = Instantiate(cardPrefab);
 		card.transform.SetParent(cardContainer, false);
 		if (caseId != 0)
 			card.GetComponent<EpisodeSelectionCard>().Refresh(episode, OpenCase);
