@@ -124,7 +124,6 @@ public class DragObject : MonoBehaviour, SELVARIA.Toolkit.IResetable
 		}
 		if (beginInertia)
 		{
-			float curVelocity = gameObjectToDrag.transform.position.y;
 			gameObjectToDrag.transform.position = new Vector3(gameObjectToDrag.transform.position.x,
 				Mathf.Lerp(inertiaStartPoint.y, inertiaEndPoint.y, velocity), GOcenter.z);
 
