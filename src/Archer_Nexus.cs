@@ -152,7 +152,7 @@ public class Archer_Nexus : GameEventDispatcher, IRoomEnter, IPreResetable, IRes
 
   private void TriggerCustom(string name)
   {
-    var customEvent = new GameEventEntry("Custom");
+    var customEvent = new GameEventEntry(GameEventType.Custom);
     customEvent.SetArg("name", name);
     TriggerListeners(customEvent);
   }

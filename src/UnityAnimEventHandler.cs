@@ -11,7 +11,7 @@ public class UnityAnimEventHandler : GameEventDispatcher {
 
     public void Trigger(string name) {
         Logger.LogRoom("UnityAnimEvent firing CustomEvent {0}", name);
-        var ev = new GameEventEntry("Custom");
+        var ev = new GameEventEntry(GameEventType.Custom);
         ev.SetArg("name", name);
         TriggerListeners(ev);
     }
